@@ -403,13 +403,13 @@ namespace ObmeLio
             {
                 // Paths are relative to the current working directory. The first missing file
                 // stops the remaining Adds, so every icon index after it has no image.
-                imageList.Images.Add(Image.FromFile(".\\icons\\project.png"));
-                imageList.Images.Add(Image.FromFile(".\\icons\\todo.jpg"));
-                imageList.Images.Add(Image.FromFile(".\\icons\\todo_complete.jpg"));
-                imageList.Images.Add(Image.FromFile(".\\icons\\project_completed.png"));
-                imageList.Images.Add(Image.FromFile(".\\icons\\low_priority.png"));
-                imageList.Images.Add(Image.FromFile(".\\icons\\medium_priority.png"));
-                imageList.Images.Add(Image.FromFile(".\\icons\\high_priority.png"));
+                imageList.Images.Add(Image.FromFile("./icons/project.png"));
+                imageList.Images.Add(Image.FromFile("./icons/todo.jpg"));
+                imageList.Images.Add(Image.FromFile("./icons/todo_complete.jpg"));
+                imageList.Images.Add(Image.FromFile("./icons/project_completed.png"));
+                imageList.Images.Add(Image.FromFile("./icons/low_priority.png"));
+                imageList.Images.Add(Image.FromFile("./icons/medium_priority.png"));
+                imageList.Images.Add(Image.FromFile("./icons/high_priority.png"));
             }
             catch (Exception)
             {

@@ -590,13 +590,13 @@ namespace ObmeLio
             var imageList = new ImageList();
             try
             {
-                imageList.Images.Add(Image.FromFile(".\\icons\\project.png"));
-                imageList.Images.Add(Image.FromFile(".\\icons\\todo.jpg"));
-                imageList.Images.Add(Image.FromFile(".\\icons\\todo_complete.jpg"));
-                imageList.Images.Add(Image.FromFile(".\\icons\\project_completed.png"));
-                imageList.Images.Add(Image.FromFile(".\\icons\\low_priority.png"));
-                imageList.Images.Add(Image.FromFile(".\\icons\\medium_priority.png"));
-                imageList.Images.Add(Image.FromFile(".\\icons\\high_priority.png"));
+                imageList.Images.Add(Image.FromFile("./icons/project.png"));
+                imageList.Images.Add(Image.FromFile("./icons/todo.jpg"));
+                imageList.Images.Add(Image.FromFile("./icons/todo_complete.jpg"));
+                imageList.Images.Add(Image.FromFile("./icons/project_completed.png"));
+                imageList.Images.Add(Image.FromFile("./icons/low_priority.png"));
+                imageList.Images.Add(Image.FromFile("./icons/medium_priority.png"));
+                imageList.Images.Add(Image.FromFile("./icons/high_priority.png"));
             }
             catch (Exception)
             {

@@ -1,0 +1,10 @@
+// STUB: placeholder until the real class is written
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.Windows.Forms;
+
+namespace ObmeLio
+{
+    public class AddBalanceForm : Form { public AddBalanceForm(long a) {} public static void LoadCategories() {} public static void LoadExerciseCategories() {} }
+}
