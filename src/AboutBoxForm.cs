@@ -95,9 +95,7 @@ namespace ObmeLio
          */
         private void OkButtonClicked(object sender, EventArgs evt)
         {
-            // Disposing closes the form and releases its controls, so an instance is not shown
-            // again after OK.
-            this.Dispose();
+            this.Close();
         }
 
 

@@ -133,7 +133,7 @@ namespace ObmeLio
             // Refreshes the category choices held by AddActivityForm so they reflect the adds and
             // removes made here.
             AddActivityForm.LoadCategories();
-            this.Dispose();
+            this.Close();
         }
 
         private void LoadList()

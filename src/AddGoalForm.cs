@@ -306,15 +306,15 @@ namespace ObmeLio
                     Goal.Update(ObmeLio.conn, goal);
                 }
 
-                // The list refresh happens before Dispose closes the form.
+                // The list refresh happens before the form closes.
                 GoalTabPage.LoadGoalList();
-                Dispose();
+                Close();
             }
         }
 
         private void CancelButtonClicked(object sender, EventArgs e)
         {
-            Dispose();
+            Close();
         }
 
         /// <summary>

@@ -99,15 +99,15 @@ namespace ObmeLio
                     GoalProgress.Insert(ObmeLio.conn, goalProgress);
                 }
 
-                // Refreshes the progress list before the form disposes itself.
+                // Refreshes the progress list before the form closes.
                 GoalTabPage.LoadGoalProgressList();
-                Dispose();
+                Close();
             }
         }
 
         private void CancelButtonClicked(object sender, EventArgs evt)
         {
-            Dispose();
+            Close();
         }
 
         private void MakeFields()

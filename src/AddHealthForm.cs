@@ -95,7 +95,7 @@ namespace ObmeLio
 
         private void CancelButtonClicked(object sender, EventArgs e)
         {
-            Dispose();
+            Close();
         }
 
         private void SaveButtonClicked(object sender, EventArgs e)
@@ -132,9 +132,9 @@ namespace ObmeLio
                 int primaryKey = Health.Insert(ObmeLio.conn, health);
             }
 
-            // The mood list refresh runs before Dispose closes the form.
+            // The mood list refresh runs before the form closes.
             HealthTabPage.LoadMoodList();
-            Dispose();
+            Close();
         }
 
         private void MakeFields()

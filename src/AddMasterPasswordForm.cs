@@ -119,13 +119,13 @@ namespace ObmeLio
                 // Lets the password tab update its buttons now that a master exists, before this
                 // form is disposed.
                 PasswordTabPage.UpdateMasterPasswordButtons();
-                Dispose();
+                Close();
             }
         }
 
         private void CancelButtonClicked(object sender, EventArgs evt)
         {
-            Dispose();
+            Close();
         }
 
         protected override void Dispose(bool disposing)

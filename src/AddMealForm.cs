@@ -381,11 +381,11 @@ namespace ObmeLio {
 			}
 			// The list is refreshed before the form is disposed so it shows the saved meal.
 			MealTabPage.LoadMealList();
-			this.Dispose();
+			this.Close();
 		}
 
 		private void CancelButtonClicked(Object sender,EventArgs e) {
-			this.Dispose();
+			this.Close();
 		}
 
 		protected override void Dispose(bool disposing) {

@@ -237,11 +237,11 @@ namespace ObmeLio {
 			passwordTextBox.Text = string.Empty;
 			reEnterPasswordTextBox.Text = string.Empty;
 			PasswordTabPage.LoadList("");
-			Dispose();
+			Close();
 		}
 
 		private void CancelButtonClicked(Object sender,EventArgs evt) {
-			Dispose();
+			Close();
 		}
 
 		protected override void Dispose(bool disposing) {

@@ -92,7 +92,7 @@ namespace ObmeLio {
 		}
 
 		private void CancelButtonClicked(Object sender,EventArgs evt) {
-			Dispose();
+			Close();
 		}
 
 		private void SaveButtonClicked(Object sender,EventArgs evt) {
@@ -119,7 +119,7 @@ namespace ObmeLio {
 				long rowid = ScrapbookBlob.Insert(ObmeLio.conn,note);
 				ScrapbookTabPage.LoadImageList();
 			}
-			Dispose();
+			Close();
 		}
 
 		protected override void Dispose(bool disposing) {

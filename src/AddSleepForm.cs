@@ -245,8 +245,8 @@ namespace ObmeLio
         }
         private void CancelButtonClicked(object sender, System.EventArgs evt) 
         {
-            // Closing through Dispose discards any edits without saving.
-            Dispose();
+            // Closing discards any edits without saving.
+            Close();
         }
         private void SaveButtonClicked(object sender, System.EventArgs evt)
         {
@@ -272,7 +272,7 @@ namespace ObmeLio
             }
             // The list is reloaded before the form is disposed, so the tab shows the saved entry.
             SleepTabPage.LoadList();
-            Dispose();
+            Close();
         }
         #endregion
         #region DISPOSAL

@@ -571,7 +571,7 @@ namespace ObmeLio
 				TimeLogTabPage.LoadTree();
 				
 				// dispose of the Add Task form
-        		this.Dispose();
+        		this.Close();
         	}
         }
 
@@ -579,7 +579,7 @@ namespace ObmeLio
         private void CancelButtonClicked( Object sender, EventArgs e )
         {
         	// dispose of the form
-           	this.Dispose();
+           	this.Close();
         }
 
         protected override void Dispose(bool disposing)

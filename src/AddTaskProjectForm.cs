@@ -359,12 +359,12 @@ namespace ObmeLio
                 // The project tree is reloaded before this form is disposed, so the saved change
                 // shows at once.
                 TimeLogTabPage.LoadTree();
-                this.Dispose();
+                this.Close();
             }
         }
         private void CancelButtonClicked(object sender, EventArgs e) 
         {
-            this.Dispose();
+            this.Close();
         }
         protected override void Dispose(bool disposing) 
         {

@@ -249,12 +249,12 @@ namespace ObmeLio
                 }
                 // The to-do tree is reloaded before disposing, so the saved item shows.
                 ToDoTabPage.LoadTree();
-                Dispose();
+                Close();
             }
         }
         private void CancelButtonClicked(object sender, EventArgs e)
         {
-            Dispose();
+            Close();
         }
         #endregion EVENT HANDLERS
         #endregion CONSTRUCTION

@@ -284,12 +284,12 @@ namespace ObmeLio
                 // The to-do tree is reloaded before disposing, so the saved project and any to-dos
                 // marked complete show.
                 ToDoTabPage.LoadTree();
-                Dispose();
+                Close();
             }
         }
         private void CancelButtonClicked(object sender, EventArgs e)
         {
-            Dispose();
+            Close();
         }
         #endregion EVENT HANDLING
         #endregion CONSTRUCTION

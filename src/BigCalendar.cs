@@ -59,6 +59,16 @@ namespace ObmeLio
         }
 
         /// <summary>
+        /// Reads and writes this patient's appointments from now on, and redraws the grid.
+        /// </summary>
+        public void SetActivePatientId(long patientId)
+        {
+            this.activePatientId = patientId;
+            this.bAlreadyDrawn = false;
+            this.Invalidate();
+        }
+
+        /// <summary>
         /// Does not invalidate, so the new grid appears only on the next paint.
         /// </summary>
         public void ResetAlreadyDrawn()

@@ -18,7 +18,7 @@ namespace ObmeLio
         public BookmarkManageCategoriesForm(long patientId)
         {
             InitializeComponent();
-            this.Name = "ActivitiesManageCategoriesForm";
+            this.Name = "BookmarkManageCategoriesForm";
             activePatientId = patientId;
             BuildLayout();
             ObmeLio.SetTheme(this);
@@ -127,7 +127,7 @@ namespace ObmeLio
         void DoneButtonClicked(object sender, EventArgs e)
         {
             AddBookmarkForm.LoadCategories();
-            this.Dispose();
+            this.Close();
         }
 
         void LoadList()

@@ -204,7 +204,7 @@ namespace ObmeLio
         	// calendar entries may have changed so we need to repaint and persent the existing entries
 			calendar.Invalidate();
 
-        	this.Dispose();
+        	this.Close();
 		}
         
         // component

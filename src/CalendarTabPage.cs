@@ -18,12 +18,12 @@ namespace ObmeLio
         }
 
         /// <summary>
-        /// This only stores the id. The BigCalendar was created in BuildLayout during construction
-        /// with the value activePatientId had then.
+        /// Hands the id on to the BigCalendar built in BuildLayout and redraws it.
         /// </summary>
         public void SetActivePatientId(long id)
         {
             activePatientId = id;
+            calendar.SetActivePatientId(id);
         }
 
         private void BuildLayout()

@@ -161,12 +161,12 @@ namespace ObmeLio
 
 
 
-            this.Dispose();
+            this.Close();
         }
 
         private void CancelButtonClicked(object sender, EventArgs evt)
         {
-            this.Dispose();
+            this.Close();
         }
 
         /// <summary>

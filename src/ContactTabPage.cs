@@ -264,14 +264,14 @@ namespace ObmeLio
         }
 
         /// <summary>
-        /// SelectionChanged also fires while rows are cleared and added. Both checks skip the cases
-        /// with no current row or no selected cell.
+        /// SelectionChanged also fires while rows are cleared and added. The checks skip the cases
+        /// with no current row, no selected cell, or a row selected before its values are set.
         /// </summary>
         private void DataGridViewSelectionChanged(object sender, EventArgs e)
         {
             if (dataGridView.CurrentRow != null)
             {
-                if(dataGridView.SelectedCells.Count > 0)
+                if(dataGridView.SelectedCells.Count > 0 && dataGridView.SelectedCells[0].Value != null)
                 {
                     long id = (long)dataGridView.SelectedCells[0].Value; // Starting 0 from the left
 

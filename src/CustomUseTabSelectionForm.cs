@@ -533,8 +533,7 @@ namespace ObmeLio
             // Runs only after every insert, so the new selection is already in the table.
             ObmeLio.ShowCustomTabs();
 
-            // Disposing closes the form; the dialog is not reused after saving.
-            this.Dispose();
+            this.Close();
         }
 
         /// <summary>
@@ -542,7 +541,7 @@ namespace ObmeLio
         /// </summary>
         private void CancelButtonClicked(object sender, EventArgs evt)
         {
-            this.Dispose();
+            this.Close();
         }
 
         /// <summary>

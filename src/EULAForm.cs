@@ -63,7 +63,7 @@ namespace ObmeLio
             // Disagree only sets the in-memory flag. Nothing here clears an agreement already
             // stored in the database.
             ObmeLio.SetEulaAgreed(false);
-            Dispose();
+            Close();
         }
 
         private void AgreeButtonClicked(Object sender, System.EventArgs evt)
@@ -71,7 +71,7 @@ namespace ObmeLio
             ObmeLio.SetEulaAgreed(true);
             // The in-memory flag is set first, then the agreement is written to the database.
             Database.SetEulaAgreedToTrue(ObmeLio.conn);
-            Dispose();
+            Close();
         }
 
         protected override void Dispose(bool disposing)

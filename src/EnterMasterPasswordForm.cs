@@ -68,7 +68,7 @@ namespace ObmeLio
 
         private void CancelButtonClicked(Object sender, System.EventArgs evt)
         {
-            Dispose();
+            Close();
         }
 
         private void EnterButtonClicked(Object sender, System.EventArgs evt)
@@ -84,7 +84,7 @@ namespace ObmeLio
                     // form is disposed only after that dialog closes.
                     ShowAllPasswordsForm sform = new ShowAllPasswordsForm(activePatientId, masterPasswordTextBox.Text);
                     sform.ShowDialog();
-                    Dispose();
+                    Close();
                 }
                 else
                 {

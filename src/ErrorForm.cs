@@ -74,7 +74,7 @@ namespace ObmeLio
 
         private void DoneButtonClicked(Object sender, System.EventArgs evt)
         {
-            this.Dispose();
+            this.Close();
         }
 
         private void ShowError(String msg, Exception e)

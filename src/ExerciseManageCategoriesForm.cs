@@ -129,7 +129,7 @@ namespace ObmeLio
         {
             // AddExerciseForm reloads its categories before this form is disposed.
             AddExerciseForm.LoadExerciseCategories();
-            Dispose();
+            Close();
         }
 
         private void LoadList()

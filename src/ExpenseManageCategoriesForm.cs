@@ -144,7 +144,7 @@ namespace ObmeLio
 			AddExpenseForm.LoadCategories();
 
 			//close this form and return control to the caller
-			this.Dispose();
+			this.Close();
 		}
 
 		private void LoadList()

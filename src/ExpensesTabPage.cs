@@ -454,13 +454,13 @@ namespace ObmeLio
 		}
 		
 		/// <summary>
-		/// Hands cost to SubtractAmountByPatientId and shows the balance it returns, formatted like
-		/// 1,234.50.
+		/// Hands cost to SubtractAmountByPatientId and shows the stored balance, formatted like
+		/// 1,234.50. Its return value is 0 for a cost of "0", so it is not shown.
 		/// </summary>
 		private static void UpdateExpenseBalance(string cost)
 		{
-			double balance = ExpenseBalance.SubtractAmountByPatientId(ObmeLio.conn, activePatientId, cost);
-			balanceTextBox.Text = balance.ToString("#,##0.00");
+			ExpenseBalance.SubtractAmountByPatientId(ObmeLio.conn, activePatientId, cost);
+			LoadExpenseBalance();
 		}
 		
 		/// <summary>

@@ -154,7 +154,7 @@ namespace ObmeLio
         {
             // The goal form's category refresh is tied to this button, not to the form closing.
             AddGoalForm.LoadCategories();
-            Dispose();
+            Close();
         }
 
         /// <summary>

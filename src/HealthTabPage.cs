@@ -235,7 +235,8 @@ namespace ObmeLio
                 if (Util.AreYouSure() == true)
                 {
                     Health.DeleteById(ObmeLio.conn, m.Id);
-                    healthListBox.Items.Remove(m);
+                    // Clears the deleted entry's details along with the list.
+                    ClearAllFields();
                     LoadMoodList();
                 }
             }

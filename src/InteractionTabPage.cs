@@ -194,15 +194,15 @@ namespace ObmeLio
         }
 
         /// <summary>
-        /// This also fires while LoadList clears and refills rows, so the CurrentRow and count
-        /// checks keep it from reading a row that is not there.
+        /// This also fires while LoadList clears and refills rows, so the checks keep it from
+        /// reading a row that is not there or is selected before its values are set.
         /// </summary>
         private void DataGridViewSelectionChanged(object sender, EventArgs e)
         {
             // loads all fields
             if (dataGridView.CurrentRow != null)
             {
-                if (dataGridView.SelectedCells.Count > 0)
+                if (dataGridView.SelectedCells.Count > 0 && dataGridView.SelectedCells[0].Value != null)
                 {
                     long interactionId = (long)dataGridView.SelectedCells[0].Value;
                     bool dirty = true;

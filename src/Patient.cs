@@ -260,7 +260,7 @@ namespace ObmeLio
                 command.ExecuteNonQuery();
 
                 // Now delete all this patient's stuff.
-                string[] a_sql = {"MOOD", "MEDICATIONS", "JOURNAL", "MEAL", "TODO", "TODO_PROJECT", "EXERCISE", "EXPENSE",
+                string[] a_sql = {"HEALTH", "MEDICATIONS", "JOURNAL", "MEAL", "TODO", "TODO_PROJECT", "EXERCISE", "EXPENSE",
                 "EXPENSE_CATEGORY", "EXPENSE_BALANCE", "SHOPPING_STORE", "CONTACT", "GOAL", "GOAL_CATEGORY", "GOAL_PROGRESS", "THEME",
                 "PASSWORD", "ACTIVITY", "BOOKMARK", "CUSTOM_USE_TAB", "TODO_CATEGORY",
                 "GOAL_CATEGORY", "EXERCISE_CATEGORY", "EXPENSE_CATEGORY", "ACTIVITY_CATEGORY",

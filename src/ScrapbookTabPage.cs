@@ -630,9 +630,8 @@ namespace ObmeLio
 
       try
       {
-        // With no backslash, LastIndexOf gives -1 and the whole path becomes the file name.
-        int idx = filePath.LastIndexOf("\\");
-        string fileName = filePath.Substring(idx + 1);
+        // Only the name is stored; it is shown in the view and names the temporary copy.
+        string fileName = Path.GetFileName(filePath);
 
         ScrapbookBlob sb = new ScrapbookBlob();
         sb.Extension = GetFileExtension(filePath);
@@ -715,8 +714,8 @@ namespace ObmeLio
     }
 
     /// <summary>
-    /// Returns the text from the last dot, lower-cased, so "C:\Pics\Beach.JPG" gives ".jpg". A path
-    /// with no dot makes Substring throw; the error is reported and an empty string returned.
+    /// Returns the extension of the file name, lower-cased, so "C:\Pics\Beach.JPG" gives ".jpg". A
+    /// name with no dot gives an empty string.
     /// </summary>
     private string GetFileExtension(string filePath)
     {
@@ -727,9 +726,7 @@ namespace ObmeLio
         {
           throw new Exception("filePath is null");
         }
-        int idx = filePath.LastIndexOf(".");
-        ext = filePath.Substring(idx);
-        ext = ext.ToLower();
+        ext = Path.GetExtension(filePath).ToLower();
       }
       catch (Exception ex)
       {

@@ -72,7 +72,11 @@ namespace ObmeLio
             int index = shoppingStoreListBox.SelectedIndex;
 
             if (index == -1)
+            {
+                // No trip selected, so none of its details or total is shown.
+                storeTextBox.Text = titleTextBox.Text = dateTextBox.Text = totalTextBox.Text = "";
                 return;
+            }
 
             ShoppingStore shoppingStore = (ShoppingStore)shoppingStoreListBox.SelectedItem;
 
@@ -371,6 +375,9 @@ namespace ObmeLio
         {
             try
             {
+                // Clearing the selection first empties the grid, details and total; Items.Clear
+                // alone does not raise SelectedIndexChanged everywhere.
+                shoppingStoreListBox.SelectedIndex = -1;
                 shoppingStoreListBox.Items.Clear();
                 List<ShoppingStore> shoppingStores = ShoppingStore.GetAllByPatientId(ObmeLio.conn, activePatientId);
 

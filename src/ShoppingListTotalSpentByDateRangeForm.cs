@@ -23,8 +23,8 @@ namespace ObmeLio
 
             activePatientId = patientId;
 
-            ObmeLio.SetTheme(this);
             BuildLayout();
+            ObmeLio.SetTheme(this);
         }
 
         private void BuildLayout()
@@ -45,8 +45,6 @@ namespace ObmeLio
             fromDatePicker = new DateTimePicker();
             fromDatePicker.Value = new DateTime(DateTime.Now.Ticks);
             fromDatePicker.Location = new Point(150, labelY);
-            // Both pickers start at the current date and time, so the time of day is part of each
-            // bound.
             Controls.Add(fromDatePicker);
 
             labelY += 40;
@@ -87,9 +85,9 @@ namespace ObmeLio
 
         private void CalculateButtonClicked(object sender, EventArgs evt)
         {
-            // Ticks count 100-nanosecond units and include the time of day shown in each picker.
-            long fromTS = fromDatePicker.Value.Ticks;
-            long toTS = toDatePicker.Value.Ticks;
+            // Whole days: from the start of the first day to the last tick of the last day.
+            long fromTS = fromDatePicker.Value.Date.Ticks;
+            long toTS = toDatePicker.Value.Date.AddDays(1).Ticks - 1;
             double total = 0;
 
             List <ShoppingItem> items = ShoppingItem.GetByDateRangeAndPatientId(ObmeLio.conn, activePatientId, fromTS, toTS);
@@ -112,7 +110,7 @@ namespace ObmeLio
 
         private void DoneButtonClicked(object sender, EventArgs evt)
         {
-            Dispose();
+            Close();
         }
 
         protected override void Dispose(bool disposing)

@@ -173,7 +173,7 @@ namespace ObmeLio
 
         private void DoneButtonClicked(object sender, EventArgs evt)
         {
-            Dispose();
+            Close();
         }
 
         protected override void Dispose(bool disposing)

@@ -78,6 +78,7 @@ namespace ObmeLio
         public void SetActivePatientId(long patientId)
         {
             activePatientId = patientId;
+            activeParentNodeId = 0;
 
             ClearTaskPanelFields();
             ClearProjectPanelFields();
@@ -149,6 +150,7 @@ namespace ObmeLio
 
         void RemoveButtonClicked(Object sender, EventArgs evt)
         {
+            RemoveTreeNode();
         }
 
         void treeView1_ItemDrag(object sender, ItemDragEventArgs e)

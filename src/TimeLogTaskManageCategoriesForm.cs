@@ -87,7 +87,7 @@ namespace ObmeLio
 
         private void DoneButtonClicked( object sender, EventArgs e )
         {
-            this.Dispose();
+            this.Close();
         }
 
         private void RemoveButtonClicked( object sender, EventArgs e )

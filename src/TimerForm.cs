@@ -73,7 +73,7 @@ namespace ObmeLio
                 taskForm.UpdateHoursAndMinutes( hours, minutes );
             }
 
-            this.Dispose();
+            this.Close();
         }
 
         private void TimerTick( object sender, EventArgs e )

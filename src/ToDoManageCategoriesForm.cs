@@ -125,7 +125,7 @@ namespace ObmeLio
 
             // Closes the window by disposing the form. Changes were already saved as each button
             // was pressed, so nothing is handed back.
-            this.Dispose();
+            this.Close();
 
         }
         private void RemoveButtonClicked(Object sender, EventArgs e)

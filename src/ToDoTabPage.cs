@@ -67,13 +67,14 @@ namespace ObmeLio
         }
 
         /// <summary>
-        /// The project id is reset and both detail panels are cleared before reloading, so no
-        /// details from the previous patient remain on screen.
+        /// The project and parent ids are reset and both detail panels are cleared before
+        /// reloading, so nothing from the previous patient remains chosen or on screen.
         /// </summary>
         public void SetActivePatientId(long id)
         {
             activePatientId = id;
             activeProjectId = 0;
+            activeParentNodeId = 0;
             ClearToDoPanelFields();
             ClearProjectPanelFields();
             LoadTree();
