@@ -56,38 +56,29 @@ namespace ObmeLio
             MakeButtons();
         }
 
-        /// <summary>
-        /// Adds a label and a text box on one row, 40 px below the previous one.
-        /// </summary>
-        private TextBox AddRow(string text, ref int top)
-        {
-            Label label = new Label();
-            label.Text = text;
-            label.Location = new Point(50, top);
-            Controls.Add(label);
-
-            TextBox textBox = new TextBox();
-            textBox.Location = new Point(200, top);
-            textBox.Width += 140;
-            Controls.Add(textBox);
-
-            top += 40;
-            return textBox;
-        }
-
         private void MakeFields()
         {
             int top = 30;
-            firstNameTextBox = AddRow("First Name", ref top);
-            lastNameTextBox = AddRow("Last Name", ref top);
-            addr1TextBox = AddRow("Address 1", ref top);
-            addr2TextBox = AddRow("Address 2", ref top);
-            cityTextBox = AddRow("City", ref top);
-            stateTextBox = AddRow("State", ref top);
-            zipTextBox = AddRow("Zip", ref top);
-            homePhoneNumberTextBox = AddRow("Home Phone", ref top);
-            mobilePhoneNumberTextBox = AddRow("Mobile Phone", ref top);
-            emailTextBox = AddRow("Email", ref top);
+            firstNameTextBox = UserInterface.AddTextRow(this, "First Name", top);
+            top += 40;
+            lastNameTextBox = UserInterface.AddTextRow(this, "Last Name", top);
+            top += 40;
+            addr1TextBox = UserInterface.AddTextRow(this, "Address 1", top);
+            top += 40;
+            addr2TextBox = UserInterface.AddTextRow(this, "Address 2", top);
+            top += 40;
+            cityTextBox = UserInterface.AddTextRow(this, "City", top);
+            top += 40;
+            stateTextBox = UserInterface.AddTextRow(this, "State", top);
+            top += 40;
+            zipTextBox = UserInterface.AddTextRow(this, "Zip", top);
+            top += 40;
+            homePhoneNumberTextBox = UserInterface.AddTextRow(this, "Home Phone", top);
+            top += 40;
+            mobilePhoneNumberTextBox = UserInterface.AddTextRow(this, "Mobile Phone", top);
+            top += 40;
+            emailTextBox = UserInterface.AddTextRow(this, "Email", top);
+            top += 40;
 
             Label notesLabel = new Label();
             notesLabel.Text = "Notes";

@@ -60,43 +60,28 @@ namespace ObmeLio
             phoneTextBox.Text = customer.Phone;
             notesTextBox.Text = customer.Notes;
         }
-        /// <summary>
-        /// One row per field, 35 px apart, labels at x=50 and boxes at x=170.
-        /// </summary>
-        private TextBox MakeField(string text, int yOffset)
-        {
-            Label label = new Label();
-            label.Text = text;
-            label.Location = new Point(50, yOffset);
-            this.Controls.Add(label);
-            TextBox textBox = new TextBox();
-            textBox.Location = new Point(170, yOffset);
-            textBox.Size = new Size(220, textBox.Height);
-            this.Controls.Add(textBox);
-            return textBox;
-        }
         private void MakeFields()
         {
             int yOffset = 30;
-            nameTextBox = MakeField("Name", yOffset);
+            nameTextBox = UserInterface.AddTextRow(this, "Name", yOffset);
             yOffset += 35;
-            addr1TextBox = MakeField("Address 1", yOffset);
+            addr1TextBox = UserInterface.AddTextRow(this, "Address 1", yOffset);
             yOffset += 35;
-            addr2TextBox = MakeField("Address 2", yOffset);
+            addr2TextBox = UserInterface.AddTextRow(this, "Address 2", yOffset);
             yOffset += 35;
-            cityTextBox = MakeField("City", yOffset);
+            cityTextBox = UserInterface.AddTextRow(this, "City", yOffset);
             yOffset += 35;
-            stateTextBox = MakeField("State", yOffset);
+            stateTextBox = UserInterface.AddTextRow(this, "State", yOffset);
             yOffset += 35;
-            zipTextBox = MakeField("Zip", yOffset);
+            zipTextBox = UserInterface.AddTextRow(this, "Zip", yOffset);
             yOffset += 35;
-            contactNameTextBox = MakeField("Contact Name", yOffset);
+            contactNameTextBox = UserInterface.AddTextRow(this, "Contact Name", yOffset);
             yOffset += 35;
-            emailTextBox = MakeField("Email", yOffset);
+            emailTextBox = UserInterface.AddTextRow(this, "Email", yOffset);
             yOffset += 35;
-            phoneTextBox = MakeField("Phone", yOffset);
+            phoneTextBox = UserInterface.AddTextRow(this, "Phone", yOffset);
             yOffset += 35;
-            notesTextBox = MakeField("Notes", yOffset);
+            notesTextBox = UserInterface.AddTextRow(this, "Notes", yOffset);
             notesTextBox.Multiline = true;
             notesTextBox.WordWrap = true;
             notesTextBox.ScrollBars = ScrollBars.Vertical;

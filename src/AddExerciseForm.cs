@@ -59,23 +59,6 @@ namespace ObmeLio
             MakeFields();
         }
 
-        /// <summary>
-        /// Adds a label and a text box on one row and returns the box.
-        /// </summary>
-        private TextBox AddTextRow(string text, int top)
-        {
-            Label label = new Label();
-            label.Text = text;
-            label.Location = new Point(50, top);
-            Controls.Add(label);
-
-            TextBox textBox = new TextBox();
-            textBox.Location = new Point(200, top);
-            textBox.Size = new Size(textBox.Width + 100, textBox.Height);
-            Controls.Add(textBox);
-            return textBox;
-        }
-
         private void MakeFields()
         {
             int top = 40;
@@ -111,15 +94,15 @@ namespace ObmeLio
             Controls.Add(manageButton);
 
             top += 40;
-            descriptionTextBox = AddTextRow("Description", top);
+            descriptionTextBox = UserInterface.AddTextRow(this, "Description", top);
             top += 40;
-            repsTextBox = AddTextRow("Reps", top);
+            repsTextBox = UserInterface.AddTextRow(this, "Reps", top);
             top += 40;
-            distanceTextBox = AddTextRow("Distance", top);
+            distanceTextBox = UserInterface.AddTextRow(this, "Distance", top);
             top += 40;
-            weightTextBox = AddTextRow("Weight", top);
+            weightTextBox = UserInterface.AddTextRow(this, "Weight", top);
             top += 40;
-            durationTextBox = AddTextRow("Duration", top);
+            durationTextBox = UserInterface.AddTextRow(this, "Duration", top);
             top += 40;
 
             Label notesLabel = new Label();

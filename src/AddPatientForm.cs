@@ -58,46 +58,30 @@ namespace ObmeLio
             MakeButtons();
         }
 
-        // Adds one label and text box row at the given height
-        private TextBox MakeTextBox(string labelText, int top)
-        {
-            Label label = new Label();
-            label.Text = labelText;
-            label.Width = 150;
-            label.Location = new Point(40, top);
-            Controls.Add(label);
-
-            TextBox textBox = new TextBox();
-            textBox.Location = new Point(200, top);
-            textBox.Width = 200;
-            Controls.Add(textBox);
-            return textBox;
-        }
-
         private void MakeFields()
         {
             int top = 30;
             int increment = 30;
 
-            firstNameTextBox = MakeTextBox("First Name", top);
+            firstNameTextBox = UserInterface.AddTextRow(this, "First Name", top);
             top += increment;
-            lastNameTextBox = MakeTextBox("Last Name", top);
+            lastNameTextBox = UserInterface.AddTextRow(this, "Last Name", top);
             top += increment;
-            addr1TextBox = MakeTextBox("Address 1", top);
+            addr1TextBox = UserInterface.AddTextRow(this, "Address 1", top);
             top += increment;
-            addr2TextBox = MakeTextBox("Address 2", top);
+            addr2TextBox = UserInterface.AddTextRow(this, "Address 2", top);
             top += increment;
-            cityTextBox = MakeTextBox("City", top);
+            cityTextBox = UserInterface.AddTextRow(this, "City", top);
             top += increment;
-            stateTextBox = MakeTextBox("State", top);
+            stateTextBox = UserInterface.AddTextRow(this, "State", top);
             top += increment;
-            zipTextBox = MakeTextBox("Zip", top);
+            zipTextBox = UserInterface.AddTextRow(this, "Zip", top);
             top += increment;
-            homePhoneTextBox = MakeTextBox("Home Phone", top);
+            homePhoneTextBox = UserInterface.AddTextRow(this, "Home Phone", top);
             top += increment;
-            mobilePhoneTextBox = MakeTextBox("Mobile Phone", top);
+            mobilePhoneTextBox = UserInterface.AddTextRow(this, "Mobile Phone", top);
             top += increment;
-            emailTextBox = MakeTextBox("Email", top);
+            emailTextBox = UserInterface.AddTextRow(this, "Email", top);
             top += increment;
 
             Label dobLabel = new Label();
@@ -112,9 +96,9 @@ namespace ObmeLio
             Controls.Add(dobDateTimePicker);
             top += increment;
 
-            primaryCareProviderTextBox = MakeTextBox("Primary Care Provider", top);
+            primaryCareProviderTextBox = UserInterface.AddTextRow(this, "Primary Care Provider", top);
             top += increment;
-            primaryCareProviderPhoneTextBox = MakeTextBox("Provider Phone", top);
+            primaryCareProviderPhoneTextBox = UserInterface.AddTextRow(this, "Provider Phone", top);
         }
 
         private void MakeButtons()

@@ -53,23 +53,6 @@ namespace ObmeLio
             MakeFields();
         }
 
-        /// <summary>
-        /// Adds a label and a text box on one row and returns the box.
-        /// </summary>
-        private TextBox AddTextRow(string text, int top)
-        {
-            Label label = new Label();
-            label.Text = text;
-            label.Location = new Point(50, top);
-            Controls.Add(label);
-
-            TextBox textBox = new TextBox();
-            textBox.Location = new Point(200, top);
-            textBox.Size = new Size(textBox.Width + 100, textBox.Height);
-            Controls.Add(textBox);
-            return textBox;
-        }
-
         private void MakeFields()
         {
             int top = 40;
@@ -86,13 +69,13 @@ namespace ObmeLio
             Controls.Add(datePicker);
 
             top += 40;
-            itemTextBox = AddTextRow("Item", top);
+            itemTextBox = UserInterface.AddTextRow(this, "Item", top);
             top += 40;
-            quantityTextBox = AddTextRow("Quantity", top);
+            quantityTextBox = UserInterface.AddTextRow(this, "Quantity", top);
             top += 40;
-            costTextBox = AddTextRow("Cost", top);
+            costTextBox = UserInterface.AddTextRow(this, "Cost", top);
             top += 40;
-            descriptionTextBox = AddTextRow("Description", top);
+            descriptionTextBox = UserInterface.AddTextRow(this, "Description", top);
             top += 40;
 
             Label notesLabel = new Label();

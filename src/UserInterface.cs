@@ -41,6 +41,24 @@ namespace ObmeLio
             return button;
         }
 
+        /// <summary>
+        /// Adds a label and a text box beside it on one row of a dialog, and returns the box.
+        /// </summary>
+        public static TextBox AddTextRow(Control parent, string text, int top)
+        {
+            Label label = new Label();
+            label.Text = text;
+            label.Width = 150;
+            label.Location = new Point(50, top);
+            parent.Controls.Add(label);
+
+            TextBox textBox = new TextBox();
+            textBox.Location = new Point(200, top);
+            textBox.Width = 200;
+            parent.Controls.Add(textBox);
+            return textBox;
+        }
+
         public static void SetHint(Control control, string hint)
         {
             toolTip.SetToolTip(control, hint);
