@@ -235,6 +235,7 @@ namespace ObmeLio
             // ShowDialog blocks until the form closes. This handler does not reload the list
             // afterwards.
             f.ShowDialog(this);
+            f.Dispose();
         }
 
 
@@ -250,6 +251,7 @@ namespace ObmeLio
             long dId = (long)d.Id;
             AddActivityForm f = new AddActivityForm(activePatientId, dId);
             f.ShowDialog(this);
+            f.Dispose();
         }
 
 

@@ -175,7 +175,6 @@ namespace ObmeLio
                 ActivityCategory.PopulateDefaultActivityCategories(ObmeLio.conn, newId);
                 BookmarkCategory.PopulateDefaultBookmarkCategories(ObmeLio.conn, newId);
                 ScrapbookCategory.PopulateDefaultScrapbookCategories(ObmeLio.conn, newId);
-                TimeLogTaskCategory.PopulateDefaultToDoCategories(ObmeLio.conn, newId);
             }
             else
             {

@@ -127,6 +127,7 @@ namespace ObmeLio
                 GenerateInvoiceForm giForm = new GenerateInvoiceForm(this.activePatientId, this.editTaskProjectId, 
                     cust.Id);
                 giForm.ShowDialog();
+                giForm.Dispose();
             }
         }
         private void MakeButtons() 
@@ -297,6 +298,7 @@ namespace ObmeLio
                 {
                     AddCustomerForm addCustomerForm = new AddCustomerForm(activePatientId, customer.Id);
                     addCustomerForm.ShowDialog();
+                    addCustomerForm.Dispose();
                 }
             }
         }
@@ -304,6 +306,7 @@ namespace ObmeLio
         {
             AddCustomerForm addCustomerForm = new AddCustomerForm(activePatientId, 0);
             addCustomerForm.ShowDialog();
+            addCustomerForm.Dispose();
         }
         /// <summary>
         /// Builds a fresh object from the controls. A project with no customer gets CustomerId 0.

@@ -434,6 +434,7 @@ namespace ObmeLio
                 // Opens the form for the selected batch's id.
                 AddBackupBatchForm frm = new AddBackupBatchForm(conn, activePatientId, batchId);
                 frm.ShowDialog();
+                frm.Dispose();
             }
         }
 
@@ -442,6 +443,7 @@ namespace ObmeLio
             // Passes 0 as the batch id, the same value this tab uses to mean no batch.
             AddBackupBatchForm frm = new AddBackupBatchForm(conn, activePatientId, 0);
             frm.ShowDialog();
+            frm.Dispose();
         }
 
         /**

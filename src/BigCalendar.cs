@@ -227,6 +227,9 @@ namespace ObmeLio
                             CalendarAppointmentListForm calendarAppointmentListForm = new CalendarAppointmentListForm(this.activePatientId, day);
                             calendarAppointmentListForm.SetCalendar(this);
                             calendarAppointmentListForm.ShowDialog();
+                            calendarAppointmentListForm.Dispose();
+                            // Done redraws the calendar, which refills dayList, so the loop ends here.
+                            break;
                         }
                     }
                 }

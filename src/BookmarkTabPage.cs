@@ -247,6 +247,7 @@ namespace ObmeLio
             // reloaded here after the dialog closes.
             AddBookmarkForm form = new AddBookmarkForm(activePatientId, 0);         
             form.ShowDialog(this);
+            form.Dispose();
         }
 
         void EditButtonClicked(object sender, EventArgs evt)
@@ -257,6 +258,7 @@ namespace ObmeLio
             Bookmark b = (Bookmark)bookmarkListBox.SelectedItem;
             AddBookmarkForm form = new AddBookmarkForm(activePatientId, b.Id);
             form.ShowDialog(this);
+            form.Dispose();
         }
 
         void RemoveButtonClicked(object sender, EventArgs evt)

@@ -164,6 +164,7 @@ namespace ObmeLio
         	// pass the selected Id instead.
         	AddCalendarAppointmentForm addForm = new AddCalendarAppointmentForm( activePatientId, day, 0 );
         	addForm.ShowDialog();
+        	addForm.Dispose();
         }
         
         // component
@@ -185,6 +186,7 @@ namespace ObmeLio
 		        			AddCalendarAppointmentForm editForm = new AddCalendarAppointmentForm( activePatientId, day, selectedAppointment.Id );
 		        			
 		        			editForm.ShowDialog();
+		        			editForm.Dispose();
 		        		}
 					}
         	}
@@ -225,6 +227,7 @@ namespace ObmeLio
 				AddCalendarAppointmentForm editForm = new AddCalendarAppointmentForm( activePatientId, day, selectedAppointment.Id );
 				
 				editForm.ShowDialog();
+				editForm.Dispose();
 			}
 			}
         }

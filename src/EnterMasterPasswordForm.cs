@@ -84,6 +84,7 @@ namespace ObmeLio
                     // form is disposed only after that dialog closes.
                     ShowAllPasswordsForm sform = new ShowAllPasswordsForm(activePatientId, masterPasswordTextBox.Text);
                     sform.ShowDialog();
+                    sform.Dispose();
                     Close();
                 }
                 else

@@ -205,7 +205,7 @@ namespace ObmeLio
 		
 		void CancelButtonClicked(Object sender, EventArgs evt)
 		{
-			base.Dispose();
+			Close();
 		}
 		
 		protected override void Dispose(bool disposing)

@@ -189,6 +189,7 @@ namespace ObmeLio
                     bool dirty = true;
                     AddInteractionForm f = new AddInteractionForm(activePatientId, interactionId);
                     f.ShowDialog();
+                    f.Dispose();
                 }
             }
         }
@@ -468,6 +469,7 @@ namespace ObmeLio
                     bool dirty = true;
                     AddInteractionForm f = new AddInteractionForm(activePatientId, interactionId);
                     f.ShowDialog();
+                    f.Dispose();
                 }
             }
         }
@@ -478,6 +480,7 @@ namespace ObmeLio
         {
             AddInteractionForm f = new AddInteractionForm(activePatientId, 0); // null id prior
             f.ShowDialog();
+            f.Dispose();
         }
 
         void SearchButtonClicked(object sender, EventArgs evt)

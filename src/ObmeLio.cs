@@ -136,6 +136,7 @@ namespace ObmeLio
         {
             AboutBoxForm aboutBoxForm = new AboutBoxForm();
             aboutBoxForm.ShowDialog();
+            aboutBoxForm.Dispose();
         }
 
         // When the add patient button is clicked, reset all the fields so adding a new patient
@@ -347,6 +348,7 @@ namespace ObmeLio
                 // eulaAgreed is private and is only changed through SetEulaAgreed, so the dialog
                 // has to call it before closing for startup to continue.
                 eulaForm.ShowDialog();
+                eulaForm.Dispose();
 
                 // Our logic here, user either agreed to EULA or did not
                 if(eulaAgreed == false)
@@ -399,6 +401,7 @@ namespace ObmeLio
                 bool editButtonMode = false;
                 AddPatientForm addPatientForm = new AddPatientForm(0, editButtonMode);
                 addPatientForm.ShowDialog(this);
+                addPatientForm.Dispose();
             }
 
         }
@@ -626,6 +629,7 @@ namespace ObmeLio
         {
             CustomUseTabSelectionForm custom = new CustomUseTabSelectionForm(activePatientId);
             custom.ShowDialog();
+            custom.Dispose();
         }
       
 

@@ -231,18 +231,21 @@ namespace ObmeLio
         {
             AddMasterPasswordForm form = new AddMasterPasswordForm(activePatientId);
             form.ShowDialog(this);
+            form.Dispose();
         }
 
         void ChangeMasterPasswordButtonClicked(object sender, EventArgs evt)
         {
             ChangeMasterPasswordForm form = new ChangeMasterPasswordForm(activePatientId);
             form.ShowDialog(this);
+            form.Dispose();
         }
 
         void ShowAllPasswordsButtonClicked(object sender, EventArgs evt)
         {
             EnterMasterPasswordForm form = new EnterMasterPasswordForm(activePatientId);
             form.ShowDialog(this);
+            form.Dispose();
         }
 
         void AddNewButtonClicked(object sender, EventArgs evt)
@@ -250,6 +253,7 @@ namespace ObmeLio
             // 0 makes the dialog insert a new login; it reloads the list on save.
             AddPasswordForm form = new AddPasswordForm(activePatientId, 0);
             form.ShowDialog(this);
+            form.Dispose();
         }
 
         void EditButtonClicked(object sender, EventArgs evt)
@@ -260,6 +264,7 @@ namespace ObmeLio
             Password p = (Password)passwordListBox.SelectedItem;
             AddPasswordForm form = new AddPasswordForm(activePatientId, p.Id);
             form.ShowDialog(this);
+            form.Dispose();
         }
 
         void RemoveButtonClicked(object sender, EventArgs evt)

@@ -263,6 +263,7 @@ namespace ObmeLio
       Scrapbook scrapbook = (Scrapbook)scrapbookListBox.SelectedItem;
       AddScrapbookForm asf = new AddScrapbookForm(activePatientId, scrapbook.Id);
       asf.ShowDialog();
+      asf.Dispose();
     }
 
     private void DragDrop(Object sender, DragEventArgs evt)
@@ -418,6 +419,7 @@ namespace ObmeLio
       // A second argument of 0 rather than an existing blob id opens the form for a new note.
       AddScrapbookNoteForm asf = new AddScrapbookNoteForm(activeScrapbookId, 0);
       asf.ShowDialog();
+      asf.Dispose();
     }
 
     private void RemoveScrapbookButtonClicked(Object sender, EventArgs evt)
@@ -438,9 +440,10 @@ namespace ObmeLio
         ScrapbookBlob.DeleteAllByScrapbookId(ObmeLio.conn, scrapbook.Id);
         scrapbookListBox.Items.RemoveAt(idx);
       }
-      // The file view is cleared even when no scrapbook was selected.
+      // The file view is cleared even when no scrapbook was selected. Reloading also resets the
+      // active scrapbook to none and disables its buttons.
       listView.Items.Clear();
-      removeScrapbookButton.Enabled = false;
+      LoadScrapbookList();
     }
 
     public static void LoadScrapbookList()
@@ -477,6 +480,7 @@ namespace ObmeLio
       // The second argument is 0 here, while Edit passes the selected scrapbook's id.
       AddScrapbookForm asf = new AddScrapbookForm(activePatientId, 0);
       asf.ShowDialog(this);
+      asf.Dispose();
     }
 
     /// <summary>
@@ -830,6 +834,7 @@ namespace ObmeLio
           {
             AddScrapbookNoteForm asnf = new AddScrapbookNoteForm(activeScrapbookId, scrapbookBlob.Id);
             asnf.ShowDialog();
+            asnf.Dispose();
           }
           else
           {

@@ -96,6 +96,7 @@ namespace ObmeLio
             {
                 AddShoppingStoreForm form = new AddShoppingStoreForm(activePatientId, shoppingStore.Id);
                 form.ShowDialog();
+                form.Dispose();
             }
         }
 
@@ -104,6 +105,7 @@ namespace ObmeLio
             // Passes 0 as the store id, where Edit and double-click pass the selected store's Id.
             AddShoppingStoreForm form = new AddShoppingStoreForm(activePatientId, 0);
             form.ShowDialog();
+            form.Dispose();
         }
 
         private void RemoveShoppingStoreButtonClicked(object sender, EventArgs evt)
@@ -140,6 +142,7 @@ namespace ObmeLio
             {
                 AddShoppingStoreForm form = new AddShoppingStoreForm(activePatientId, shoppingStore.Id);
                 form.ShowDialog();
+                form.Dispose();
             }
         }
 
@@ -596,6 +599,7 @@ namespace ObmeLio
                 // 0 as the item id, where the edit paths pass the selected row's Id.
                 AddShoppingItemForm form = new AddShoppingItemForm(activePatientId, shoppingStore.Id, 0);
                 form.ShowDialog();
+                form.Dispose();
             }
         }
     }

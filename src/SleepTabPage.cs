@@ -177,6 +177,7 @@ namespace ObmeLio
             // 0 asks AddSleepForm for a new entry; it reloads the list when saved.
             AddSleepForm f = new AddSleepForm(activePatientId, 0);
             f.ShowDialog(this);
+            f.Dispose();
         }
 
         /* Edit button and double-click on the list */
@@ -189,6 +190,7 @@ namespace ObmeLio
             }
             AddSleepForm f = new AddSleepForm(activePatientId, s.Id);
             f.ShowDialog(this);
+            f.Dispose();
         }
 
         private void RemoveButtonClicked(object sender, EventArgs evt)

@@ -146,6 +146,7 @@ namespace ObmeLio
             // Id. The tree is not reloaded here.
             AddTaskProjectForm addProjectForm = new AddTaskProjectForm(activePatientId, 0);
             addProjectForm.ShowDialog();
+            addProjectForm.Dispose();
         }
 
         void RemoveButtonClicked(Object sender, EventArgs evt)
@@ -461,6 +462,7 @@ namespace ObmeLio
             // Passes 0 as the third argument, where EditTask passes an existing task's Id.
             AddTaskForm addTaskForm = new AddTaskForm(activeParentNodeId, activePatientId, 0, activeProjectId);
             addTaskForm.ShowDialog();
+            addTaskForm.Dispose();
         }
 
         void AddTaskButtonClicked(Object sender, EventArgs evt)
@@ -478,6 +480,7 @@ namespace ObmeLio
 
             AddTaskForm addTaskForm = new AddTaskForm(activeParentNodeId, activePatientId, 0, activeProjectId);
             addTaskForm.ShowDialog();
+            addTaskForm.Dispose();
         }
 
         void DeleteNodesRecursively(TreeNode node)

@@ -505,10 +505,32 @@ namespace ObmeLio
                 // the tree but the Tag stays as it was.
                 var updatedTodo = ToDo.GetById(ObmeLio.conn, draggedToDo.Id);
                 draggedNode.Tag = updatedTodo;
+
+                // targetNode stays where it is in the tree, so walking up to its root gives the
+                // project the moved subtree now belongs to.
+                var rootNode = targetNode;
+                while (rootNode.Parent != null)
+                {
+                    rootNode = rootNode.Parent;
+                }
+                UpdateProjectIdsRecursively(draggedNode, ((ToDoProject)rootNode.Tag).Id);
             }
             catch (Exception ex)
             {
                 Util.Error(MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, ex);
+            }
+        }
+
+        void UpdateProjectIdsRecursively(TreeNode treeNode, long projectId)
+        {
+            var toDo = ToDo.GetById(ObmeLio.conn, ((ToDo)treeNode.Tag).Id);
+            toDo.ProjectId = projectId;
+            ToDo.Update(ObmeLio.conn, toDo);
+            treeNode.Tag = toDo;
+
+            foreach (TreeNode node in treeNode.Nodes)
+            {
+                UpdateProjectIdsRecursively(node, projectId);
             }
         }
 

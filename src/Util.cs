@@ -17,6 +17,7 @@ namespace ObmeLio
         {
             ErrorForm errorForm = new ErrorForm(msg, e);
             errorForm.ShowDialog();
+            errorForm.Dispose();
         }
 
         public static bool AreYouSure()

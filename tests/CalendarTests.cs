@@ -111,6 +111,24 @@ namespace ObmeLio.Tests
         }
 
         [Fact]
+        public void DoneOnAClickedDayRedrawsWithoutAnError()
+        {
+            long pid = app.NewPatient("Don", "Eday");
+            app.SelectPatient(pid);
+            app.TakeDialogs();
+            app.Answer("Done");
+            app.Run(() =>
+            {
+                BigCalendar calendar = ShownCalendar();
+                Rectangle r = calendar.dayList[2].DayRect;
+                AppFixture.Call(calendar, "Mouse_Clicked_Event", calendar, new MouseEventArgs(MouseButtons.Left, 1, r.X + 5, r.Y + 5, 0));
+                calendar.Update();
+                Assert.True(F<bool>(calendar, "bAlreadyDrawn"));
+            });
+            Assert.StartsWith("CalendarAppointmentListForm", Assert.Single(app.TakeDialogs()));
+        }
+
+        [Fact]
         public void EachPatientSeesOnlyTheirOwnCalendar()
         {
             long ann = app.NewPatient("Ann", "Own");

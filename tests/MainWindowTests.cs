@@ -191,7 +191,7 @@ namespace ObmeLio.Tests
                 Assert.Equal("Lyon", Patient.GetById(Conn, id).City);
                 Assert.Equal(20, Count("SELECT COUNT(*) FROM CUSTOM_USE_TAB WHERE PATIENT_ID = @id", id));
                 foreach (string table in new[] { "TODO_CATEGORY", "GOAL_CATEGORY", "EXERCISE_CATEGORY", "EXPENSE_CATEGORY",
-                    "ACTIVITY_CATEGORY", "BOOKMARK_CATEGORY", "SCRAPBOOK_CATEGORY", "TIME_LOG_TASK_CATEGORY" })
+                    "ACTIVITY_CATEGORY", "BOOKMARK_CATEGORY", "SCRAPBOOK_CATEGORY" })
                 {
                     Assert.Equal(1, Count("SELECT COUNT(*) FROM " + table + " WHERE NAME = 'NO CATEGORY' AND PATIENT_ID = @id", id));
                 }
@@ -203,6 +203,12 @@ namespace ObmeLio.Tests
                 AddGoalForm goalForm = new AddGoalForm(id, 0);
                 Assert.Contains("NO CATEGORY", AppFixture.Field<ComboBox>(typeof(AddGoalForm), "categoryComboBox").Items.Cast<string>());
                 goalForm.Dispose();
+                // The task form adds "NO CATEGORY" itself, so it is offered once
+                using (AddTaskForm taskForm = new AddTaskForm(0, id, 0, 0))
+                {
+                    AppFixture.Call(taskForm, "CategoryComboBoxClicked", null, EventArgs.Empty);
+                    Assert.Equal(new[] { "NO CATEGORY" }, Ctl<ComboBox>(taskForm, "categoryComboBox").Items.Cast<string>());
+                }
             });
             Assert.Empty(app.TakeDialogs());
         }
@@ -367,6 +373,34 @@ namespace ObmeLio.Tests
                 ThemeBox(app).SelectedItem = "Classic";
             });
             Assert.Empty(app.TakeDialogs());
+        }
+
+        [Fact]
+        public void DialogsClosedAfterAMessageBoxAreDisposedAndCollectingLeavesTheProgramRunning()
+        {
+            long id = app.NewPatient("Gil", "Collector");
+            app.SelectPatient(id);
+            app.Run(() => app.Main.Enabled = true);
+            app.TakeDialogs();
+            object bookmarks = AppFixture.Field(Main, "bookmarkTabPage");
+            object scrapbooks = AppFixture.Field(Main, "scrapbookTabPage");
+            for (int i = 0; i < 3; i++)
+            {
+                // Save with an empty title; the box and then the dialog are closed
+                app.Answer("Save");
+                app.Run(() => AppFixture.Call(bookmarks, "AddNewButtonClicked", null, EventArgs.Empty));
+                Assert.True(app.LastModal is AddBookmarkForm && app.LastModal.IsDisposed);
+                app.Answer("Save");
+                app.Run(() => AppFixture.Call(scrapbooks, "AddScrapbookButtonClicked", null, EventArgs.Empty));
+                Assert.True(app.LastModal is AddScrapbookForm && app.LastModal.IsDisposed);
+            }
+            Assert.Equal(6, app.TakeDialogs().Count(d => d.StartsWith("MessageBoxForm")));
+            for (int i = 0; i < 3; i++)
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
+            Assert.True(app.Run(() => app.Main.Enabled));
         }
 
         [Fact]

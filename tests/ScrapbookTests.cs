@@ -136,6 +136,24 @@ namespace ObmeLio.Tests
         }
 
         [Fact]
+        public void DeletedScrapbookIsNoLongerActive()
+        {
+            PatientWithScrapbook();
+            app.TakeDialogs();
+            app.Answer("Yes");
+            app.Run(() =>
+            {
+                AppFixture.Call(Tab, "RemoveScrapbookButtonClicked", null, EventArgs.Empty);
+                Assert.Equal(0L, AppFixture.Field<long>(typeof(ScrapbookTabPage), "activeScrapbookId"));
+                foreach (string button in new[] { "addNoteButton", "addFilesButton", "addFolderButton", "editScrapbookButton" })
+                {
+                    Assert.False(AppFixture.Field<Button>(typeof(ScrapbookTabPage), button).Enabled);
+                }
+            });
+            Assert.Single(app.TakeDialogs());
+        }
+
+        [Fact]
         public void DroppedFilesAndFolderShowThumbnailsAndIconsAndCanBeDeleted()
         {
             long id = PatientWithScrapbook();

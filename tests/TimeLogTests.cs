@@ -299,6 +299,25 @@ namespace ObmeLio.Tests
         }
 
         [Fact]
+        public void CancelledInvoiceFormLeavesTheProjectFormAndMainWindowEnabled()
+        {
+            long id = Start("Can", "Celled");
+            app.Run(() => app.Main.Enabled = true);
+            app.Run(() =>
+            {
+                AddTaskProjectForm pf = ProjectFormWithCustomer(id, "Initech");
+                pf.Show();
+                app.Answer("Cancel");
+                Handler(pf, "GenerateInvoiceButtonClicked");
+                Assert.True(pf.Enabled);
+                Assert.True(app.Main.Enabled);
+                Save(pf, "Cancel");
+                Assert.True(pf.IsDisposed);
+            });
+            Assert.StartsWith("GenerateInvoiceForm", Assert.Single(app.TakeDialogs()));
+        }
+
+        [Fact]
         public void RefusalsWriteNothing()
         {
             long other = Start("Ann", "Other");

@@ -151,6 +151,35 @@ namespace ObmeLio.Tests
         }
 
         [Fact]
+        public void ItemMovedToAnotherProjectGoesWithItsSubItems()
+        {
+            long id = app.NewPatient("Moe", "Mover");
+            Start(app, id);
+            app.Run(() =>
+            {
+                foreach (string name in new[] { "Old", "New" })
+                {
+                    AddToDoProjectForm pf = new AddToDoProjectForm(id, 0);
+                    AppFixture.Field<TextBox>(pf, "projectNameTextBox").Text = name;
+                    AppFixture.Click(Button(pf, "Save"));
+                }
+                AddItem("Old   (NO CATEGORY)", "Pack");
+                AddItem("Pack", "Tape");
+
+                // The drop handler's steps
+                TreeNode pack = Node("Pack"), target = Node("New   (NO CATEGORY)");
+                pack.Remove();
+                target.Nodes.Add(pack);
+                AppFixture.Call(Tab, "ChangeNodeParent", target, pack);
+                long newId = Id("New   (NO CATEGORY)");
+                Assert.Equal(new[] { "Pack", "Tape" }, ToDo.GetToDoListByProjectId(Conn, newId).Select(t => t.Title).OrderBy(t => t));
+                Assert.Empty(ToDo.GetToDoListByProjectId(Conn, Id("Old   (NO CATEGORY)")));
+                Assert.Equal(newId, ((ToDo)Node("Tape").Tag).ProjectId);
+            });
+            Assert.Empty(app.TakeDialogs());
+        }
+
+        [Fact]
         public void RefusalsAndAnsweringNoChangeNothing()
         {
             long other = app.NewPatient("Ann", "Other");
