@@ -149,8 +149,8 @@ namespace ObmeLio
             {
                 // patientId is a long, so its text form needs no quoting in the statement.
                 String sql = "SELECT * FROM ACTIVITY WHERE PATIENT_ID = " + patientId.ToString();
-                SQLiteCommand command = new SQLiteCommand(sql, conn);
-                SQLiteDataReader reader = command.ExecuteReader();
+                using SQLiteCommand command = new SQLiteCommand(sql, conn);
+                using SQLiteDataReader reader = command.ExecuteReader();
                 while (reader.Read())
                 {
                     Activity ptc = new Activity();

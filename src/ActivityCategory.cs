@@ -167,8 +167,8 @@ namespace ObmeLio
             {
                 String sql = "SELECT * FROM ACTIVITY_CATEGORY WHERE PATIENT_ID = " +
                               patientId.ToString() + " ORDER BY NAME ";
-                SQLiteCommand command = new SQLiteCommand(sql, conn);
-                SQLiteDataReader reader = command.ExecuteReader();
+                using SQLiteCommand command = new SQLiteCommand(sql, conn);
+                using SQLiteDataReader reader = command.ExecuteReader();
                 while (reader.Read())
                 {
                     ActivityCategory ac= new ActivityCategory();

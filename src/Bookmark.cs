@@ -116,8 +116,8 @@ namespace ObmeLio
                 // Only a long is concatenated here, and its ToString yields just digits and an
                 // optional minus sign; text values elsewhere go through @ parameters.
                 string sql = "SELECT * FROM BOOKMARK WHERE ID = " + id.ToString();
-                SQLiteCommand command = new SQLiteCommand(sql, conn);
-                SQLiteDataReader myReader = command.ExecuteReader();
+                using SQLiteCommand command = new SQLiteCommand(sql, conn);
+                using SQLiteDataReader myReader = command.ExecuteReader();
                 while (myReader.Read())
                 {
                     bookmark = new Bookmark();

@@ -145,8 +145,8 @@ namespace ObmeLio
                 // before lower-case ones: "Work" sorts ahead of "hobby".
                 string sql = "SELECT * FROM BOOKMARK_CATEGORY WHERE PATIENT_ID = " + patientId.ToString() +
                     " ORDER BY NAME ";
-                SQLiteCommand command = new SQLiteCommand(sql, conn);
-                SQLiteDataReader myReader = command.ExecuteReader();
+                using SQLiteCommand command = new SQLiteCommand(sql, conn);
+                using SQLiteDataReader myReader = command.ExecuteReader();
                 while (myReader.Read())
                 {
                     BookmarkCategory category = new BookmarkCategory();

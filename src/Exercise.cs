@@ -168,8 +168,8 @@ namespace ObmeLio
             try
             {
                 String sql = "SELECT * FROM EXERCISE WHERE PATIENT_ID = " + patientId.ToString() + " ORDER BY TYPE ";
-                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
-                SQLiteDataReader reader = cmd.ExecuteReader();
+                using SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+                using SQLiteDataReader reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
                     Exercise e = new Exercise();

@@ -229,8 +229,8 @@ namespace ObmeLio
             {
                 // Goals come back in the text order of TARGET_DATE, see CreateTable.
                 string sql = "SELECT * FROM GOAL WHERE PATIENT_ID = " + patientId + " ORDER BY TARGET_DATE ";
-                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
-                SQLiteDataReader reader = cmd.ExecuteReader();
+                using SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+                using SQLiteDataReader reader = cmd.ExecuteReader();
 
                 while (reader.Read())
                 {

@@ -195,8 +195,8 @@ namespace ObmeLio
                 // NAME sorts with SQLite's default binary collation, which is case-sensitive:
                 // "Zen" comes before "apple".
                 string sql = "SELECT * FROM GOAL_CATEGORY WHERE PATIENT_ID = " + patientId + " ORDER BY NAME ";
-                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
-                SQLiteDataReader reader = cmd.ExecuteReader();
+                using SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+                using SQLiteDataReader reader = cmd.ExecuteReader();
 
                 while (reader.Read())
                 {

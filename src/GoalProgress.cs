@@ -183,8 +183,8 @@ namespace ObmeLio
             {
                 // Order is by the text of DATE, see CreateTable.
                 string sql = "SELECT * FROM GOAL_PROGRESS WHERE GOAL_ID = " + goalId + " ORDER BY DATE ";
-                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
-                SQLiteDataReader reader = cmd.ExecuteReader();
+                using SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+                using SQLiteDataReader reader = cmd.ExecuteReader();
 
                 while (reader.Read())
                 {

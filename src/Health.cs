@@ -297,8 +297,8 @@ namespace ObmeLio
                 // digit-count rule.
                 sqlText += " ORDER BY HEALTH_DATE ";
 
-                SQLiteCommand command = new SQLiteCommand(sqlText, conn);
-                SQLiteDataReader reader = command.ExecuteReader();
+                using SQLiteCommand command = new SQLiteCommand(sqlText, conn);
+                using SQLiteDataReader reader = command.ExecuteReader();
                 while (reader.Read()) {
                     Health item = new Health();
                     item.Id = (long)reader["ID"];

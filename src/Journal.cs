@@ -141,8 +141,8 @@ namespace ObmeLio
             {
                 // The id is a long, so only digits and a minus sign can reach the SQL text.
                 string sql = "SELECT * FROM JOURNAL WHERE ID = " + id.ToString();
-                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
-                SQLiteDataReader rdr = cmd.ExecuteReader();
+                using SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+                using SQLiteDataReader rdr = cmd.ExecuteReader();
 
                 // ID is the primary key, so at most one row matches. When none does, or a read
                 // fails, the returned object keeps Id 0 and null text fields.

@@ -250,14 +250,14 @@ namespace ObmeLio
                 query += "'" + Database.EscapeQuotes(m.Cholesterol) + "', ";
                 query += "'" + Database.EscapeQuotes(m.Notes) + "' ";
                 query += ")";
-                SQLiteCommand command = new SQLiteCommand(query, conn);
+                using SQLiteCommand command = new SQLiteCommand(query, conn);
                 command.ExecuteNonQuery();
                 // END Insert new record
 
                 // Retrieve the ID of the last-inserted record.
                 query = "SELECT MAX(ID) AS MAX_ID FROM MEAL";
-                command = new SQLiteCommand(query, conn);
-                SQLiteDataReader reader = command.ExecuteReader();
+                command.CommandText = query;
+                using SQLiteDataReader reader = command.ExecuteReader();
                 while (reader.Read())
                 {
                     newRecordId = (long)reader["MAX_ID"];

@@ -103,8 +103,8 @@ namespace ObmeLio
             // There is no try/catch here, unlike in the Meal methods. A failed query or a NULL
             // column throws to the caller.
             string query = "SELECT * FROM MEAL WHERE PATIENT_ID = " + activePatientId;
-            SQLiteCommand command = new SQLiteCommand(query, ObmeLio.conn);
-            SQLiteDataReader reader = command.ExecuteReader();
+            using SQLiteCommand command = new SQLiteCommand(query, ObmeLio.conn);
+            using SQLiteDataReader reader = command.ExecuteReader();
             while (reader.Read())
             {
                 Meal m = new Meal();
