@@ -167,7 +167,7 @@ namespace ObmeLio
         {
             this.components = new System.ComponentModel.Container();
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(450, 280);
+            this.ClientSize = new System.Drawing.Size(600, 340);
             this.Text = "Manage Activies Categories";
             this.Name = "ActivitiesManageCategoriesForm";
             this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;

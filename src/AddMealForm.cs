@@ -398,7 +398,7 @@ namespace ObmeLio {
 		private void InitializeComponent() {
 			this.components = new System.ComponentModel.Container();
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-			this.ClientSize = new System.Drawing.Size(400,410);
+			this.ClientSize = new System.Drawing.Size(500,510);
 			this.Text = "Add New Meal";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
 			this.Top = 80;

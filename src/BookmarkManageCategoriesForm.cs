@@ -159,7 +159,7 @@ namespace ObmeLio
         {
             components = new System.ComponentModel.Container();
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(450, 280);
+            this.ClientSize = new System.Drawing.Size(600, 340);
             this.Text = "Manage Bookmark Categories";
             this.Name = "BookmarkManageCategoriesForm";
             this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;

@@ -161,7 +161,7 @@ namespace ObmeLio
         {
             this.components = new System.ComponentModel.Container();
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(440, 280);
+            this.ClientSize = new System.Drawing.Size(600, 340);
             this.Text = "Manage Exercise Categories";
             this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
             this.Location = new System.Drawing.Point(350, 150);

@@ -201,7 +201,7 @@ namespace ObmeLio
         {
             this.components = new System.ComponentModel.Container();
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(440, 290);
+            this.ClientSize = new System.Drawing.Size(600, 340);
             this.Text = "Manage Goal Categories";
             this.Name = "GoalManageCategoriesForm";
 

@@ -19,7 +19,7 @@ namespace ObmeLio
         /// <summary>
         /// While true, Paint_Event skips all drawing. Every change that should alter the chart
         /// (patient, month or year, series checkboxes) clears this before calling Invalidate, or
-        /// the old picture stays.
+        /// the old picture stays. Erasing the background clears it too.
         /// </summary>
         private bool alreadyDrawn;
         /// <summary>
@@ -35,6 +35,15 @@ namespace ObmeLio
         /// </summary>
         public void ResetAlreadyDrawn()
         {
+            alreadyDrawn = false;
+        }
+        /// <summary>
+        /// Erasing the background (the page uncovered, restored or resized) wipes the chart drawn
+        /// through CreateGraphics, so the Paint that follows must draw it again.
+        /// </summary>
+        protected override void OnPaintBackground(PaintEventArgs e)
+        {
+            base.OnPaintBackground(e);
             alreadyDrawn = false;
         }
         /// <summary>
@@ -80,7 +89,7 @@ namespace ObmeLio
                 yearComboBox.Items.Add(s);
             }
             yearComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
-            string dom = DateTime.Now.ToString("yyyy");
+            string dom = DateTime.Now.ToString("yyyy", System.Globalization.CultureInfo.InvariantCulture);
             yearComboBox.SelectedIndex = yearComboBox.FindString(dom);
             yearComboBox.SelectedIndexChanged +=
                     new EventHandler(DateComboBoxSelectedIndexChanged);
@@ -110,7 +119,7 @@ namespace ObmeLio
             monthComboBox.Location = p;
             monthComboBox.Items.AddRange(months);
             monthComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
-            string month = DateTime.Now.ToString("MMMM");
+            string month = DateTime.Now.ToString("MMMM", System.Globalization.CultureInfo.InvariantCulture);
             monthComboBox.SelectedIndex = monthComboBox.FindString(month);
             monthComboBox.SelectedIndexChanged +=
                       new EventHandler(DateComboBoxSelectedIndexChanged);

@@ -88,9 +88,9 @@ namespace ObmeLio
                 // Ordered by the stored HEALTH_DATE text, so the order is that string's sort
                 // order.
                 string s1 = "SELECT * FROM HEALTH WHERE PATIENT_ID = @patientId ORDER BY HEALTH_DATE ";
-                SQLiteCommand cmd = new SQLiteCommand(s1, ObmeLio.conn);
+                using SQLiteCommand cmd = new SQLiteCommand(s1, ObmeLio.conn);
                 cmd.Parameters.AddWithValue("@patientId", activePatientId);
-                SQLiteDataReader r = cmd.ExecuteReader();
+                using SQLiteDataReader r = cmd.ExecuteReader();
                 while (r.Read())
                 {
                     Health m = new Health();
@@ -128,7 +128,7 @@ namespace ObmeLio
 
             healthListBox.DisplayMember = "MoodLevelAndDate";
 
-            if (recentlySelectedIndex > -1)
+            if (recentlySelectedIndex > -1 && recentlySelectedIndex < healthListBox.Items.Count)
             {
                 healthListBox.SelectedIndex = recentlySelectedIndex;
             }

@@ -90,6 +90,7 @@ namespace ObmeLio
             newEntryButton.Enabled = true;
             bEditingExistingEntry = false;
             activeJournalId = 0;
+            bDirty = false;
         }
 
         private void SearchButtonEnterKey(object sender, KeyPressEventArgs evt)
@@ -280,8 +281,7 @@ namespace ObmeLio
          */
         private void RemoveButtonClicked(object sender, EventArgs e)
         {
-            // When the user declines, nothing is deleted, yet editing is locked and the dirty flag
-            // cleared below either way.
+            // When the user declines, nothing changes and editing goes on as before.
             if (Util.AreYouSure())
             {
                 journalEntryTextBox.Clear();
@@ -306,9 +306,9 @@ namespace ObmeLio
                         editButton.Enabled = false;
                     }
                 }
+                bEditingLocked = true;
+                bDirty = false;
             }
-            bEditingLocked = true;
-            bDirty = false;
         }
 
         /*

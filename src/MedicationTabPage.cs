@@ -93,13 +93,16 @@ namespace ObmeLio
         /// </summary>
         void SaveButtonClicked(object sender, EventArgs e)
         {
-            MessageBox.Show("Medications saved");
-
             Medications m = new Medications();
             m.PatientId = activePatientId;
             m.Medication = medicationsTextBox.Text;
             m.Notes = notesTextBox.Text;
             int id = Medications.Insert(ObmeLio.conn, m);
+            // Insert returns 0 when it failed and has shown its error.
+            if (id != 0)
+            {
+                MessageBox.Show("Medications saved");
+            }
         }
     }
 }

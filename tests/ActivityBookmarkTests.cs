@@ -113,6 +113,7 @@ namespace ObmeLio.Tests
                 ComboBox types = AppFixture.Field<ComboBox>(f, "typeComboBox");
                 Assert.Equal("NO CATEGORY", types.SelectedItem);
                 Form manager = Manage<ActivityManageCategoriesForm>(f);
+                AppFixture.AssertInsideClientArea(manager);
                 AddCategory(manager, "Chess");
                 Press(manager, "Done");
                 Assert.Contains("Chess", types.Items.Cast<string>());
@@ -207,6 +208,7 @@ namespace ObmeLio.Tests
                 AddBookmarkForm f = new AddBookmarkForm(id, 0);
                 ComboBox categories = AppFixture.Field<ComboBox>(f, "categoryComboBox");
                 Form manager = Manage<BookmarkManageCategoriesForm>(f);
+                AppFixture.AssertInsideClientArea(manager);
                 AddCategory(manager, "Travel");
                 Press(manager, "Done");
                 Assert.Equal(new[] { "Travel" }, categories.Items.Cast<string>());

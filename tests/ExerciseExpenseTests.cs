@@ -107,6 +107,7 @@ namespace ObmeLio.Tests
                 var dialog = Open<AddExerciseForm>(Page("exerciseTabPage"), "AddNewButtonClicked");
                 ComboBox types = AppFixture.Field<ComboBox>(dialog, "typeComboBox");
                 var manage = Open<ExerciseManageCategoriesForm>(dialog, "ManageCategoriesButtonClicked");
+                AppFixture.AssertInsideClientArea(manage);
                 Set(manage, "categoryTextBox", "Rowing");
                 AppFixture.Call(manage, "AddButtonClicked", null, EventArgs.Empty);
                 AppFixture.Call(manage, "DoneButtonClicked", null, EventArgs.Empty);

@@ -83,6 +83,16 @@ namespace ObmeLio.Tests
             });
             app.Answer("No");
             app.Run(() => { Handler(tab, "RemoveButtonClicked"); Assert.Single(list.Items); });
+            app.Run(() =>
+            {
+                // Mend: a reload with fewer rows than the selected position drops the selection.
+                AddHealth(id, day.AddDays(1), "0", "0", "60");
+                list.SelectedIndex = 1;
+                Health.DeleteById(Conn, ((Health)list.Items[1]).Id);
+                HealthTabPage.LoadMoodList();
+                Assert.Equal(-1, list.SelectedIndex);
+                list.SelectedIndex = 0;
+            });
             app.Answer("Yes");
             app.Run(() =>
             {
@@ -101,6 +111,14 @@ namespace ObmeLio.Tests
             object tab = Tab("medicationTabPage");
             app.Run(() => { SaveMedication("Aspirin", "daily"); SaveMedication("Aspirin, Ibuprofen", "with food"); });
             Assert.Equal(2, app.TakeDialogs().Count(d => d.Contains("Medications saved")));
+            // Mend: an insert that fails shows its error and no "saved".
+            app.Run(() =>
+            {
+                new SQLiteCommand("CREATE TEMP TRIGGER refuse20 BEFORE INSERT ON MEDICATIONS BEGIN SELECT RAISE(ABORT, 'disk full'); END", Conn).ExecuteNonQuery();
+                try { SaveMedication("Lost", ""); }
+                finally { new SQLiteCommand("DROP TRIGGER refuse20", Conn).ExecuteNonQuery(); }
+            });
+            Assert.DoesNotContain(app.TakeDialogs(), d => d.Contains("Medications saved"));
             NewSelectedPatient("Other", "Medic");
             app.Run(() => Assert.Equal("", Text(tab, "medicationsTextBox")));
             app.SelectPatient(id);
@@ -140,6 +158,39 @@ namespace ObmeLio.Tests
             Assert.Contains(Database.FormatDate(plotted.Ticks.ToString()), shown);
             Assert.Contains("Mood Level:  -1", shown);
             Assert.Contains("Metformin", shown);
+
+            // Mend: the chart is drawn again when the shown page is painted over (uncovered,
+            // restored), and not only after a change.
+            TabControl tabs = F<TabControl>(app.Main, "tabControl");
+            TabPage before = app.Run(() => tabs.SelectedTab);
+            app.Run(() =>
+            {
+                tabs.SelectedTab = (TabPage)graph;
+                ((Control)graph).Refresh();
+                F<List<Node>>(graph, "moodNodeList").Clear();
+                ((Control)graph).Refresh();
+                Assert.Equal(2, F<List<Node>>(graph, "moodNodeList").Count);
+                tabs.SelectedTab = before;
+            });
+        }
+
+        [Fact]
+        public void HealthGraphYearCanBeChangedUnderAnotherLanguage()
+        {
+            app.Run(() =>
+            {
+                System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
+                try
+                {
+                    using (HealthGraphTabPage page = new HealthGraphTabPage())
+                    {
+                        Assert.Equal(DateTime.Now.Month - 1, F<ComboBox>(page, "monthComboBox").SelectedIndex);
+                        F<ComboBox>(page, "yearComboBox").SelectedItem = "2027";
+                    }
+                }
+                finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+            });
         }
 
         private static void JournalEntry(object tab, string title, string entry)
@@ -189,6 +240,38 @@ namespace ObmeLio.Tests
             Assert.Equal(2, app.TakeDialogs().Count);
         }
 
+        [Fact]
+        public void JournalEditsStayTrackedAfterADeclinedDeleteAndAreForgottenOnPatientSwitch()
+        {
+            long other = NewSelectedPatient("Jon", "Other");
+            object tab = Tab("journalTabPage");
+            ListBox list = F<ListBox>(tab, "journalListBox");
+            app.Run(() => { Handler(tab, "NewEntryButtonClicked"); JournalEntry(tab, "Theirs", "Swam"); });
+            NewSelectedPatient("Jan", "Journal");
+            app.Run(() =>
+            {
+                Handler(tab, "NewEntryButtonClicked");
+                JournalEntry(tab, "Mine", "Ran");
+                list.SelectedIndex = 0;
+                Handler(tab, "EditButtonClicked");
+            });
+            app.Answer("No");
+            app.Run(() =>
+            {
+                Handler(tab, "RemoveButtonClicked");
+                KeyPressEventArgs key = new KeyPressEventArgs('x');
+                AppFixture.Call(tab, "KeyPress", F<TextBox>(tab, "journalEntryTextBox"), key);
+                Assert.False(key.Handled);
+                Assert.True(F<bool>(tab, "bDirty"));
+            });
+            app.TakeDialogs();
+            // Unsaved edits of one patient raise no save prompt, and save nothing, for the next.
+            app.SelectPatient(other);
+            app.Run(() => list.SelectedIndex = 0);
+            Assert.Empty(app.TakeDialogs());
+            app.Run(() => Assert.Equal(1, Rows("JOURNAL", other)));
+        }
+
         private static AddMealForm SaveMeal(long patientId, long mealId, string description, string calories, string protein)
         {
             AddMealForm f = new AddMealForm(patientId, mealId);
@@ -216,6 +299,7 @@ namespace ObmeLio.Tests
                 long mealId = ((Meal)list.SelectedItem).Id;
                 AddMealForm edit = new AddMealForm(id, mealId);
                 Assert.Equal("12:30 pm", F<ComboBox>(edit, "timeOfDayComboBox").SelectedItem);
+                AppFixture.AssertInsideClientArea(edit);
                 edit.Dispose();
                 SaveMeal(id, mealId, "Soup", "350", "12");
                 Assert.Equal(1, Rows("MEAL", id));
@@ -341,6 +425,7 @@ namespace ObmeLio.Tests
                 goalForm = new AddGoalForm(id, 0);
                 Assert.Equal("NO CATEGORY", F<ComboBox>(goalForm, "categoryComboBox").SelectedItem);
                 manage = new GoalManageCategoriesForm(id);
+                AppFixture.AssertInsideClientArea(manage);
                 ListBox list = F<ListBox>(manage, "categoryListBox");
                 Assert.DoesNotContain("NO CATEGORY", list.Items.Cast<GoalCategory>().Select(c => c.Name));
                 F<TextBox>(manage, "categoryTextBox").Text = "Hobbies";
