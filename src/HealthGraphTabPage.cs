@@ -184,14 +184,15 @@ namespace ObmeLio
         /// <summary>
         /// Lists are searched in the order mood, stress, anxiety. A later list is searched only
         /// when no node in an earlier one was hit, so where series overlap the mood popup wins.
-        /// Within one list, every node containing the point shows its own box.
+        /// Within one list, every node containing the point shows its own box. Each list is
+        /// searched through a copy, because a repaint while a box is open refills the lists.
         /// </summary>
         private void Mouse_Clicked_Event(object sender, MouseEventArgs e)
         {
             bool found = false;
             Point localClick = new Point(e.X, e.Y);
 
-            foreach (Node n in moodNodeList)
+            foreach (Node n in moodNodeList.ToArray())
             {
                 if (n.TipRect.Contains(localClick))
                 {
@@ -202,7 +203,7 @@ namespace ObmeLio
 
             if (!found)
             {
-                foreach (Node n in stressNodeList)
+                foreach (Node n in stressNodeList.ToArray())
                 {
                     if (n.TipRect.Contains(localClick))
                     {
@@ -214,7 +215,7 @@ namespace ObmeLio
 
             if (!found)
             {
-                foreach (Node n in anxietyNodeList)
+                foreach (Node n in anxietyNodeList.ToArray())
                 {
                     if (n.TipRect.Contains(localClick))
                     {

@@ -135,6 +135,8 @@ namespace ObmeLio.Tests
             long id = NewSelectedPatient("Gra", "Graph");
             object graph = Tab("healthGraphTabPage");
             DateTime plotted = new DateTime(2026, 4, 10, 8, 0, 0);
+            TabControl tabs = F<TabControl>(app.Main, "tabControl");
+            TabPage before = app.Run(() => tabs.SelectedTab);
             app.Run(() =>
             {
                 SaveMedication("Metformin", "morning");
@@ -151,6 +153,9 @@ namespace ObmeLio.Tests
                 List<Node> moods = F<List<Node>>(graph, "moodNodeList");
                 Assert.Equal(new[] { 40, 280 }, moods.Select(n => n.YLocation));
                 app.TakeDialogs();
+                // Shown and drawn, so the page repaints while the box is open.
+                tabs.SelectedTab = (TabPage)graph;
+                ((Control)graph).Refresh();
                 AppFixture.Call(graph, "Mouse_Clicked_Event", null,
                     new MouseEventArgs(MouseButtons.Left, 1, moods[1].XLocation + 2, moods[1].YLocation + 2, 0));
             });
@@ -161,12 +166,8 @@ namespace ObmeLio.Tests
 
             // Mend: the chart is drawn again when the shown page is painted over (uncovered,
             // restored), and not only after a change.
-            TabControl tabs = F<TabControl>(app.Main, "tabControl");
-            TabPage before = app.Run(() => tabs.SelectedTab);
             app.Run(() =>
             {
-                tabs.SelectedTab = (TabPage)graph;
-                ((Control)graph).Refresh();
                 F<List<Node>>(graph, "moodNodeList").Clear();
                 ((Control)graph).Refresh();
                 Assert.Equal(2, F<List<Node>>(graph, "moodNodeList").Count);
