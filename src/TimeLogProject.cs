@@ -135,7 +135,7 @@ namespace ObmeLio
             try
             {
                 string sql = "DELETE FROM TIME_LOG_PROJECT WHERE ID = " + projectId;
-                SQLiteCommand cmd = new SQLiteCommand(sql, ObmeLio.conn);
+                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
                 cmd.ExecuteNonQuery();
             }
             catch (Exception ex)

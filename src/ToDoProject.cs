@@ -90,7 +90,7 @@ namespace ObmeLio
             try
             {
                 string sql = "DELETE FROM TODO_PROJECT WHERE ID = " + projectId.ToString();
-                SQLiteCommand command2 = new SQLiteCommand(sql, ObmeLio.conn);
+                SQLiteCommand command2 = new SQLiteCommand(sql, conn);
                 command2.ExecuteNonQuery();
             }
             catch (Exception e)
