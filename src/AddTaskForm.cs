@@ -444,9 +444,9 @@ namespace ObmeLio
         	if ( tlt != null)
         	{
         		completedComboBox.SelectedItem = tlt.Completed;
-        		// FindString is a case-insensitive prefix match. A stored "Admin" selects the
-        		// first item starting with "Admin", and -1 (no match) clears the selection.
-        		categoryComboBox.SelectedIndex = categoryComboBox.FindString( tlt.Category ); 
+        		// FindStringExact ignores case but not the rest of the name, and -1 (no match)
+        		// clears the selection.
+        		categoryComboBox.SelectedIndex = categoryComboBox.FindStringExact( tlt.Category ); 
 
         		titleTextBox.Text = tlt.Title;
         		descriptionTextBox.Text = tlt.Description;
@@ -497,7 +497,7 @@ namespace ObmeLio
         		tlt.ProjectId = this.projectId;
         		
         		tlt.Title = titleTextBox.Text;
-        		// DateCreated gets the current time on every save, edits included.
+        		// DateCreated gets the current time here; an edit keeps the stored one below.
         		tlt.DateCreated = DateTime.Now.Ticks.ToString();
         		tlt.Description = descriptionTextBox.Text;
         		tlt.Priority = (string)priorityComboBox.SelectedItem;
@@ -511,8 +511,8 @@ namespace ObmeLio
 				tlt.LineItem = lineItemTextBox.Text;
         		
         		
-        		// DateCompleted is set to the current time on every save marked YES, not kept from
-        		// the first completion.
+        		// DateCompleted is set to the current time on a save marked YES; an edit of a task
+        		// already completed keeps the stored one below.
         		if ( tlt.Completed == "YES" )
         		{
         			tlt.DateCompleted = DateTime.Now.Ticks.ToString();
@@ -563,6 +563,11 @@ namespace ObmeLio
         			// we need to ensure the ProjectId is not changeable
         			TimeLogTask oTLT = TimeLogTask.GetById( ObmeLio.conn, tlt.Id );
         			tlt.ProjectId = oTLT.ProjectId;
+        			tlt.DateCreated = oTLT.DateCreated;
+        			if ( tlt.Completed == "YES" && oTLT.Completed == "YES" )
+        			{
+        				tlt.DateCompleted = oTLT.DateCompleted;
+        			}
         			
         			TimeLogTask.Update( ObmeLio.conn, tlt );
         		}
@@ -596,7 +601,7 @@ namespace ObmeLio
         {
             this.components = new System.ComponentModel.Container();
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(420, 500);
+            this.ClientSize = new System.Drawing.Size(550, 620);
             this.Text = "Add Task Item";
             this.StartPosition = FormStartPosition.Manual;
             this.Location = new Point(350, 40);

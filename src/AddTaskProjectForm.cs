@@ -342,19 +342,24 @@ namespace ObmeLio
                 p.DateCreated = "" + DateTime.Now.Ticks;
                 p.DateStarted = "" + this.startDatePicker.Value.Ticks;
 
-                // DateCompleted is left null, so an update stores "" there.
+                // DateCompleted is left null, so an update stores "" there unless the project
+                // stays completed, which keeps the stored date.
                 if (editTaskProjectId == 0)
                 {
-                    int id = TimeLogProject.Insert(ObmeLio.conn, p);
+                    p.Id = TimeLogProject.Insert(ObmeLio.conn, p);
                 }
                 else
                 {
                     p.Id = editTaskProjectId;
+                    if (p.Completed == "YES")
+                    {
+                        p.DateCompleted = TimeLogProject.GetById(ObmeLio.conn, p.Id).DateCompleted;
+                    }
                     TimeLogProject.Update(ObmeLio.conn, p);
                 }
 
                 // Marking the project YES also completes its tasks.
-                if (p.Completed.Equals("YES"))
+                if (p.Completed == "YES")
                 {
                     TimeLogTask.MarkAllCompletedByProjectId(ObmeLio.conn, p.Id);
                 }
@@ -381,7 +386,7 @@ namespace ObmeLio
         {
             this.components = new System.ComponentModel.Container();
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(350, 360);
+            this.ClientSize = new System.Drawing.Size(460, 440);
             this.Text = "Task Project";
             this.Name = "AddTaskProjectForm";
             this.StartPosition = FormStartPosition.Manual;

@@ -219,14 +219,14 @@ namespace ObmeLio
                 todo.PatientId = activePatientId;
                 todo.ProjectId = projectId;
                 todo.Title = titleTextBox.Text;
-                // DateCreated is set to the current ticks on every save, edits included.
+                // DateCreated is set to the current ticks here; an edit keeps the stored one below.
                 todo.DateCreated = System.DateTime.Now.Ticks.ToString()!=null ? System.DateTime.Now.Ticks.ToString(): "";
                 todo.Description = descriptionTextBox.Text;
                 todo.Priority = (string)priorityComboBox.SelectedItem;
                 todo.Completed = (string)completedComboBox.SelectedItem;
-                // DateCompleted is stamped with the save time whenever YES is chosen, so saving an
-                // item that is already complete stamps it again. Choosing NO clears it to an empty
-                // string.
+                // DateCompleted is stamped with the save time whenever YES is chosen; an edit of an
+                // item that is already complete keeps the stored one below. Choosing NO clears it
+                // to an empty string.
                 if (todo.Completed == "YES")
                 {
                     todo.DateCompleted = System.DateTime.Now.Ticks.ToString() != null ? System.DateTime.Now.Ticks.ToString() : "";
@@ -245,6 +245,12 @@ namespace ObmeLio
                 else
                 {
                     todo.Id = editToDoId;
+                    ToDo stored = ToDo.GetById(ObmeLio.conn, editToDoId);
+                    todo.DateCreated = stored.DateCreated;
+                    if (todo.Completed == "YES" && stored.Completed == "YES")
+                    {
+                        todo.DateCompleted = stored.DateCompleted;
+                    }
                     ToDo.Update(ObmeLio.conn, todo);
                 }
                 // The to-do tree is reloaded before disposing, so the saved item shows.
@@ -272,7 +278,7 @@ namespace ObmeLio
         {
             this.components = new System.ComponentModel.Container();
             this.AutoScaleMode = AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(420, 500);
+            this.ClientSize = new System.Drawing.Size(530, 600);
             this.Text = "Add To Do Item";
             this.StartPosition = FormStartPosition.Manual;
             this.Location = new Point(350, 40);

@@ -60,7 +60,7 @@ namespace ObmeLio
             {
                 this.dueDatePicker.Value = new DateTime(long.Parse(project.DateDue));
             }
-            this.categoryComboBox.SelectedIndex = categoryComboBox.FindString(project.Category);
+            this.categoryComboBox.SelectedIndex = categoryComboBox.FindStringExact(project.Category);
             // Completed is matched by prefix ignoring case. The items are "YES" and "NO", so the
             // stored text must start one of them.
             this.completedComboBox.SelectedIndex = completedComboBox.FindString(project.Completed);
@@ -268,16 +268,21 @@ namespace ObmeLio
                 project.DateStarted = startDatePicker.Value.Ticks.ToString() != null ? startDatePicker.Value.Ticks.ToString() : "";
                 if (editProjectId == 0)
                 {
-                    long id = ToDoProject.Insert(ObmeLio.conn, project);
+                    project.Id = ToDoProject.Insert(ObmeLio.conn, project);
                 }
                 else
                 {
                     project.Id = editProjectId;
+                    // A project saved as completed keeps its stored completion date.
+                    if (project.Completed == "YES")
+                    {
+                        project.DateCompleted = ToDoProject.GetById(ObmeLio.conn, project.Id).DateCompleted;
+                    }
                     ToDoProject.Update(ObmeLio.conn, project);
                 }
                 // Completing a project also marks all of its to-dos complete. Saving it as NO
                 // leaves their state unchanged.
-                if (project.Completed.Equals("YES")) 
+                if (project.Completed == "YES") 
                 {
                     ToDo.MarkAllCompletedByProjectId(ObmeLio.conn, project.Id);
                 }
@@ -307,7 +312,7 @@ namespace ObmeLio
         {
             this.components = new System.ComponentModel.Container();
             this.AutoScaleMode = AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(350, 360);
+            this.ClientSize = new System.Drawing.Size(460, 440);
             this.Text = "ToDo Project";
             this.Name = "AddToDoProjectForm";
             this.StartPosition = FormStartPosition.Manual;

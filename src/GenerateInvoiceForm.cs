@@ -222,7 +222,7 @@ namespace ObmeLio
 		{
 			this.components = new System.ComponentModel.Container();
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-			this.ClientSize = new System.Drawing.Size(350, 420);
+			this.ClientSize = new System.Drawing.Size(470, 500);
 			this.Text = "Generate Invoice";
 			this.Name = "GenerateInvoiceForm";
 			this.StartPosition = FormStartPosition.Manual;

@@ -170,7 +170,8 @@ namespace ObmeLio
 
         void treeView1_DragEnter(object sender, DragEventArgs e)
         {
-            e.Effect = DragDropEffects.Move;
+            // Only a tree node is accepted. Anything else, a file say, is refused.
+            e.Effect = e.Data.GetDataPresent(typeof(TreeNode)) ? DragDropEffects.Move : DragDropEffects.None;
         }
 
         void treeView1_DragOver(object sender, DragEventArgs e)
@@ -446,9 +447,9 @@ namespace ObmeLio
                 return;
             }
 
-            // Stays 0 until a node is clicked. GetParentProjectId also resets it to 0 when called
-            // with no selection.
-            if (activeParentNodeId == 0)
+            // Stays 0 until a node is clicked. Once the tree is reloaded no node is selected, and
+            // the last clicked one counts no more.
+            if (activeParentNodeId == 0 || treeView.SelectedNode == null)
             {
                 MessageBox.Show("You must select a Project, or Task item before adding Task items");
                 return;
@@ -467,7 +468,7 @@ namespace ObmeLio
 
         void AddTaskButtonClicked(Object sender, EventArgs evt)
         {
-            if (activeParentNodeId == 0)
+            if (activeParentNodeId == 0 || treeView.SelectedNode == null)
             {
                 MessageBox.Show("You must select a Project, or Task item before adding Task items");
                 return;
@@ -524,6 +525,8 @@ namespace ObmeLio
             {
                 TreeNode treeNode = treeView.SelectedNode;
                 DeleteNodesRecursively(treeNode);
+                // A deleted node is no parent for new tasks.
+                activeParentNodeId = 0;
 
                 // With no nodes left there is no parent to add a task under.
                 if (treeView.GetNodeCount(true) == 0)

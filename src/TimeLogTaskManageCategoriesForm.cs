@@ -154,7 +154,7 @@ namespace ObmeLio
         {
             this.components = new System.ComponentModel.Container();
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size( 500, 300 );
+            this.ClientSize = new System.Drawing.Size( 660, 375 );
             this.Text = "Manage Task Categories";
             this.Name = "ManageTaskCategories";
             this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;

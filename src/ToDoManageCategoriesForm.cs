@@ -180,7 +180,7 @@ namespace ObmeLio
         {
             this.components = new System.ComponentModel.Container();
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(500, 300);
+            this.ClientSize = new System.Drawing.Size(660, 375);
             this.Text = "Manage ToDo Categories";
             this.StartPosition = FormStartPosition.Manual;
             this.Location = new System.Drawing.Point(350, 150);

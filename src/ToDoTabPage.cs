@@ -418,8 +418,9 @@ namespace ObmeLio
 
         void treeView1_DragEnter(object sender, DragEventArgs e)
         {
-            // Every drag entering the tree is offered as Move, whatever the source requested.
-            e.Effect = DragDropEffects.Move;
+            // A tree node entering is offered as Move, whatever the source requested. Anything
+            // else, a file say, is refused.
+            e.Effect = e.Data.GetDataPresent(typeof(TreeNode)) ? DragDropEffects.Move : DragDropEffects.None;
         }
 
         void treeView1_DragOver(object sender, DragEventArgs e)
@@ -646,7 +647,8 @@ namespace ObmeLio
                 return;
             }
 
-            if (activeParentNodeId == 0)
+            // Once the tree is reloaded no node is selected, and the last clicked one counts no more.
+            if (activeParentNodeId == 0 || treeView.SelectedNode == null)
             {
                 MessageBox.Show("You must create/select a Project, or ToDo item before adding ToDo items");
             }
@@ -725,6 +727,8 @@ namespace ObmeLio
             {
                 var node = treeView.SelectedNode;
                 DeleteNodeRecursively(node);
+                // A deleted node is no parent for new items.
+                activeParentNodeId = 0;
                 // When the last node is gone there is nothing to add under, so both add controls
                 // are disabled until a node is clicked again.
                 if (treeView.GetNodeCount(true) == 0)
@@ -744,7 +748,7 @@ namespace ObmeLio
 
         void AddToDoButtonClicked(object sender, EventArgs e)
         {
-            if (activeParentNodeId == 0)
+            if (activeParentNodeId == 0 || treeView.SelectedNode == null)
             {
                 MessageBox.Show("You must create/select a Project, or a ToDo Item before adding new ToDo items");
             }

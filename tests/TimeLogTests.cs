@@ -128,6 +128,7 @@ namespace ObmeLio.Tests
                 Click(Node("Website   (Acme Ltd)"));
                 Click(Node("Website   (Acme Ltd)"), "NodeDoubleClicked");
                 AddTaskProjectForm edit = Opened<AddTaskProjectForm>();
+                AppFixture.AssertInsideClientArea(edit);
                 Assert.Equal("Website", AppFixture.Field<TextBox>(edit, "projectNameTextBox").Text);
                 Assert.Equal(acme.Id, ((TimeLogCustomer)CustomerBox.SelectedItem).Id);
                 Text(edit, "notesTextBox", "phase two");
@@ -157,6 +158,7 @@ namespace ObmeLio.Tests
                 Click(Node("Mockups"));
                 Click(Node("Mockups"), "NodeDoubleClicked");
                 AddTaskForm ef = Opened<AddTaskForm>();
+                AppFixture.AssertInsideClientArea(ef);
                 Assert.Equal("45", AppFixture.Field<TextBox>(ef, "minutesTextBox").Text);
                 Text(ef, "titleTextBox", "Wireframes");
                 Text(ef, "hoursTextBox", "2");
@@ -233,6 +235,7 @@ namespace ObmeLio.Tests
                 AddTaskForm f = new AddTaskForm(projectId, id, 0, projectId);
                 Handler(f, "ManageCategoriesButtonClicked");
                 TimeLogTaskManageCategoriesForm mf = Opened<TimeLogTaskManageCategoriesForm>();
+                AppFixture.AssertInsideClientArea(mf);
                 Text(mf, "categoryNameTextBox", "Digging");
                 Save(mf, "Add");
                 Text(mf, "categoryNameTextBox", "Planting");
@@ -251,6 +254,15 @@ namespace ObmeLio.Tests
                 Text(f, "titleTextBox", "Roses");
                 Save(f);
                 Assert.Equal("Planting", Task("Roses").Category);
+
+                // A category that another listed before it begins with stays through an edit.
+                TimeLogTaskCategory.Insert(Conn, new TimeLogTaskCategory { PatientId = id, Name = "plant" });
+                AddTaskForm g = new AddTaskForm(projectId, id, 0, projectId);
+                AppFixture.Field<ComboBox>(g, "categoryComboBox").SelectedItem = "plant";
+                Text(g, "titleTextBox", "Tulips");
+                Save(g);
+                Save(new AddTaskForm(projectId, id, Task("Tulips").Id, projectId));
+                Assert.Equal("plant", Task("Tulips").Category);
             });
             Assert.Single(app.TakeDialogs());
         }
@@ -271,6 +283,7 @@ namespace ObmeLio.Tests
                 new AddTaskProjectForm(id, projectId);
                 TimeLogCustomer customer = (TimeLogCustomer)CustomerBox.SelectedItem;
                 GenerateInvoiceForm gf = new GenerateInvoiceForm(id, projectId, customer.Id);
+                AppFixture.AssertInsideClientArea(gf);
                 Assert.StartsWith("Ivy Invoicer", AppFixture.Field<TextBox>(typeof(GenerateInvoiceForm), "fromTextBox").Text);
                 Text(gf, "invoiceNumberTextBox", "1001");
                 Text(gf, "rateTextBox", "40");
@@ -362,6 +375,70 @@ namespace ObmeLio.Tests
             {
                 Assert.Contains(expected[i], dialogs[i]);
             }
+
+            app.Run(() =>
+            {
+                // A save reloads the tree, so no node stays chosen.
+                AddTask(id, "Empty", "Sort", "0", "5");
+                Handler(Tab, "AddTaskButtonClicked");
+
+                // A deleted task is no parent, whichever node the tree selects next.
+                AddTask(id, "Empty", "File", "0", "5");
+                Click(Node("Sort"));
+                app.Answer("Yes");
+                Handler(Tab, "RemoveButtonClicked");
+                Tree.SelectedNode = Node("File");
+                Handler(Tab, "AddTaskButtonClicked");
+
+                // A file dragged onto the tree is refused as it enters.
+                DragEventArgs drag = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { "notes.txt" }), 0, 0, 0, DragDropEffects.All, DragDropEffects.None);
+                AppFixture.Call(Tab, "treeView1_DragEnter", null, drag);
+                Assert.Equal(DragDropEffects.None, drag.Effect);
+            });
+            dialogs = app.TakeDialogs();
+            Assert.Equal(3, dialogs.Count);
+            Assert.Contains("You must select a Project, or Task item", dialogs[0]);
+            Assert.Contains("Are you sure?", dialogs[1]);
+            Assert.Contains("You must select a Project, or Task item", dialogs[2]);
+        }
+
+        [Fact]
+        public void EditsKeepTheCreationAndCompletionDatesOfTasksAndProjects()
+        {
+            long id = Start("Eda", "Edits");
+            app.Run(() =>
+            {
+                int orphanId = TimeLogTask.Insert(Conn, new TimeLogTask { PatientId = id, Completed = "NO", Title = "Lost" });
+
+                // Saved as complete, a new project completes no other project's tasks.
+                AddTaskProjectForm pf = new AddTaskProjectForm(id, 0);
+                AppFixture.Field<ComboBox>(pf, "completedComboBox").SelectedItem = "YES";
+                long projectId = SaveProject(pf, "Roof");
+                Assert.Equal("NO", TimeLogTask.GetById(Conn, orphanId).Completed);
+
+                AddTask(id, "Roof", "Tiles", "1", "0");
+                Click(Node("Tiles"));
+                Handler(Tab, "CompletedMenuItemClicked");
+                TimeLogTask tiles = Task("Tiles");
+                Click(Node("Tiles"));
+                Click(Node("Tiles"), "NodeDoubleClicked");
+                Save(Opened<AddTaskForm>());
+                TimeLogTask saved = Task("Tiles");
+                Assert.Equal(new[] { tiles.DateCreated, tiles.DateCompleted, "YES" }, new[] { saved.DateCreated, saved.DateCompleted, saved.Completed });
+
+                // A project completed from the menu keeps its date through an edit, and one stored
+                // with an unknown completion value saves.
+                Click(Node("Roof"));
+                Handler(Tab, "CompletedMenuItemClicked");
+                string done = TimeLogProject.GetById(Conn, projectId).DateCompleted;
+                SaveProject(new AddTaskProjectForm(id, projectId), "Roof");
+                Assert.Equal(done, TimeLogProject.GetById(Conn, projectId).DateCompleted);
+                TimeLogProject roof = TimeLogProject.GetById(Conn, projectId);
+                roof.Completed = "DONE";
+                TimeLogProject.Update(Conn, roof);
+                SaveProject(new AddTaskProjectForm(id, projectId), "Roof");
+            });
+            Assert.Empty(app.TakeDialogs());
         }
     }
 }

@@ -76,8 +76,10 @@ namespace ObmeLio.Tests
                 // A project with a category made through "Manage...".
                 Handler("AddProjectButtonClicked");
                 AddToDoProjectForm pf = Opened<AddToDoProjectForm>();
+                AppFixture.AssertInsideClientArea(pf);
                 AppFixture.Call(pf, "ManageCategoriesButtonClicked", null, EventArgs.Empty);
                 ToDoManageCategoriesForm mf = Opened<ToDoManageCategoriesForm>();
+                AppFixture.AssertInsideClientArea(mf);
                 AppFixture.Field<TextBox>(mf, "categoryNameTextBox").Text = "ERRANDS";
                 AppFixture.Click(Button(mf, "Add"));
                 AppFixture.Click(Button(mf, "Done"));
@@ -113,6 +115,7 @@ namespace ObmeLio.Tests
                 Click(Node("Brush"));
                 Click(Node("Brush"), "NodeDoubleClicked");
                 AddToDoForm tf = Opened<AddToDoForm>();
+                AppFixture.AssertInsideClientArea(tf);
                 Assert.Equal("Brush", AppFixture.Field<TextBox>(tf, "titleTextBox").Text);
                 AppFixture.Field<TextBox>(tf, "titleTextBox").Text = "Roller";
                 AppFixture.Click(Button(tf, "Save"));
@@ -224,6 +227,81 @@ namespace ObmeLio.Tests
             Assert.Contains("A Project Name is required", dialogs[1]);
             Assert.Contains("Title is required", dialogs[2]);
             Assert.Contains("Are you sure?", dialogs[3]);
+
+            app.Run(() =>
+            {
+                // A save reloads the tree, so no node stays chosen.
+                AddItem("Mine   (NO CATEGORY)", "Sort");
+                Handler("AddToDoButtonClicked");
+                Assert.Empty(Application.OpenForms.OfType<AddToDoForm>());
+
+                // A deleted item is no parent, whichever node the tree selects next.
+                Click(Node("Sort"));
+                app.Answer("Yes");
+                Handler("RemoveButtonClicked");
+                Tree.SelectedNode = Node("Keep");
+                Handler("AddToDoButtonClicked");
+                Assert.Empty(Application.OpenForms.OfType<AddToDoForm>());
+
+                // A file dragged onto the tree is refused as it enters.
+                DragEventArgs drag = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { "notes.txt" }), 0, 0, 0, DragDropEffects.All, DragDropEffects.None);
+                AppFixture.Call(Tab, "treeView1_DragEnter", null, drag);
+                Assert.Equal(DragDropEffects.None, drag.Effect);
+            });
+            dialogs = app.TakeDialogs();
+            Assert.Equal(3, dialogs.Count);
+            Assert.Contains("must create/select a Project", dialogs[0]);
+            Assert.Contains("Are you sure?", dialogs[1]);
+            Assert.Contains("must create/select a Project", dialogs[2]);
+        }
+
+        [Fact]
+        public void EditsKeepTheCreationAndCompletionDatesAndTheCategory()
+        {
+            long id = app.NewPatient("Dee", "Dates");
+            Start(app, id);
+            app.Run(() =>
+            {
+                foreach (string name in new[] { "Home repairs", "home" })
+                {
+                    ToDoCategory.Insert(Conn, new ToDoCategory { PatientId = id, Name = name });
+                }
+                ToDo orphan = new ToDo { PatientId = id, Completed = "NO", Title = "Lost" };
+                long orphanId = ToDo.Insert(Conn, orphan);
+
+                // Saved as complete, a new project completes no other project's items.
+                AddToDoProjectForm pf = new AddToDoProjectForm(id, 0);
+                AppFixture.Field<TextBox>(pf, "projectNameTextBox").Text = "Yard";
+                ComboBox category = AppFixture.Field<ComboBox>(pf, "categoryComboBox");
+                category.SelectedIndex = category.FindStringExact("home");
+                AppFixture.Field<ComboBox>(pf, "completedComboBox").SelectedItem = "YES";
+                AppFixture.Click(Button(pf, "Save"));
+                Assert.Equal("NO", ToDo.GetById(Conn, orphanId).Completed);
+
+                AddItem("Yard   (home)", "Mow");
+                Click(Node("Mow"));
+                Handler("CompletedMenuItemClicked");
+                ToDo mow = ToDo.GetById(Conn, Id("Mow"));
+                Click(Node("Mow"));
+                Click(Node("Mow"), "NodeDoubleClicked");
+                AppFixture.Click(Button(Opened<AddToDoForm>(), "Save"));
+                ToDo saved = ToDo.GetById(Conn, Id("Mow"));
+                Assert.Equal(new[] { mow.DateCreated, mow.DateCompleted, "YES" }, new[] { saved.DateCreated, saved.DateCompleted, saved.Completed });
+
+                // A project completed from the menu keeps its date and category through an edit,
+                // and one stored with an unknown completion value saves.
+                long projectId = Id("Yard   (home)");
+                Click(Node("Yard   (home)"));
+                Handler("CompletedMenuItemClicked");
+                string done = ToDoProject.GetById(Conn, projectId).DateCompleted;
+                AppFixture.Click(Button(new AddToDoProjectForm(id, projectId), "Save"));
+                Assert.Equal(new[] { done, "home" }, new[] { ToDoProject.GetById(Conn, projectId).DateCompleted, ToDoProject.GetById(Conn, projectId).Category });
+                ToDoProject yard = ToDoProject.GetById(Conn, projectId);
+                yard.Completed = "DONE";
+                ToDoProject.Update(Conn, yard);
+                AppFixture.Click(Button(new AddToDoProjectForm(id, projectId), "Save"));
+            });
+            Assert.Empty(app.TakeDialogs());
         }
     }
 }
