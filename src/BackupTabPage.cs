@@ -54,12 +54,16 @@ namespace ObmeLio
 
         /// <summary>
         /// The batch list stays empty until a patient is set here, and loading it also clears the
-        /// active batch.
+        /// active batch. The files, title and details of the previous patient's batch are cleared
+        /// too.
         /// </summary>
         public void SetActivePatientId(long id)
         {
             activePatientId = id;
             LoadBatchList();
+            listView.Items.Clear();
+            batchTitleLabel.Text = "";
+            LoadBatchData(new BackupBatch());
         }
 
         private void BuildLayout()
@@ -199,10 +203,9 @@ namespace ObmeLio
                 {
                     // First Check to see if this is a directory or a file, because a user may have dragged in 1 or more files or a folder
                     FileAttributes attr = File.GetAttributes(info[0]);
-                    // When the first dropped entry is a folder, only that folder is imported and
-                    // any other dropped entries are not processed. Otherwise each entry is checked
-                    // on its own.
-                    if ((attr & FileAttributes.Directory) == FileAttributes.Directory)
+                    // A single dropped folder is imported directly. Otherwise each entry is checked
+                    // on its own, so files and folders can be mixed.
+                    if (info.Length == 1 && (attr & FileAttributes.Directory) == FileAttributes.Directory)
                     {
                         // We support dragged folders
                         ProcessDragDropFolder(info[0]);
@@ -317,7 +320,8 @@ namespace ObmeLio
 
                     image = GetFileThumbnail(f);
 
-                    imageList.Images.Add(image);
+                    // A file without a thumbnail gets a blank image, so the two lists stay in step.
+                    imageList.Images.Add(image ?? new Bitmap(1, 1));
 
                     // The image for this item is the one just added, at Count - 1, so item n
                     // always uses image n.

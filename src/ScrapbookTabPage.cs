@@ -52,10 +52,13 @@ namespace ObmeLio
 
     public void SetActivePatientId(long id)
     {
-      // LoadScrapbookList also resets the active scrapbook to none, so the file view does not
-      // carry over between patients.
+      // LoadScrapbookList also resets the active scrapbook to none. The file view, title and
+      // details are cleared too, so nothing of the previous patient's scrapbook carries over.
       activePatientId = id;
       LoadScrapbookList();
+      listView.Items.Clear();
+      scrapbookTitleLabel.Text = "";
+      LoadScrapbookData(new Scrapbook());
     }
 
     private void BuildLayout()
@@ -281,7 +284,7 @@ namespace ObmeLio
         if (files != null && files.Length != 0)
         {
           FileAttributes attr = File.GetAttributes(files[0]);
-          if ((attr & FileAttributes.Directory) == FileAttributes.Directory)
+          if (files.Length == 1 && (attr & FileAttributes.Directory) == FileAttributes.Directory)
           {
             ProcessDragDropFolder(files[0]);
           }
@@ -789,7 +792,8 @@ namespace ObmeLio
         {
           pf.Step(scrapbookBlob.FileName);
           image = GetFileThumbnail(scrapbookBlob);
-          imageList.Images.Add(image);
+          // A file without a thumbnail gets a blank image, so the two lists stay in step.
+          imageList.Images.Add(image ?? new Bitmap(1, 1));
 
           // After the Add above, count is at least 1, so index is always the position of the image
           // just added.

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -165,6 +166,35 @@ namespace ObmeLio.Tests
             Assert.Equal("tax return", File.ReadAllText(Path.Combine(export, "tax.pdf")));
             Assert.False(File.Exists(Path.Combine(export, "old.log")));
             Assert.DoesNotContain(app.TakeDialogs(), d => d.StartsWith("ErrorForm"));
+        }
+
+        [Fact]
+        public void DropStartingWithAFolderKeepsAllAndAnotherPatientSeesNoneOfIt()
+        {
+            long pid = NewSelectedPatient("Tia", "Thin");
+            string dir = Path.Combine(Path.GetTempPath(), "backuptest" + Guid.NewGuid().ToString("N"));
+            string sub = Directory.CreateDirectory(Path.Combine(dir, "scans")).FullName;
+            File.WriteAllText(Path.Combine(sub, "a.txt"), "scan");
+            // An image too thin for a thumbnail still gets its place in the view.
+            using (var bmp = new Bitmap(1, 300)) bmp.Save(Path.Combine(dir, "thin.png"), System.Drawing.Imaging.ImageFormat.Png);
+            app.TakeDialogs();
+
+            app.Run(() =>
+            {
+                BackupBatch.Insert(Conn, new BackupBatch { PatientId = pid, Title = "Scans", Description = "", Notes = "" });
+                BackupTabPage.LoadBatchList();
+                BatchList.SelectedIndex = 0;
+                Drop(sub, Path.Combine(dir, "thin.png"));
+                Assert.Equal(new[] { "a.txt", "thin.png" }, FileView.Items.Cast<ListViewItem>().Select(i => i.Text));
+            });
+            Assert.DoesNotContain(app.TakeDialogs(), d => d.Contains("LoadImageList"));
+
+            NewSelectedPatient("Uma", "Other");
+            app.Run(() =>
+            {
+                Assert.Empty(FileView.Items);
+                Assert.Equal("", AppFixture.Field<Label>(Tab, "batchTitleLabel").Text + AppFixture.Field<TextBox>(Tab, "titleTextBox").Text);
+            });
         }
     }
 }

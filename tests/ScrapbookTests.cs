@@ -201,6 +201,31 @@ namespace ObmeLio.Tests
         }
 
         [Fact]
+        public void DropStartingWithAFolderKeepsAllAndAnotherPatientSeesNoneOfIt()
+        {
+            PatientWithScrapbook();
+            string dir = TempFolder();
+            string sub = Directory.CreateDirectory(Path.Combine(dir, "trip")).FullName;
+            File.WriteAllText(Path.Combine(sub, "a.txt"), "day one");
+            File.WriteAllText(Path.Combine(dir, "b.txt"), "day two");
+            app.TakeDialogs();
+
+            app.Run(() =>
+            {
+                Drop(sub, Path.Combine(dir, "b.txt"));
+                Assert.Equal(new[] { "a.txt", "b.txt" }, FileView.Items.Cast<ListViewItem>().Select(i => i.Text));
+            });
+            Assert.DoesNotContain(app.TakeDialogs(), d => d.StartsWith("ErrorForm"));
+
+            NewSelectedPatient("Oth", "Er");
+            app.Run(() =>
+            {
+                Assert.Empty(FileView.Items);
+                Assert.Equal("", AppFixture.Field<Label>(Tab, "scrapbookTitleLabel").Text + AppFixture.Field<TextBox>(Tab, "titleTextBox").Text);
+            });
+        }
+
+        [Fact]
         public void NoteIsAddedAndEditedThroughTheNoteDialog()
         {
             long id = PatientWithScrapbook();
