@@ -9,7 +9,7 @@ namespace ObmeLio
 {
     /// <summary>
     /// Panel that draws one month as a 7-column grid below a day-name strip and opens a day's
-    /// appointment list on click. The grid is redrawn only when bAlreadyDrawn is false.
+    /// appointment list on click. Every paint draws the grid again, since it has erased the panel.
     /// </summary>
     public class BigCalendar : Panel
     {
@@ -20,8 +20,8 @@ namespace ObmeLio
         private Graphics g;
         public List<Day> dayList = new List<Day>();
         /// <summary>
-        /// While true, Draw returns at once, so the grid and its database lookups run only once per
-        /// reset. Combo box changes and ResetAlreadyDrawn clear it.
+        /// While true, Draw returns at once. PaintEvent, combo box changes and ResetAlreadyDrawn
+        /// clear it.
         /// </summary>
         private bool bAlreadyDrawn = false;
         private ComboBox monthComboBox;
@@ -170,7 +170,8 @@ namespace ObmeLio
                 yearComboBox.Items.Add(year);
             }
             yearComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
-            var currYear = DateTime.Now.ToString("yyyy");
+            // The invariant culture gives the Gregorian year that the list holds.
+            var currYear = DateTime.Now.ToString("yyyy", CultureInfo.InvariantCulture);
             // FindString returns -1 when the current year is not in the list, which leaves no year
             // selected.
             yearComboBox.SelectedIndex = yearComboBox.FindString(currYear);
@@ -189,9 +190,9 @@ namespace ObmeLio
             this.monthComboBox.Location = comboLoc;
             this.monthComboBox.Items.AddRange(monthArr);
             this.monthComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
-            // The month name comes from the current culture and is matched by case-insensitive
-            // prefix against the English names above.
-            var currMonth = DateTime.Now.ToString("MMMM");
+            // The month name is taken in the invariant culture, so it matches the English names
+            // above whatever the current culture.
+            var currMonth = DateTime.Now.ToString("MMMM", CultureInfo.InvariantCulture);
             this.monthComboBox.SelectedIndex = monthComboBox.FindString(currMonth);
             // Attached after the initial selection, as with the year box.
             this.monthComboBox.SelectedIndexChanged += new EventHandler(DateComboBoxSelectedIndexChanged);
@@ -201,8 +202,7 @@ namespace ObmeLio
 
         private void DateComboBoxSelectedIndexChanged(object sender, EventArgs e)
         {
-            // The flag must be cleared before invalidating; otherwise Draw returns early and the
-            // old month stays on screen.
+            // The paint that Invalidate queues draws the newly selected month.
             this.bAlreadyDrawn = false;
             this.Invalidate();
         }
@@ -604,6 +604,8 @@ namespace ObmeLio
             // SelectedIndex is zero-based while DateTime months run from 1 to 12.
             DateTime date1 = new DateTime(iYearSelected, iMonthSelectedIndex + 1, 1);
 
+            // The paint has erased the panel, so the grid is drawn again.
+            this.bAlreadyDrawn = false;
             this.Draw(date1);
         }
 

@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -126,6 +128,40 @@ namespace ObmeLio.Tests
                 Assert.True(F<bool>(calendar, "bAlreadyDrawn"));
             });
             Assert.StartsWith("CalendarAppointmentListForm", Assert.Single(app.TakeDialogs()));
+        }
+
+        [Fact]
+        public void GridComesBackOnEveryPaintAndTodayIsFoundInAnyCulture()
+        {
+            app.Run(() =>
+            {
+                // A paint nobody asked for (the window uncovered) erases the panel first.
+                BigCalendar calendar = ShownCalendar();
+                calendar.Invalidate();
+                calendar.Update();
+                Rectangle r = calendar.dayList[10].DayRect;
+                using (Bitmap pixel = new Bitmap(1, 1))
+                {
+                    using (Graphics g = Graphics.FromImage(pixel)) g.CopyFromScreen(calendar.PointToScreen(new Point(r.X, r.Y + r.Height / 2)), Point.Empty, pixel.Size);
+                    Assert.NotEqual(calendar.BackColor.ToArgb(), pixel.GetPixel(0, 0).ToArgb());
+                }
+
+                // Thai names the month in Thai and counts years from another era.
+                CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("th-TH");
+                try
+                {
+                    using (BigCalendar thai = new BigCalendar(0))
+                    {
+                        Assert.Equal(DateTime.Now.Month - 1, F<ComboBox>(thai, "monthComboBox").SelectedIndex);
+                        Assert.Equal(DateTime.Now.Year.ToString(), F<ComboBox>(thai, "yearComboBox").SelectedItem);
+                    }
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                }
+            });
         }
 
         [Fact]
