@@ -251,11 +251,11 @@ namespace ObmeLio
             }
 
             // Selecting the first row and loading its details keeps the panel in step with the
-            // grid after every reload. Cell 0 of the selection is read as the Id.
+            // grid after every reload. Cell 0 of that row is read as the Id.
             if (dataGridView.Rows.Count > 0)
             {
                 dataGridView.Rows[0].Selected = true;
-                long id = (long)dataGridView.SelectedCells[0].Value;
+                long id = (long)dataGridView.Rows[0].Cells[0].Value;
                 LoadData(id);
             }
 
@@ -271,9 +271,9 @@ namespace ObmeLio
         {
             if (dataGridView.CurrentRow != null)
             {
-                if(dataGridView.SelectedCells.Count > 0 && dataGridView.SelectedCells[0].Value != null)
+                if(dataGridView.SelectedCells.Count > 0 && dataGridView.SelectedCells[0].OwningRow.Cells[0].Value != null)
                 {
-                    long id = (long)dataGridView.SelectedCells[0].Value; // Starting 0 from the left
+                    long id = (long)dataGridView.SelectedCells[0].OwningRow.Cells[0].Value; // The hidden Id cell of the selected row
 
                     LoadData(id);
                 }
@@ -289,7 +289,7 @@ namespace ObmeLio
             {
                 if (dataGridView.SelectedRows.Count > 0)
                 {
-                    long id = (long)dataGridView.SelectedCells[0].Value; // Starting 0 from the left
+                    long id = (long)dataGridView.SelectedRows[0].Cells[0].Value; // Starting 0 from the left
 
                     AddContactForm addContactForm = new AddContactForm(activePatientId, id);
                     addContactForm.Show();
@@ -302,7 +302,7 @@ namespace ObmeLio
             {
                 if (dataGridView.SelectedRows.Count > 0)
                 {
-                    long id = (long)dataGridView.SelectedCells[0].Value; // Starting 0 from the left
+                    long id = (long)dataGridView.SelectedRows[0].Cells[0].Value; // Starting 0 from the left
 
                     AddContactForm addContactForm = new AddContactForm(activePatientId, id);
                     addContactForm.Show();
@@ -317,7 +317,7 @@ namespace ObmeLio
             {
                 if (Util.AreYouSure())
                 {
-                    long id = (long)dataGridView.SelectedCells[0].Value; // Starting 0 from the left
+                    long id = (long)dataGridView.SelectedRows[0].Cells[0].Value; // Starting 0 from the left
 
                     // The database row is deleted first. Then the grid row is removed in place
                     // instead of reloading the list, so the current search filter and the other

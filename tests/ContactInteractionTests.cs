@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -81,6 +82,14 @@ namespace ObmeLio.Tests
                 DataGridView grid = F<DataGridView>(typeof(ContactTabPage), "dataGridView");
                 Assert.Equal(new[] { "Jones", "Smyth" }, Column(grid, 1));
                 Assert.Equal("Jones", F<TextBox>(typeof(ContactTabPage), "lastNameTextBox").Text);
+
+                // A click on a cell of another row shows that contact.
+                Rectangle cell = grid.GetCellDisplayRectangle(2, 1, false);
+                foreach (string m in new[] { "OnMouseDown", "OnMouseUp" })
+                {
+                    AppFixture.Call(grid, m, new MouseEventArgs(MouseButtons.Left, 1, cell.X + 5, cell.Y + 5, 0));
+                }
+                Assert.Equal("Smyth", F<TextBox>(typeof(ContactTabPage), "lastNameTextBox").Text);
 
                 // Search by last name prefix through the tab's box.
                 F<TextBox>(tab, "searchTextBox").Text = "sm";
