@@ -134,9 +134,9 @@ namespace ObmeLio
             try
             {
                 string s = "SELECT * FROM BACKUP_BATCH WHERE ID = " + id.ToString();
-                SQLiteCommand cmd = new SQLiteCommand(s, conn);
+                using SQLiteCommand cmd = new SQLiteCommand(s, conn);
 
-                SQLiteDataReader rdr = cmd.ExecuteReader();
+                using SQLiteDataReader rdr = cmd.ExecuteReader();
                 while (rdr.Read())
                 {
                     // Id is copied from the argument rather than read, since the WHERE clause

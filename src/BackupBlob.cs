@@ -159,9 +159,9 @@ namespace ObmeLio
             try
             {
                 string s = "SELECT * FROM BACKUP_BLOB WHERE ID = " + id.ToString();
-                SQLiteCommand cmd = new SQLiteCommand(s, conn);
+                using SQLiteCommand cmd = new SQLiteCommand(s, conn);
 
-                SQLiteDataReader rdr = cmd.ExecuteReader();
+                using SQLiteDataReader rdr = cmd.ExecuteReader();
                 while (rdr.Read())
                 {
                     o = new BackupBlob();
@@ -198,9 +198,9 @@ namespace ObmeLio
             try
             {
                 string s = "SELECT * FROM BACKUP_BLOB WHERE BATCH_ID = " + batchId.ToString();
-                SQLiteCommand cmd = new SQLiteCommand(s, conn);
+                using SQLiteCommand cmd = new SQLiteCommand(s, conn);
 
-                SQLiteDataReader rdr = cmd.ExecuteReader();
+                using SQLiteDataReader rdr = cmd.ExecuteReader();
                 while (rdr.Read())
                 {
                     BackupBlob o = new BackupBlob();
@@ -240,9 +240,9 @@ namespace ObmeLio
                 // SELECT * is kept although only the contents are needed. GetBytes reads column
                 // index 9, and a narrower column list would move FILE_BLOB.
                 string s = "SELECT * FROM BACKUP_BLOB WHERE ID = " + backupBlobId.ToString();
-                SQLiteCommand cmd = new SQLiteCommand(s, conn);
+                using SQLiteCommand cmd = new SQLiteCommand(s, conn);
 
-                SQLiteDataReader rdr = cmd.ExecuteReader();
+                using SQLiteDataReader rdr = cmd.ExecuteReader();
                 while (rdr.Read())
                 {
                     blob = GetBytes(rdr);
@@ -292,7 +292,7 @@ namespace ObmeLio
                 s = "SELECT MAX(ID) AS MAX_ID FROM BACKUP_BLOB";
                 // As in BackupBatch.Insert, the highest ID is taken as the key of this insert.
                 cmd = new SQLiteCommand(s, conn);
-                SQLiteDataReader rdr = cmd.ExecuteReader();
+                using SQLiteDataReader rdr = cmd.ExecuteReader();
                 while (rdr.Read())
                 {
                     id = (Int64)rdr["MAX_ID"];

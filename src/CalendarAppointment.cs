@@ -109,9 +109,9 @@ namespace ObmeLio
             try
             {
                 string sql = "SELECT * FROM CALENDAR_APPOINTMENT WHERE ID = " + id.ToString();
-                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+                using SQLiteCommand cmd = new SQLiteCommand(sql, conn);
 
-                SQLiteDataReader rdr = cmd.ExecuteReader();
+                using SQLiteDataReader rdr = cmd.ExecuteReader();
                 while (rdr.Read())
                 {
                     // Id is copied from the argument rather than read from the column.

@@ -169,7 +169,7 @@ namespace ObmeLio
                 // back as its id.
                 sql = "SELECT MAX(ID) as MAX_ID FROM CONTACT";
                 command = new SQLiteCommand(sql, conn);
-                SQLiteDataReader reader = command.ExecuteReader();
+                using SQLiteDataReader reader = command.ExecuteReader();
                 while (reader.Read())
                 {
                     lastInsertId = (long)reader["MAX_ID"];

@@ -118,9 +118,9 @@ namespace ObmeLio
             {
                 String tsql = "SELECT * FROM INTERACTION WHERE ID = " + id.ToString();
 
-                SQLiteCommand cmd = new SQLiteCommand(tsql, conn);
+                using SQLiteCommand cmd = new SQLiteCommand(tsql, conn);
 
-                SQLiteDataReader reader = cmd.ExecuteReader();
+                using SQLiteDataReader reader = cmd.ExecuteReader();
 
                 while (reader.Read())
                 {

@@ -166,7 +166,7 @@ namespace ObmeLio
             string sql = "SELECT * FROM INTERACTION_CONTACT WHERE INTERACTION_ID = @interactionId ";
             try
             {
-                SQLiteCommand myCommand = new SQLiteCommand(sql, ObmeLio.conn);
+                SQLiteCommand myCommand = new SQLiteCommand(sql, conn);
                 myCommand.Parameters.AddWithValue("@interactionId", interactionId);
                 SQLiteDataReader myReader = myCommand.ExecuteReader();
                 while (myReader.Read())
