@@ -107,6 +107,9 @@ namespace ObmeLio
                 return;
             }
 
+            // The master and every entry change together or not at all: a failure below rolls
+            // all of it back, so no entry is left under a master that is gone.
+            using SQLiteTransaction transaction = ObmeLio.conn.BeginTransaction();
             // remove old master record
             Password masterRecord = Password.GetMasterByPatientId(ObmeLio.conn, activePatientId);
             // VerifyOldMaster already failed when no master record existed, so normally one is
@@ -147,15 +150,23 @@ namespace ObmeLio
             // 5 steps.
             pf.SetMaxSteps(llist.Count + 1);
             pf.Step("Updating existing passwords");
-            foreach (Password item in llist)
+            try
             {
-                pf.Step("Updating " + item.Title);
-                // Each entry must decrypt with exactly the old text the user typed before it is
-                // encrypted with the new text.
-                string unencrypted = StringCipher.Decrypt(item.Pwd, sOldPassword);
-                string newEncryptedPassword = StringCipher.Encrypt(unencrypted, sNewPassword);
-                item.Pwd = newEncryptedPassword;
-                Password.Update(ObmeLio.conn, item);
+                foreach (Password item in llist)
+                {
+                    pf.Step("Updating " + item.Title);
+                    // Each entry must decrypt with exactly the old text the user typed before it is
+                    // encrypted with the new text.
+                    string unencrypted = StringCipher.Decrypt(item.Pwd, sOldPassword);
+                    string newEncryptedPassword = StringCipher.Encrypt(unencrypted, sNewPassword);
+                    item.Pwd = newEncryptedPassword;
+                    Password.Update(ObmeLio.conn, item);
+                }
+                transaction.Commit();
+            }
+            catch (Exception ex)
+            {
+                Util.Error(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, ex);
             }
             pf.Dispose();
 

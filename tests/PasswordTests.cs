@@ -242,5 +242,29 @@ namespace ObmeLio.Tests
             });
             Assert.DoesNotContain(app.TakeDialogs(), d => d.StartsWith("ErrorForm"));
         }
+
+        [Fact]
+        public void ChangeThatFailsOnOneLoginKeepsTheOldMasterForEveryLogin()
+        {
+            long pid = CleanPatient();
+            app.Run(() =>
+            {
+                CreateMaster(pid, "old", "old");
+                SaveLogin(pid, 0, "bank", "bob", "s3cret", "old");
+                // A login whose stored text does not decrypt (plain text here), sorted first.
+                Password.Insert(global::ObmeLio.ObmeLio.conn, new Password { PatientId = pid, Title = "atm", Pwd = "pin1234" });
+
+                var form = new ChangeMasterPasswordForm(pid);
+                SetText(form, "oldMasterPasswordTextBox", "old");
+                SetText(form, "newMasterPasswordTextBox", "new");
+                SetText(form, "reEnterNewMasterPasswordTextBox", "new");
+                AppFixture.Call(form, "SaveButtonClicked", null, EventArgs.Empty);
+                form.Dispose();
+
+                Assert.True(Util.VerifyMasterPassword("old", pid));
+                Assert.Equal("s3cret", StringCipher.Decrypt(Stored(pid, "bank").Pwd, "old"));
+            });
+            Assert.Contains(app.TakeDialogs(), d => d.StartsWith("ErrorForm"));
+        }
     }
 }
