@@ -561,7 +561,7 @@ namespace ObmeLio
         {
             this.components = new System.ComponentModel.Container();
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(480, 300);
+            this.ClientSize = new System.Drawing.Size(650, 360);
             this.Text = "Custom Use Selection";
             this.Name = "CustomUseTabSelectionForm";
             this.StartPosition = FormStartPosition.Manual;

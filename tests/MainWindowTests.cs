@@ -311,6 +311,7 @@ namespace ObmeLio.Tests
             app.Run(() =>
             {
                 CustomUseTabSelectionForm form = new CustomUseTabSelectionForm(id);
+                AppFixture.AssertInsideClientArea(form);
                 Assert.True(Ctl<CheckBox>(form, "sleepCheckBox").Checked);
                 Ctl<RadioButton>(form, "clearAllRadioButton").Checked = true;
                 Ctl<CheckBox>(form, "journalCheckBox").Checked = true;
