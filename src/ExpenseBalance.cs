@@ -119,8 +119,8 @@ namespace ObmeLio
 			{
 				ExpenseBalance balance = ExpenseBalance.GetByPatientId(conn, patientId);
 				// GetByPatientId never returns null. When the patient has no row it gives Balance
-				// "0" and Id 0, so the UPDATE matches nothing. Example: cost "20" returns -20 and
-				// stores nothing.
+				// "0" and Id 0, so the UPDATE matches nothing and the row is inserted instead.
+				// Example: cost "20" returns -20 and stores '-20'.
 				if (balance != null)
 				{
 					double currentAmount = Double.Parse(balance.Balance);
@@ -135,7 +135,10 @@ namespace ObmeLio
 					commandStr += " WHERE ID = " + balance.Id;
 
 					SQLiteCommand cmd = new SQLiteCommand(commandStr, conn);
-					cmd.ExecuteNonQuery();
+					if (cmd.ExecuteNonQuery() == 0)
+					{
+						InsertResult(conn, patientId, result);
+					}
 				}
 			} catch (Exception e)
 			{
@@ -169,7 +172,10 @@ namespace ObmeLio
 					commandStr += " WHERE ID = " + balance.Id;
 
 					SQLiteCommand cmd = new SQLiteCommand(commandStr, conn);
-					cmd.ExecuteNonQuery();
+					if (cmd.ExecuteNonQuery() == 0)
+					{
+						InsertResult(conn, patientId, result);
+					}
 				}
 			}
 			catch (Exception e)
@@ -177,6 +183,18 @@ namespace ObmeLio
 				Util.Error(MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, e);
 			}
 			return result;
+		}
+
+		/// <summary>
+		/// Starts the balance row of a patient who has none with the amount just computed.
+		/// </summary>
+		private static void InsertResult(SQLiteConnection conn, long patientId, double result)
+		{
+			ExpenseBalance eb = new ExpenseBalance();
+			eb.PatientId = patientId;
+			eb.Balance = result.ToString();
+			eb.Date = DateTime.Now.Ticks.ToString();
+			Insert(conn, eb);
 		}
 
 		/**

@@ -442,7 +442,7 @@ namespace ObmeLio
 			
 			// Setting SelectedIndex raises SelectedIndexChanged, which fills the detail fields and
 			// enables Edit and Remove.
-			if ((selectIndex > -1) && (expenseList.Count > 0))
+			if ((selectIndex > -1) && (selectIndex < expenseList.Count))
 				expensesListBox.SelectedIndex = selectIndex;
 			else {
 				editButton.Enabled = false;

@@ -189,6 +189,32 @@ namespace ObmeLio.Tests
         }
 
         [Fact]
+        public void ChargesAndPaymentsWithoutABalanceRowAreKeptAndTheSelectionMeetsAShorterList()
+        {
+            long first = NewPatient("Ex", "Unbalanced");
+            long second = NewPatient("Ex", "Shorter");
+            app.SelectPatient(second);
+            app.Run(() =>
+            {
+                ExpenseBalance.AddAmountByPatientId(global::ObmeLio.ObmeLio.conn, second, "15");
+                AddExpense("5", DateTime.Now);
+                Assert.Equal("10.00", Balance());
+            });
+            app.SelectPatient(first);
+            app.Run(() =>
+            {
+                AddExpense("20", DateTime.Now);
+                Assert.Equal("-20.00", Balance());
+                AddExpense("7", DateTime.Now);
+                List(Page("expensesTabPage"), "expensesListBox").SelectedIndex = 1;
+            });
+            // The second patient has one expense, fewer than the selected position.
+            app.SelectPatient(second);
+            Assert.Equal("10.00", app.Run(() => Balance()));
+            NoErrorForm();
+        }
+
+        [Fact]
         public void NonNumericCostOrAmountIsRefused()
         {
             long pid = NewPatient("Ex", "Refused");
