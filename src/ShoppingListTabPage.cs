@@ -221,7 +221,7 @@ namespace ObmeLio
                         //
                         // We need to construct an HTML document with (pseudo) checkboxes, and a table of shopping items
                         //
-                        string html = "<html><head><title>Shopping List</title>";
+                        string html = "<html><head><meta charset=\"utf-8\"><title>Shopping List</title>";
                         //
                         // Output the CSS styling lines that will make the table readable
                         //
@@ -263,7 +263,7 @@ namespace ObmeLio
                         //
                         // Write the html to a file in the new folder
                         //
-                        byte[] bytes = Encoding.ASCII.GetBytes(html);
+                        byte[] bytes = Encoding.UTF8.GetBytes(html);
                         File.WriteAllBytes(destination + "/shopping_list.html", bytes);
                         //
                         // Make the html file open in the user's default browser

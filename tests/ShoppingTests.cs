@@ -185,12 +185,13 @@ namespace ObmeLio.Tests
             {
                 Directory.Delete(dir, true);
             }
-            PatientWithTrip("Export", "Apples", "1", "Pears", "2");
+            PatientWithTrip("Export", "Apples", "1", "Pears", "2", "Crème brûlée", "3");
             app.Answer("Yes");
             app.Run(() => TabCall("ExportButtonClicked"));
             string html = File.ReadAllText(Path.Combine(Directory.GetDirectories(desktop, "Shopping_List_*").Single(), "shopping_list.html"));
             Assert.Contains("<td>Apples</td><td>1</td><td>Apples desc</td>", html);
             Assert.Contains("<td>Pears</td>", html);
+            Assert.Contains("<td>Crème brûlée</td>", html);
             // Besides the question, only a failure to open the file (no desktop handler here) may show.
             Assert.All(app.TakeDialogs().Skip(1), d => Assert.Contains("Process.Start", d));
 
