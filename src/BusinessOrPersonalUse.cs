@@ -124,7 +124,7 @@ namespace ObmeLio
 
                 string sql = "SELECT * FROM BUSINESS_OR_PERSONAL_USE WHERE PATIENT_ID = " + b.PatientId.ToString();
                 SQLiteCommand cmd = new SQLiteCommand(sql, conn);
-                SQLiteDataReader rdr = cmd.ExecuteReader();
+                using SQLiteDataReader rdr = cmd.ExecuteReader();
                 if (rdr.HasRows) {
                     exists = true;
                 }

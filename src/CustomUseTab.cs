@@ -99,9 +99,9 @@ namespace ObmeLio
             try
             {
                 string sql = "SELECT * FROM CUSTOM_USE_TAB WHERE PATIENT_ID = @patientId";
-                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+                using SQLiteCommand cmd = new SQLiteCommand(sql, conn);
                 cmd.Parameters.AddWithValue("@patientId", patientId);
-                var rdr = cmd.ExecuteReader();
+                using SQLiteDataReader rdr = cmd.ExecuteReader();
                 while (rdr.Read())
                 {
                     CustomUseTab cut = new CustomUseTab();

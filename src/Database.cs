@@ -107,9 +107,9 @@ namespace ObmeLio
             try
             {
                 string sql = "SELECT name FROM sqlite_master WHERE type = 'table' AND name = @tableName ";
-                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+                using SQLiteCommand cmd = new SQLiteCommand(sql, conn);
                 cmd.Parameters.AddWithValue("@tableName", tableName ?? "");
-                SQLiteDataReader rdr = cmd.ExecuteReader();
+                using SQLiteDataReader rdr = cmd.ExecuteReader();
 
                 if (rdr.Read()) //row was read
                 {

@@ -166,8 +166,8 @@ namespace ObmeLio
                 // numeric. Stored dates and bounds must have the same number of digits; for
                 // example, '9' sorts after '10'.
                 sql += " AND DATE >= '" + dateFrom.ToString() + "' AND DATE <= '" + dateTo.ToString() + "' ";
-                SQLiteCommand command = new SQLiteCommand(sql, conn);
-                SQLiteDataReader reader = command.ExecuteReader();
+                using SQLiteCommand command = new SQLiteCommand(sql, conn);
+                using SQLiteDataReader reader = command.ExecuteReader();
                 while (reader.Read())
                 {
                     // The cast throws on a NULL COST. Insert and Update store empty text instead

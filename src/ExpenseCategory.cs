@@ -172,8 +172,8 @@ namespace ObmeLio
 				// SQLite's default BINARY collation sorts uppercase before lowercase, so "Zoo"
 				// comes before "apple".
 				string commandStr = "SELECT * FROM EXPENSE_CATEGORY WHERE PATIENT_ID = " + patientId + " ORDER BY NAME ";
-				SQLiteCommand cmd = new SQLiteCommand(commandStr, conn);
-				SQLiteDataReader sqlite_datareader = cmd.ExecuteReader();
+				using SQLiteCommand cmd = new SQLiteCommand(commandStr, conn);
+				using SQLiteDataReader sqlite_datareader = cmd.ExecuteReader();
 
 				while (sqlite_datareader.Read())
 				{

@@ -1207,9 +1207,9 @@ namespace ObmeLio
         // When the form gets disposed, we need to close the connection to the database
         protected override void Dispose(bool disposing)
         {
-            if (disposing && (components != null))
+            if (disposing)
             {
-                components.Dispose();
+                components?.Dispose();
                 // Errors from closing the connection are shown and not rethrown, so base.Dispose
                 // still runs.
                 try

@@ -231,7 +231,7 @@ namespace ObmeLio
                 // The largest id is read back as the id of the row just written.
                 sql = "SELECT MAX(ID) as MAX_ID FROM PATIENT";
                 command = new SQLiteCommand(sql, conn);
-                SQLiteDataReader reader = command.ExecuteReader();
+                using SQLiteDataReader reader = command.ExecuteReader();
                 while (reader.Read())
                 {
                     lastID = (long)reader["MAX_ID"];
@@ -302,8 +302,8 @@ namespace ObmeLio
             try
             {
                 string sql = "SELECT * FROM PATIENT WHERE ID = " + id;
-                SQLiteCommand command = new SQLiteCommand(sql, conn);
-                SQLiteDataReader reader = command.ExecuteReader();
+                using SQLiteCommand command = new SQLiteCommand(sql, conn);
+                using SQLiteDataReader reader = command.ExecuteReader();
                 while (reader.Read())
                 {
                     // Id comes from the argument, not the row. ID is the primary key, so the loop
