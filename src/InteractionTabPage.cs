@@ -182,10 +182,9 @@ namespace ObmeLio
             {
                 if (dataGridView.SelectedRows.Count > 0)
                 {
-                    // The first selected cell is read as the interaction id. The cast to long
-                    // holds only while that cell is the Id column, which LoadList fills with a
-                    // long.
-                    long interactionId = (long)dataGridView.SelectedCells[0].Value;
+                    // The hidden Id cell of the selected row is read as the interaction id. LoadList
+                    // fills that column with a long.
+                    long interactionId = (long)dataGridView.SelectedRows[0].Cells[0].Value;
                     bool dirty = true;
                     AddInteractionForm f = new AddInteractionForm(activePatientId, interactionId);
                     f.ShowDialog();
@@ -203,9 +202,9 @@ namespace ObmeLio
             // loads all fields
             if (dataGridView.CurrentRow != null)
             {
-                if (dataGridView.SelectedCells.Count > 0 && dataGridView.SelectedCells[0].Value != null)
+                if (dataGridView.SelectedCells.Count > 0 && dataGridView.SelectedCells[0].OwningRow.Cells[0].Value != null)
                 {
-                    long interactionId = (long)dataGridView.SelectedCells[0].Value;
+                    long interactionId = (long)dataGridView.SelectedCells[0].OwningRow.Cells[0].Value;
                     bool dirty = true;
                     LoadData(interactionId);
                 }
@@ -450,7 +449,7 @@ namespace ObmeLio
 
                     if (answer == true)
                     {
-                        long interactionId = (long)dataGridView.SelectedCells[0].Value;
+                        long interactionId = (long)dataGridView.SelectedRows[0].Cells[0].Value;
                         bool dirty = true;
                         Interaction.DeleteById(ObmeLio.conn, interactionId);
                         dataGridView.Rows.RemoveAt(dataGridView.SelectedRows[0].Index);
@@ -465,7 +464,7 @@ namespace ObmeLio
             {
                 if (dataGridView.SelectedRows.Count > 0)
                 {
-                    long interactionId = (long)dataGridView.SelectedCells[0].Value;
+                    long interactionId = (long)dataGridView.SelectedRows[0].Cells[0].Value;
                     bool dirty = true;
                     AddInteractionForm f = new AddInteractionForm(activePatientId, interactionId);
                     f.ShowDialog();

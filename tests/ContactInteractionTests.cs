@@ -180,6 +180,21 @@ namespace ObmeLio.Tests
                 Assert.Empty(grid.Rows);
                 Assert.Empty(Interaction.GetAllByPatientId(pid));
                 Assert.Empty(InteractionContact.GetAllByInteractionId(global::ObmeLio.ObmeLio.conn, id));
+
+                // A click on a cell of another row shows that interaction.
+                foreach (string title in new[] { "Cake", "Tea" })
+                {
+                    AddInteractionForm add = new AddInteractionForm(pid, 0);
+                    F<TextBox>(add, "titleTextBox").Text = title;
+                    Save(add);
+                }
+                grid.CurrentCell = grid.Rows[0].Cells[3];
+                Rectangle cell = grid.GetCellDisplayRectangle(3, 1, false);
+                foreach (string m in new[] { "OnMouseDown", "OnMouseUp" })
+                {
+                    AppFixture.Call(grid, m, new MouseEventArgs(MouseButtons.Left, 1, cell.X + 5, cell.Y + 5, 0));
+                }
+                Assert.Equal((string)grid.Rows[1].Cells[3].Value, F<TextBox>(tab, "titleTextBox").Text);
             });
             AssertOnlyQuestions(app, 2);
         }
