@@ -151,7 +151,7 @@ namespace ObmeLio
         {
             this.components = new System.ComponentModel.Container();
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(430, 320);
+            this.ClientSize = new System.Drawing.Size(540, 390);
             this.Text = "Add/Edit Goal Progress";
             StartPosition = FormStartPosition.Manual;
             Location = new Point(350, 40);

@@ -132,7 +132,7 @@ namespace ObmeLio {
 		private void InitializeComponent() {
 			this.components = new System.ComponentModel.Container();
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-			this.ClientSize = new System.Drawing.Size(330,350);
+			this.ClientSize = new System.Drawing.Size(450,440);
 			this.Text = "Add Scrapbook Note";
 			this.Name = "AddScrapbookNoteForm";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;

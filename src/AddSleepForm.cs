@@ -289,7 +289,7 @@ namespace ObmeLio
         {
             this.components = new System.ComponentModel.Container();
             this.AutoScaleMode = AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(400, 300);
+            this.ClientSize = new System.Drawing.Size(510, 360);
             this.Text = "Add Sleep Form";
             this.Name = "AddSleepForm";
             this.StartPosition = FormStartPosition.Manual;

@@ -174,7 +174,7 @@ namespace ObmeLio
 		{
 			components = new Container();
 			this.AutoScaleMode = AutoScaleMode.Font;
-			this.ClientSize = new Size(500, 300);
+			this.ClientSize = new Size(600, 340);
 			this.Text = "Manage Expense Categories";
 			this.StartPosition = FormStartPosition.Manual;
 			this.Location = new Point(350, 150);

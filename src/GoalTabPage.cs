@@ -420,7 +420,7 @@ namespace ObmeLio
             if (!Util.AreYouSure()) return;
             if (dataGridView.SelectedRows.Count > 0)
             {
-                GoalProgress goalProgress = (GoalProgress)dataGridView.SelectedCells[0].Value;
+                GoalProgress goalProgress = (GoalProgress)dataGridView.SelectedRows[0].Cells[0].Value;
                 if (goalProgress != null)
                 {
                     GoalProgress.DeleteById(ObmeLio.conn, goalProgress.Id);
@@ -506,7 +506,7 @@ namespace ObmeLio
                 return;
             }
 
-            GoalProgress g = (GoalProgress)dataGridView.SelectedCells[0].Value;
+            GoalProgress g = (GoalProgress)dataGridView.SelectedRows[0].Cells[0].Value;
 
             if (g != null)
             {

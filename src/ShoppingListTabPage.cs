@@ -366,7 +366,7 @@ namespace ObmeLio
                     // The unboxing cast needs the cell to hold a boxed long exactly; any other
                     // numeric type throws InvalidCastException. The Id cell is filled from x.Id in
                     // LoadDataGridView.
-                    long id = (long)dataGridView.SelectedCells[0].Value;
+                    long id = (long)dataGridView.SelectedRows[0].Cells[0].Value;
                     long storeId = shoppingStore.Id;
                     AddShoppingItemForm form = new AddShoppingItemForm(activePatientId, storeId, id);
                     form.Show();
@@ -505,7 +505,7 @@ namespace ObmeLio
                 {
                     if (dataGridView.SelectedRows.Count > 0)
                     {
-                        long id = (long)dataGridView.SelectedCells[0].Value;
+                        long id = (long)dataGridView.SelectedRows[0].Cells[0].Value;
                         long storeId = ss != null ? ss.Id : 0;
                         AddShoppingItemForm form = new AddShoppingItemForm(activePatientId, storeId, id);
                         form.Show();
@@ -532,7 +532,7 @@ namespace ObmeLio
             dataGridView.Columns[6].Name = "Notes";
 
             // At most one row can be selected, which the edit and delete handlers rely on when
-            // they read SelectedRows and SelectedCells[0].
+            // they read the first selected row.
             dataGridView.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
             dataGridView.MultiSelect = false;
             dataGridView.Columns[4].Width = 40;     // qty
@@ -569,7 +569,7 @@ namespace ObmeLio
                 {
                     if (Util.AreYouSure())
                     {
-                        long id = (long)dataGridView.SelectedCells[0].Value;
+                        long id = (long)dataGridView.SelectedRows[0].Cells[0].Value;
                         ShoppingItem.DeleteById(ObmeLio.conn, id);
                         dataGridView.Rows.RemoveAt(dataGridView.SelectedRows[0].Index);
 

@@ -268,6 +268,7 @@ namespace ObmeLio.Tests
                 var dialog = Open<AddExpenseForm>(Page("expensesTabPage"), "AddNewButtonClicked");
                 ComboBox categories = AppFixture.Field<ComboBox>(dialog, "categoryComboBox");
                 var manage = Open<ExpenseManageCategoriesForm>(dialog, "ManageCategoriesButtonClicked");
+                AppFixture.AssertInsideClientArea(manage);
                 Set(manage, "categoryTextBox", "Books");
                 AppFixture.Call(manage, "AddButtonClicked", null, EventArgs.Empty);
                 AppFixture.Call(manage, "DoneButtonClicked", null, EventArgs.Empty);

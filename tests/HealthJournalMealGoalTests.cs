@@ -397,6 +397,7 @@ namespace ObmeLio.Tests
                 // The tab opens a stored note with goal id 0 and the note's id.
                 GoalProgress note = (GoalProgress)grid.Rows[0].Cells[0].Value;
                 AddGoalProgressForm edit = new AddGoalProgressForm(id, 0, note.Id);
+                AppFixture.AssertInsideClientArea(edit);
                 Assert.Equal("chapter one", F<TextBox>(edit, "progressTextBox").Text);
                 SaveProgress(edit, "chapter two");
                 Assert.EndsWith("chapter two", (string)grid.Rows.Cast<DataGridViewRow>().Single().Cells[1].Value);

@@ -241,6 +241,7 @@ namespace ObmeLio.Tests
                 Assert.Equal("Diary", FileView.Items.Cast<ListViewItem>().Single().Text);
 
                 var edit = new AddScrapbookNoteForm(id, note.Id);
+                AppFixture.AssertInsideClientArea(edit);
                 Assert.Equal("First day", AppFixture.Field<TextBox>(edit, "noteTextBox").Text);
                 Set(edit, "noteTextBox", "Second day");
                 AppFixture.Call(edit, "SaveButtonClicked", null, EventArgs.Empty);

@@ -79,6 +79,7 @@ namespace ObmeLio.Tests
                 long sleepId = ((Sleep)List.SelectedItem).Id;
 
                 AddSleepForm edit = new AddSleepForm(id, sleepId);
+                AppFixture.AssertInsideClientArea(edit);
                 Assert.Equal(Night, AppFixture.Field<DateTimePicker>(edit, "fromDatePicker").Value);
                 Assert.Equal("11:00 pm", AppFixture.Field<ComboBox>(edit, "fromTimeComboBox").SelectedItem);
                 Assert.Equal("7:00 am", AppFixture.Field<ComboBox>(edit, "toTimeComboBox").SelectedItem);
