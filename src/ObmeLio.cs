@@ -16,8 +16,8 @@ namespace ObmeLio
     /// static fields, and those pages are reused for every patient. The *_TAB constants are the
     /// TabId values matched against CustomUseTab rows in ShowCustomTabs, and the THEME_* constants
     /// are the values stored per patient in the THEME table. DrawTab, SetTheme and
-    /// InitThemeComboBox switch on the literal numbers 0 to 3, so changing a constant's value means
-    /// changing those switches and any stored rows too. NUM_TABS counts the tab constants 0 to 19.
+    /// InitThemeComboBox switch on the THEME_* constants, so changing a constant's value means
+    /// changing any stored rows too. NUM_TABS counts the tab constants 0 to 19.
     /// </summary>
     public class ObmeLio : Form
     {
@@ -570,17 +570,16 @@ namespace ObmeLio
 
             // Init theme combo box
             long theme = THEME_CURRENT;
-            // The literal cases match THEME_CLASSIC, THEME_BLACK, THEME_WHITE and THEME_SUBMARINE.
             // Any other stored value falls through and shows White.
             switch (theme)
             {
-                case 1: themeComboBox.SelectedItem = "Dark";
+                case THEME_BLACK: themeComboBox.SelectedItem = "Dark";
                     return;
-                case 0: themeComboBox.SelectedItem = "Classic";
+                case THEME_CLASSIC: themeComboBox.SelectedItem = "Classic";
                     return;
-                case 3: themeComboBox.SelectedItem = "Submarine";
+                case THEME_SUBMARINE: themeComboBox.SelectedItem = "Submarine";
                     return;
-                case 2: themeComboBox.SelectedItem = "White";
+                case THEME_WHITE: themeComboBox.SelectedItem = "White";
                     return;
             }
 
@@ -792,19 +791,19 @@ namespace ObmeLio
             Color backColor = Color.White;
             switch (currentTheme)
             {
-                case 2: // THEME_WHITE
+                case THEME_WHITE:
                     fontColor = Color.Black;
                     backColor = Color.White;
                     break;
-                case 1: // THEME_BLACK
+                case THEME_BLACK:
                     fontColor = Color.GreenYellow;
                     backColor = Color.Black;
                     break;
-                case 0: // THEME_CLASSIC
+                case THEME_CLASSIC:
                     fontColor = SystemColors.ControlText;
                     backColor = SystemColors.Control;
                     break;
-                case 3: // THEME_SUBMARINE
+                case THEME_SUBMARINE:
                     fontColor = Color.OrangeRed;
                     backColor = Color.Black;
                     break;
@@ -999,19 +998,19 @@ namespace ObmeLio
 
                 switch (THEME_CURRENT)
                 {
-                    case 2: // THEME_WHITE
+                    case THEME_WHITE:
                         control.BackColor = Color.White;
                         control.ForeColor = Color.Black;
                         break;
-                    case 1: // THEME_BLACK
+                    case THEME_BLACK:
                         control.BackColor = Color.Black;
                         control.ForeColor = Color.GreenYellow;
                         break;
-                    case 3: // THEME_SUBMARINE
+                    case THEME_SUBMARINE:
                         control.ForeColor = Color.Red;
                         control.BackColor = Color.Black;
                         break;
-                    case 0: // THEME_CLASSIC
+                    case THEME_CLASSIC:
                         // The type comparisons are exact, so subclasses of these list-like
                         // controls get the Control background instead of white.
                         if ((control.GetType() == new ListBox().GetType()) ||
