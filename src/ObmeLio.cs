@@ -649,7 +649,7 @@ namespace ObmeLio
             Controls.Add(addPatientButton);
 
             // Create a delete patient button positioned at point (130,20) on the form
-            Button deletePatientButton = UserInterface.GetIconizedButton(0, "Delete a user/patient");
+            Button deletePatientButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Delete a user/patient");
             deletePatientButton.Location = new Point(130, 20);
             deletePatientButton.Click += new EventHandler(RemovePatientButtonClicked);
             Controls.Add(deletePatientButton);
