@@ -569,9 +569,8 @@ namespace ObmeLio
         {
 
             // Init theme combo box
-            long theme = THEME_CURRENT;
             // Any other stored value falls through and shows White.
-            switch (theme)
+            switch (THEME_CURRENT)
             {
                 case THEME_BLACK: themeComboBox.SelectedItem = "Dark";
                     return;

@@ -112,9 +112,7 @@ namespace ObmeLio
                 m = "0" + minutes.ToString();
             }
 
-            String str = hours.ToString() + ":" + m + ":00";
-
-            totalTimeLabel.Text = str;
+            totalTimeLabel.Text = hours.ToString() + ":" + m + ":00";
         }
 
         private System.ComponentModel.IContainer components = null;
