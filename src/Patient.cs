@@ -260,7 +260,7 @@ namespace ObmeLio
                 command.ExecuteNonQuery();
 
                 // Now delete all this patient's stuff.
-                string[] a_sql = {"HEALTH", "MEDICATIONS", "JOURNAL", "MEAL", "TODO", "TODO_PROJECT", "EXERCISE", "EXPENSE",
+                string[] tableNames = {"HEALTH", "MEDICATIONS", "JOURNAL", "MEAL", "TODO", "TODO_PROJECT", "EXERCISE", "EXPENSE",
                 "EXPENSE_CATEGORY", "EXPENSE_BALANCE", "SHOPPING_STORE", "CONTACT", "GOAL", "GOAL_CATEGORY", "GOAL_PROGRESS", "THEME",
                 "PASSWORD", "ACTIVITY", "BOOKMARK", "CUSTOM_USE_TAB", "TODO_CATEGORY",
                 "GOAL_CATEGORY", "EXERCISE_CATEGORY", "EXPENSE_CATEGORY", "ACTIVITY_CATEGORY",
@@ -269,23 +269,23 @@ namespace ObmeLio
                 // The bar's maximum is the list length, so each table named advances it one step.
                 // Every table listed must have a PATIENT_ID column, or that delete throws and the
                 // tables after it are not cleared.
-                ProgressForm p = new ProgressForm();
-                p.SetMaxSteps(a_sql.Length);
-                p.Show();
+                ProgressForm progressForm = new ProgressForm();
+                progressForm.SetMaxSteps(tableNames.Length);
+                progressForm.Show();
 
-                foreach (string ss in a_sql)
+                foreach (string tableName in tableNames)
                 {
-                    p.Step("Removing Patient Items: " + ss);
-                    sql = "DELETE FROM " + ss + " WHERE PATIENT_ID = " + patientId;
+                    progressForm.Step("Removing Patient Items: " + tableName);
+                    sql = "DELETE FROM " + tableName + " WHERE PATIENT_ID = " + patientId;
                     command = new SQLiteCommand(sql, conn);
                     command.ExecuteNonQuery();
                 }
 
                 // PerformStep stops at the bar's maximum, so these two calls only change the
                 // window title before the form is disposed.
-                p.Step("Finishing");
-                p.Step("");
-                p.Dispose();
+                progressForm.Step("Finishing");
+                progressForm.Step("");
+                progressForm.Dispose();
             }
             catch (Exception ex)
             {
