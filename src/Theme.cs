@@ -96,8 +96,8 @@ namespace ObmeLio {
         public static Theme GetByPatientId(SQLiteConnection conn, long patientId) {
             // A patient with no row, or a failed query, gets CurrentTheme -1 and Id and PatientId
             // 0.
-            Theme o = new Theme();
-            o.CurrentTheme = -1;
+            Theme theme = new Theme();
+            theme.CurrentTheme = -1;
             try {
                 string sql = "SELECT * FROM THEME WHERE PATIENT_ID = " + patientId.ToString();
 
@@ -105,15 +105,15 @@ namespace ObmeLio {
                 SQLiteDataReader dataReader = command.ExecuteReader();
                 // If several rows match, the last one read wins.
                 while (dataReader.Read()) {
-                    o.Id = (long)dataReader["ID"];
-                    o.PatientId = (long)dataReader["PATIENT_ID"];
-                    o.CurrentTheme = (long)dataReader["CURRENT_THEME"];
+                    theme.Id = (long)dataReader["ID"];
+                    theme.PatientId = (long)dataReader["PATIENT_ID"];
+                    theme.CurrentTheme = (long)dataReader["CURRENT_THEME"];
                 }
             } catch (Exception ex) {
                 Util.Error(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name
                     + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, ex);
             }
-            return o;
+            return theme;
         }
 
         /// <summary>
