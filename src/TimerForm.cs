@@ -17,7 +17,7 @@ namespace ObmeLio
         private long hours;
         private long minutes;
         private long seconds;
-        Timer t = new Timer();
+        Timer timer = new Timer();
 
         private void BuildLayout()
         {
@@ -42,27 +42,27 @@ namespace ObmeLio
 
         private void MakeButtons()
         {
-            Button b = new Button();
-            b.Text = "Start";
-            b.Location = new Point( 30, this.Height - 80 );
-            b.Click += new EventHandler( StartButtonClicked );
-            this.Controls.Add( b );
+            Button startButton = new Button();
+            startButton.Text = "Start";
+            startButton.Location = new Point( 30, this.Height - 80 );
+            startButton.Click += new EventHandler( StartButtonClicked );
+            this.Controls.Add( startButton );
 
-            Button b2 = new Button();
-            b2.Text = "Stop";
-            b2.Location = new Point( 280, this.Height - 80 );
-            b2.Click += new EventHandler( StopButtonClicked );
-            this.Controls.Add( b2 );
+            Button stopButton = new Button();
+            stopButton.Text = "Stop";
+            stopButton.Location = new Point( 280, this.Height - 80 );
+            stopButton.Click += new EventHandler( StopButtonClicked );
+            this.Controls.Add( stopButton );
         }
 
         private void StartButtonClicked( object sender, EventArgs evt )
         {
-            t.Start();
+            timer.Start();
         }
 
         private void StopButtonClicked( object sender, EventArgs evt )
         {
-            t.Stop();
+            timer.Stop();
 
             task.Hours = hours;
             task.Minutes = minutes;
@@ -123,8 +123,8 @@ namespace ObmeLio
             taskId = tId;
 
             InitializeComponent();
-            t.Interval = 1000; // 1 second
-            t.Tick += new EventHandler( TimerTick );
+            timer.Interval = 1000; // 1 second
+            timer.Tick += new EventHandler( TimerTick );
 
             task = TimeLogTask.GetById( ObmeLio.conn, taskId );
             hours = task.Hours;
