@@ -303,64 +303,64 @@ namespace ObmeLio
             {
                 switch (cut.TabId)
                 {
-                    case 0:
+                    case ObmeLio.HEALTH_TAB:
                         healthCheckBox.Checked = true;
                         break;
-                    case 1:
+                    case ObmeLio.MEDICATION_TAB:
                         medicationCheckBox.Checked = true;
                         break;
-                    case 2:
+                    case ObmeLio.HEALTH_GRAPH_TAB:
                         healthGraphCheckBox.Checked = true;
                         break;
-                    case 3:
+                    case ObmeLio.JOURNAL_TAB:
                         journalCheckBox.Checked = true;
                         break;
-                    case 4:
+                    case ObmeLio.MEAL_TAB:
                         mealCheckBox.Checked = true;
                         break;
-                    case 5:
+                    case ObmeLio.TODO_TAB:
                         todoCheckBox.Checked = true;
                         break;
-                    case 6:
+                    case ObmeLio.EXERCISE_TAB:
                         exerciseCheckBox.Checked = true;
                         break;
-                    case 7:
+                    case ObmeLio.EXPENSES_TAB:
                         expensesCheckBox.Checked = true;
                         break;
-                    case 8:
+                    case ObmeLio.SHOPPING_LIST_TAB:
                         shoppingListCheckBox.Checked = true;
                         break;
-                    case 9:
+                    case ObmeLio.CONTACTS_TAB:
                         contactCheckBox.Checked = true;
                         break;
-                    case 10:
+                    case ObmeLio.GOAL_TAB:
                         goalCheckBox.Checked = true;
                         break;
-                    case 11:
+                    case ObmeLio.PASSWORD_TAB:
                         passwordCheckBox.Checked = true;
                         break;
-                    case 12:
+                    case ObmeLio.ACTIVITY_TAB:
                         activitiesCheckBox.Checked = true;
                         break;
-                    case 13:
+                    case ObmeLio.SLEEP_TAB:
                         sleepCheckBox.Checked = true;
                         break;
-                    case 14:
+                    case ObmeLio.BOOKMARKS_TAB:
                         bookmarksCheckBox.Checked = true;
                         break;
-                    case 15:
+                    case ObmeLio.SCRAPBOOK_TAB:
                         scrapBookCheckBox.Checked = true;
                         break;
-                    case 16:
+                    case ObmeLio.BACKUP_TAB:
                         backupCheckBox.Checked = true;
                         break;
-                    case 17:
+                    case ObmeLio.CALENDAR_TAB:
                         calendarCheckBox.Checked = true;
                         break;
-                    case 18:
+                    case ObmeLio.INTERACTION_TAB:
                         interactionCheckBox.Checked = true;
                         break;
-                    case 19:
+                    case ObmeLio.TIME_TRACKER_TAB:
                         timeTrackerCheckBox.Checked = true;
                         break;
                     default:
@@ -387,145 +387,145 @@ namespace ObmeLio
             ProgressForm progressForm = new ProgressForm();
 
             // One step per category, twenty in all.
-            progressForm.SetMaxSteps(20);
+            progressForm.SetMaxSteps((int)ObmeLio.NUM_TABS);
             progressForm.Show();
 
             if(healthCheckBox.Checked)
             {
-                cut.TabId = 0;
+                cut.TabId = ObmeLio.HEALTH_TAB;
                 CustomUseTab.Insert(ObmeLio.conn, cut);
             }
             progressForm.Step("");
 
             if (medicationCheckBox.Checked)
             {
-                cut.TabId = 1;
+                cut.TabId = ObmeLio.MEDICATION_TAB;
                 CustomUseTab.Insert(ObmeLio.conn, cut);
             }
             progressForm.Step("");
 
             if (healthGraphCheckBox.Checked)
             {
-                cut.TabId = 2;
+                cut.TabId = ObmeLio.HEALTH_GRAPH_TAB;
                 CustomUseTab.Insert(ObmeLio.conn, cut);
             }
             progressForm.Step("");
 
             if (journalCheckBox.Checked)
             {
-                cut.TabId = 3;
+                cut.TabId = ObmeLio.JOURNAL_TAB;
                 CustomUseTab.Insert(ObmeLio.conn, cut);
             }
             progressForm.Step("");
 
             if (mealCheckBox.Checked)
             {
-                cut.TabId = 4;
+                cut.TabId = ObmeLio.MEAL_TAB;
                 CustomUseTab.Insert(ObmeLio.conn, cut);
             }
             progressForm.Step("");
 
             if (todoCheckBox.Checked)
             {
-                cut.TabId = 5;
+                cut.TabId = ObmeLio.TODO_TAB;
                 CustomUseTab.Insert(ObmeLio.conn, cut);
             }
             progressForm.Step("");
 
             if (exerciseCheckBox.Checked)
             {
-                cut.TabId = 6;
+                cut.TabId = ObmeLio.EXERCISE_TAB;
                 CustomUseTab.Insert(ObmeLio.conn, cut);
             }
             progressForm.Step("");
 
             if (expensesCheckBox.Checked)
             {
-                cut.TabId = 7;
+                cut.TabId = ObmeLio.EXPENSES_TAB;
                 CustomUseTab.Insert(ObmeLio.conn, cut);
             }
             progressForm.Step("");
 
             if (shoppingListCheckBox.Checked)
             {
-                cut.TabId = 8;
+                cut.TabId = ObmeLio.SHOPPING_LIST_TAB;
                 CustomUseTab.Insert(ObmeLio.conn, cut);
             }
             progressForm.Step("");
 
             if (contactCheckBox.Checked)
             {
-                cut.TabId = 9;
+                cut.TabId = ObmeLio.CONTACTS_TAB;
                 CustomUseTab.Insert(ObmeLio.conn, cut);
             }
             progressForm.Step("");
 
             if (goalCheckBox.Checked)
             {
-                cut.TabId = 10;
+                cut.TabId = ObmeLio.GOAL_TAB;
                 CustomUseTab.Insert(ObmeLio.conn, cut);
             }
             progressForm.Step("");
 
             if (passwordCheckBox.Checked)
             {
-                cut.TabId = 11;
+                cut.TabId = ObmeLio.PASSWORD_TAB;
                 CustomUseTab.Insert(ObmeLio.conn, cut);
             }
             progressForm.Step("");
 
             if (activitiesCheckBox.Checked)
             {
-                cut.TabId = 12;
+                cut.TabId = ObmeLio.ACTIVITY_TAB;
                 CustomUseTab.Insert(ObmeLio.conn, cut);
             }
             progressForm.Step("");
 
             if (sleepCheckBox.Checked)
             {
-                cut.TabId = 13;
+                cut.TabId = ObmeLio.SLEEP_TAB;
                 CustomUseTab.Insert(ObmeLio.conn, cut);
             }
             progressForm.Step("");
 
             if (bookmarksCheckBox.Checked)
             {
-                cut.TabId = 14;
+                cut.TabId = ObmeLio.BOOKMARKS_TAB;
                 CustomUseTab.Insert(ObmeLio.conn, cut);
             }
             progressForm.Step("");
 
             if (scrapBookCheckBox.Checked)
             {
-                cut.TabId = 15;
+                cut.TabId = ObmeLio.SCRAPBOOK_TAB;
                 CustomUseTab.Insert(ObmeLio.conn, cut);
             }
             progressForm.Step("");
 
             if (backupCheckBox.Checked)
             {
-                cut.TabId = 16;
+                cut.TabId = ObmeLio.BACKUP_TAB;
                 CustomUseTab.Insert(ObmeLio.conn, cut);
             }
             progressForm.Step("");
 
             if (calendarCheckBox.Checked)
             {
-                cut.TabId = 17;
+                cut.TabId = ObmeLio.CALENDAR_TAB;
                 CustomUseTab.Insert(ObmeLio.conn, cut);
             }
             progressForm.Step("");
 
             if (interactionCheckBox.Checked)
             {
-                cut.TabId = 18;
+                cut.TabId = ObmeLio.INTERACTION_TAB;
                 CustomUseTab.Insert(ObmeLio.conn, cut);
             }
             progressForm.Step("");
 
             if (timeTrackerCheckBox.Checked)
             {
-                cut.TabId = 19;
+                cut.TabId = ObmeLio.TIME_TRACKER_TAB;
                 CustomUseTab.Insert(ObmeLio.conn, cut);
             }
             progressForm.Dispose();
