@@ -134,7 +134,7 @@ namespace ObmeLio
             addTaskButton.Click += new EventHandler(AddTaskButtonClicked);
             Controls.Add(addTaskButton);
 
-            removeButton = UserInterface.GetIconizedButton(0, "Delete selected task item");
+            removeButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Delete selected task item");
             removeButton.Location = new Point(260, 490);
             removeButton.Click += new EventHandler(RemoveButtonClicked);
             Controls.Add(removeButton);

@@ -110,7 +110,7 @@ namespace ObmeLio
             addToDoButton.Click += AddToDoButtonClicked;
             Controls.Add(addToDoButton);
             x = 260;
-            removeButton = UserInterface.GetIconizedButton(0, "Delete selected todo item");
+            removeButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Delete selected todo item");
             removeButton.Location = new Point(x, y);
             removeButton.Click += RemoveButtonClicked;
             Controls.Add(removeButton);
