@@ -192,7 +192,7 @@ namespace ObmeLio
 			try {
 				rateAmt = float.Parse(rateTextBox.Text);
 			}
-			catch(Exception e) {
+			catch(Exception) {
 				MessageBox.Show("Rate must be Numerical");
 				return;
 			}

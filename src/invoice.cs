@@ -20,8 +20,6 @@ namespace ObmeLio
         private string terms;
         private long activePatientId;
         private decimal totalAmountDue = 0;
-        private long taskHours;
-        private long taskMinutes;
         private long totalHours = 0;
         private long totalMinutes = 0;
         private string rate;
