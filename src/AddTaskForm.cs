@@ -553,7 +553,7 @@ namespace ObmeLio
         		if ( editTaskId == 0 )
         		{
         			// new task
-        			int count = TimeLogTask.Insert( ObmeLio.conn, tlt );
+        			TimeLogTask.Insert( ObmeLio.conn, tlt );
         		}
         		else
         		{

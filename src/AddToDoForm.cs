@@ -240,7 +240,7 @@ namespace ObmeLio
                 todo.DateStarted = startDatePicker.Value.Ticks.ToString() != null ? startDatePicker.Value.Ticks.ToString() : "";
                 if (this.editToDoId == 0)
                 {
-                    long id = ToDo.Insert(ObmeLio.conn, todo);
+                    ToDo.Insert(ObmeLio.conn, todo);
                 }
                 else
                 {

@@ -456,9 +456,7 @@ namespace ObmeLio
             }
 
             TreeNode treeNode = treeView.SelectedNode;
-            long parentProjectId = GetParentProjectId(treeNode);
-
-            activeProjectId = parentProjectId;
+            activeProjectId = GetParentProjectId(treeNode);
 
             // Passes 0 as the third argument, where EditTask passes an existing task's Id.
             AddTaskForm addTaskForm = new AddTaskForm(activeParentNodeId, activePatientId, 0, activeProjectId);
@@ -475,9 +473,7 @@ namespace ObmeLio
             }
 
             TreeNode treeNode = treeView.SelectedNode;
-            long parentProjectId = GetParentProjectId(treeNode);
-
-            activeProjectId = parentProjectId;
+            activeProjectId = GetParentProjectId(treeNode);
 
             AddTaskForm addTaskForm = new AddTaskForm(activeParentNodeId, activePatientId, 0, activeProjectId);
             addTaskForm.ShowDialog();
@@ -907,8 +903,7 @@ namespace ObmeLio
                     }
 
                     treeView.Nodes.Add(treeNode);
-                    long parentId = timeLogProject.Id;
-                    LoadSubNodes(treeNode, parentId);
+                    LoadSubNodes(treeNode, timeLogProject.Id);
                 }
 
                 treeView.RestoreExpandedNodesState(state);

@@ -387,8 +387,7 @@ namespace ObmeLio
 
                     treeView.Nodes.Add(parentNode);
 
-                    var parentId = project.Id;
-                    LoadSubNodes( parentNode, parentId);
+                    LoadSubNodes( parentNode, project.Id);
                 }
 
                 treeView.RestoreExpandedNodesState(treeViewState);
