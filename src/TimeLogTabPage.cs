@@ -797,7 +797,7 @@ namespace ObmeLio
 
         static void LoadSubNodes(TreeNode parentNode, long parentId)
         {
-            long holdId = parentId;
+            long startParentId = parentId;
 
             try
             {
@@ -844,7 +844,7 @@ namespace ObmeLio
                     // parentId now holds this task's Id. A row whose Id equals the parent it was
                     // loaded under is still added, but it is not descended into, which keeps a
                     // self-parented row from recursing without end.
-                    if (holdId != parentId)
+                    if (startParentId != parentId)
                     {
                         LoadSubNodes(theNode, parentId);
                     }

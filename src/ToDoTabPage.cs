@@ -286,15 +286,15 @@ namespace ObmeLio
         static void LoadSubNodes(TreeNode parentNode, long parentId)
         {
             // parentId is overwritten with each child's id so that the recursive call loads that
-            // child's own children. tmpParentId keeps the id this call started with, so
-            // childrenFound() is true whenever the current child's id differs from it.
-            var tmpParentId = parentId;
+            // child's own children. startParentId keeps the id this call started with, so
+            // parentIdChanged() is true whenever the current child's id differs from it.
+            var startParentId = parentId;
 
             try
             {
-                var child = ToDo.GetToDoListByParentId(ObmeLio.conn, parentId);
+                var children = ToDo.GetToDoListByParentId(ObmeLio.conn, parentId);
 
-                foreach (var c in child)
+                foreach (var c in children)
                 {
                     var subNode = new TreeNode();
                     subNode.Tag = c;
@@ -331,7 +331,7 @@ namespace ObmeLio
                     
                     parentNode.Nodes.Add(subNode);
 
-                    if (childrenFound()) //then parentID has changed.
+                    if (parentIdChanged()) //then parentID has changed.
                     {
                         LoadSubNodes(subNode, parentId);
                     }
@@ -342,11 +342,11 @@ namespace ObmeLio
                 Util.Error(MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, ex);
             }
 
-            // Local function that reads the captured tmpParentId and parentId. It compares ids
+            // Local function that reads the captured startParentId and parentId. It compares ids
             // only and does not query the database.
-            bool childrenFound()
+            bool parentIdChanged()
             {
-                return tmpParentId != parentId;
+                return startParentId != parentId;
             }
         }
 
@@ -945,10 +945,10 @@ namespace ObmeLio
             projectPanel.Controls.Add(projectDateCompletedTextBox);
             startY += 40;
             //  Notes
-            var patientProjectLabel = new Label();
-            patientProjectLabel.Text = "Notes";
-            patientProjectLabel.Location = new Point(labelX, startY);
-            projectPanel.Controls.Add(patientProjectLabel);
+            var projectNotesLabel = new Label();
+            projectNotesLabel.Text = "Notes";
+            projectNotesLabel.Location = new Point(labelX, startY);
+            projectPanel.Controls.Add(projectNotesLabel);
             projectNotesTextBox = new TextBox();
             projectNotesTextBox.ReadOnly = true;
             projectNotesTextBox.Multiline = true;
