@@ -30,8 +30,8 @@ namespace ObmeLio
             try
             {
                 string sql = "DROP TABLE IF EXISTS TODO_CATEGORY ";
-                SQLiteCommand command2 = new SQLiteCommand(sql, conn);
-                command2.ExecuteNonQuery();
+                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+                cmd.ExecuteNonQuery();
                 Debug.WriteLine("TODO_CATEGORY TABLE DROPPED");
             }
             catch (Exception e)
@@ -54,50 +54,50 @@ namespace ObmeLio
                 // 'NO CATEGORY' is seeded like the rest, but the manage categories window filters
                 // it out by this exact spelling, so it can't be renamed or removed there.
                 sql = sql + "null, 'NO CATEGORY', " + patientId.ToString() + " )";
-                SQLiteCommand command2 = new SQLiteCommand(sql, conn);
-                command2.ExecuteNonQuery();
+                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+                cmd.ExecuteNonQuery();
 
                 sql = "INSERT INTO TODO_CATEGORY(ID, NAME, PATIENT_ID) ";
                 sql += "VALUES( ";
                 sql = sql + "null, 'PERSONAL', " + patientId.ToString() + " )";
-                command2 = new SQLiteCommand(sql, conn);
-                command2.ExecuteNonQuery();
+                cmd = new SQLiteCommand(sql, conn);
+                cmd.ExecuteNonQuery();
 
                 sql = "INSERT INTO TODO_CATEGORY(ID, NAME, PATIENT_ID) ";
                 sql += "VALUES( ";
                 sql = sql + "null, 'WORK', " + patientId.ToString() + " )";
-                command2 = new SQLiteCommand(sql, conn);
-                command2.ExecuteNonQuery();
+                cmd = new SQLiteCommand(sql, conn);
+                cmd.ExecuteNonQuery();
 
                 sql = "INSERT INTO TODO_CATEGORY(ID, NAME, PATIENT_ID) ";
                 sql += "VALUES( ";
                 sql = sql + "null, 'FAMILY', " + patientId.ToString() + " )";
-                command2 = new SQLiteCommand(sql, conn);
-                command2.ExecuteNonQuery();
+                cmd = new SQLiteCommand(sql, conn);
+                cmd.ExecuteNonQuery();
 
                 sql = "INSERT INTO TODO_CATEGORY(ID, NAME, PATIENT_ID) ";
                 sql += "VALUES( ";
                 sql = sql + "null, 'FRIENDS', " + patientId.ToString() + " )";
-                command2 = new SQLiteCommand(sql, conn);
-                command2.ExecuteNonQuery();
+                cmd = new SQLiteCommand(sql, conn);
+                cmd.ExecuteNonQuery();
 
                 sql = "INSERT INTO TODO_CATEGORY(ID, NAME, PATIENT_ID) ";
                 sql += "VALUES( ";
                 sql = sql + "null, 'CHORES', " + patientId.ToString() + " )";
-                command2 = new SQLiteCommand(sql, conn);
-                command2.ExecuteNonQuery();
+                cmd = new SQLiteCommand(sql, conn);
+                cmd.ExecuteNonQuery();
 
                 sql = "INSERT INTO TODO_CATEGORY(ID, NAME, PATIENT_ID) ";
                 sql += "VALUES( ";
                 sql = sql + "null, 'TEAM', " + patientId.ToString() + " )";
-                command2 = new SQLiteCommand(sql, conn);
-                command2.ExecuteNonQuery();
+                cmd = new SQLiteCommand(sql, conn);
+                cmd.ExecuteNonQuery();
 
                 sql = "INSERT INTO TODO_CATEGORY(ID, NAME, PATIENT_ID) ";
                 sql += "VALUES( ";
                 sql = sql + "null, 'TRAVEL', " + patientId.ToString() + " )";
-                command2 = new SQLiteCommand(sql, conn);
-                command2.ExecuteNonQuery();
+                cmd = new SQLiteCommand(sql, conn);
+                cmd.ExecuteNonQuery();
 
             }
             catch (Exception e)
@@ -115,8 +115,8 @@ namespace ObmeLio
                 sql += "NAME  TEXT ";
                 sql += ")";
 
-                SQLiteCommand command2 = new SQLiteCommand(sql, conn);
-                command2.ExecuteNonQuery();
+                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+                cmd.ExecuteNonQuery();
                 Debug.WriteLine("TODO_CATEGORY TABLE CREATED");
             }
             catch (Exception e)
@@ -130,8 +130,8 @@ namespace ObmeLio
             try
             {
                 string sql = "DELETE FROM TODO_CATEGORY WHERE ID = " + categoryId.ToString();
-                SQLiteCommand command2 = new SQLiteCommand(sql, conn);
-                command2.ExecuteNonQuery();
+                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+                cmd.ExecuteNonQuery();
             }
             catch (Exception e)
             {
@@ -151,8 +151,8 @@ namespace ObmeLio
             {
                 string sql = "SELECT * FROM TODO_CATEGORY WHERE ID = " + categoryId.ToString();
 
-                SQLiteCommand command2 = new SQLiteCommand(sql, conn);
-                SQLiteDataReader reader = command2.ExecuteReader();
+                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+                SQLiteDataReader reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
                     name = (string)reader["NAME"];
@@ -179,8 +179,8 @@ namespace ObmeLio
             {
                 string sql = "SELECT * FROM TODO_CATEGORY WHERE PATIENT_ID = " + patientId.ToString() + " ORDER BY NAME ";
 
-                SQLiteCommand command2 = new SQLiteCommand(sql, conn);
-                SQLiteDataReader reader = command2.ExecuteReader();
+                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+                SQLiteDataReader reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
                     ToDoCategory c = new ToDoCategory();
@@ -212,8 +212,8 @@ namespace ObmeLio
                 sql = sql + "NAME = '" + Database.EscapeQuotes(c.Name) + "' ";
 
                 sql = sql + " WHERE ID = " + c.Id.ToString();
-                SQLiteCommand command2 = new SQLiteCommand(sql, conn);
-                command2.ExecuteNonQuery();
+                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+                cmd.ExecuteNonQuery();
             }
             catch (Exception e)
             {
@@ -239,17 +239,17 @@ namespace ObmeLio
                 sql = sql + "'" + Database.EscapeQuotes(c.Name) + "' ";
 
                 sql += ")";
-                SQLiteCommand command2 = new SQLiteCommand(sql, conn);
-                command2.ExecuteNonQuery();
+                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+                cmd.ExecuteNonQuery();
 
                 // AUTOINCREMENT assigned the key, so the highest ID in the table is read back as
                 // the new row's ID.
                 sql = "SELECT MAX(ID) AS MAX_ID FROM TODO_CATEGORY ";
-                command2 = new SQLiteCommand(sql, conn);
-                SQLiteDataReader reader1 = command2.ExecuteReader();
-                while (reader1.Read())
+                cmd = new SQLiteCommand(sql, conn);
+                SQLiteDataReader reader = cmd.ExecuteReader();
+                while (reader.Read())
                 {
-                    id = (long)reader1["MAX_ID"];
+                    id = (long)reader["MAX_ID"];
                 }
 
 

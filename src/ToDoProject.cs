@@ -42,8 +42,8 @@ namespace ObmeLio
             try
             {
                 string sql = "DROP TABLE IF EXISTS TODO_PROJECT ";
-                SQLiteCommand command2 = new SQLiteCommand(sql, conn);
-                command2.ExecuteNonQuery();
+                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+                cmd.ExecuteNonQuery();
             }
             catch (Exception e)
             {
@@ -76,8 +76,8 @@ namespace ObmeLio
                 sql += "NOTES  TEXT ";
                 sql += ")";
 
-                SQLiteCommand command2 = new SQLiteCommand(sql, conn);
-                command2.ExecuteNonQuery();
+                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+                cmd.ExecuteNonQuery();
                 Debug.WriteLine("TODO_PROJECT TABLE CREATED");
             }
             catch (Exception e)
@@ -90,8 +90,8 @@ namespace ObmeLio
             try
             {
                 string sql = "DELETE FROM TODO_PROJECT WHERE ID = " + projectId.ToString();
-                SQLiteCommand command2 = new SQLiteCommand(sql, conn);
-                command2.ExecuteNonQuery();
+                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+                cmd.ExecuteNonQuery();
             }
             catch (Exception e)
             {
@@ -110,8 +110,8 @@ namespace ObmeLio
 
                 string sql = "SELECT * FROM TODO_PROJECT WHERE ID = " + id.ToString();
 
-                SQLiteCommand command2 = new SQLiteCommand(sql, conn);
-                SQLiteDataReader reader = command2.ExecuteReader();
+                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+                SQLiteDataReader reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
                     p.Id = (long)reader["ID"];
@@ -145,15 +145,15 @@ namespace ObmeLio
             try
             {
                 string sql = "SELECT MAX(ID) AS MAX_ID FROM TODO_PROJECT ";
-                SQLiteCommand command2 = new SQLiteCommand(sql, conn);
-                SQLiteDataReader reader1 = command2.ExecuteReader();
-                while (reader1.Read())
+                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+                SQLiteDataReader reader = cmd.ExecuteReader();
+                while (reader.Read())
                 {
                     // MAX over an empty table still returns one row, holding NULL. Casting that
                     // DBNull to long would throw.
-                    if (reader1["MAX_ID"].GetType() != typeof(System.DBNull))
+                    if (reader["MAX_ID"].GetType() != typeof(System.DBNull))
                     {
-                        id = (long)reader1["MAX_ID"];
+                        id = (long)reader["MAX_ID"];
                     }
                 }
             }
@@ -207,22 +207,22 @@ namespace ObmeLio
                 sql = sql + "'" + Database.EscapeQuotes(p.Notes) + "' ";
 
                 sql += ")";
-                SQLiteCommand command1 = new SQLiteCommand(sql, conn);
+                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
                 // ?? "" stores nulls as empty strings. This path therefore never writes NULL,
                 // which the (string) casts in GetById and GetProjectsByPatientId depend on.
-                command1.Parameters.AddWithValue("@dateDue", p.DateDue ?? "");
-                command1.Parameters.AddWithValue("@priority", p.Priority ?? "");
-                command1.Parameters.AddWithValue("@dateStarted", p.DateStarted ?? "");
-                command1.ExecuteNonQuery();
+                cmd.Parameters.AddWithValue("@dateDue", p.DateDue ?? "");
+                cmd.Parameters.AddWithValue("@priority", p.Priority ?? "");
+                cmd.Parameters.AddWithValue("@dateStarted", p.DateStarted ?? "");
+                cmd.ExecuteNonQuery();
 
                 // Returns the highest ID after the insert, narrowed to int, or 0 if the insert or
                 // this read fails.
                 sql = "SELECT MAX(ID) AS MAX_ID FROM TODO_PROJECT ";
-                command1 = new SQLiteCommand(sql, conn);
-                SQLiteDataReader reader1 = command1.ExecuteReader();
-                while (reader1.Read())
+                cmd = new SQLiteCommand(sql, conn);
+                SQLiteDataReader reader = cmd.ExecuteReader();
+                while (reader.Read())
                 {
-                    id = (long)reader1["MAX_ID"];
+                    id = (long)reader["MAX_ID"];
                 }
             }
             catch (Exception e)
@@ -245,12 +245,12 @@ namespace ObmeLio
                 sql += "COMPLETED = 'YES' ";
 
                 sql = sql + " WHERE ID = " + p.Id.ToString();
-                SQLiteCommand command2 = new SQLiteCommand(sql, conn);
-                command2.ExecuteNonQuery();
+                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+                cmd.ExecuteNonQuery();
 
                 sql = "SELECT ID FROM TODO WHERE PROJECT_ID = " + p.Id.ToString();
-                command2 = new SQLiteCommand(sql, conn);
-                SQLiteDataReader reader = command2.ExecuteReader();
+                cmd = new SQLiteCommand(sql, conn);
+                SQLiteDataReader reader = cmd.ExecuteReader();
             
                 while (reader.Read())
                 {
@@ -285,13 +285,13 @@ namespace ObmeLio
                 sql = sql + "NOTES = '" + Database.EscapeQuotes(p.Notes) + "' ";
 
                 sql = sql + " WHERE ID = " + p.Id.ToString();
-                SQLiteCommand command2 = new SQLiteCommand(sql, conn);
-                command2.Parameters.AddWithValue("@dateDue", p.DateDue ?? "");
-                command2.Parameters.AddWithValue("@priority", p.Priority ?? "");
-                command2.Parameters.AddWithValue("@dateCompleted", p.DateCompleted ?? "");
-                command2.Parameters.AddWithValue("@dateStarted", p.DateStarted ?? "");
-                command2.Parameters.AddWithValue("@completed", p.Completed ?? "");
-                command2.ExecuteNonQuery();
+                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+                cmd.Parameters.AddWithValue("@dateDue", p.DateDue ?? "");
+                cmd.Parameters.AddWithValue("@priority", p.Priority ?? "");
+                cmd.Parameters.AddWithValue("@dateCompleted", p.DateCompleted ?? "");
+                cmd.Parameters.AddWithValue("@dateStarted", p.DateStarted ?? "");
+                cmd.Parameters.AddWithValue("@completed", p.Completed ?? "");
+                cmd.ExecuteNonQuery();
             }
             catch (Exception e)
             {
@@ -310,8 +310,8 @@ namespace ObmeLio
                 // of any set one within its category.
                 string sql = "SELECT * FROM TODO_PROJECT WHERE PATIENT_ID = " + patientId.ToString() + " ORDER BY CATEGORY, DATE_DUE ";
 
-                SQLiteCommand command2 = new SQLiteCommand(sql, conn);
-                SQLiteDataReader reader = command2.ExecuteReader();
+                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+                SQLiteDataReader reader = cmd.ExecuteReader();
 
                 while (reader.Read())
                 {
