@@ -150,24 +150,24 @@ namespace ObmeLio {
         /// <summary>
         /// Passing null for ID lets AUTOINCREMENT assign the key.
         /// </summary>
-        public static int Insert(SQLiteConnection conn, TimeLogCustomer j) {
+        public static int Insert(SQLiteConnection conn, TimeLogCustomer customer) {
             long result = 0;
             try {
                 string sql = "INSERT INTO TIME_LOG_CUSTOMER ( ";
                 sql += "ID, PATIENT_ID, NAME, ADDR1, ADDR2, CITY, STATE, ZIP, CONTACT_NAME, EMAIL, PHONE, NOTES ) ";
                 sql += "VALUES ( ";
                 sql += "null, ";
-                sql += j.PatientId.ToString() + ", ";
-                sql += "'" + Database.EscapeQuotes(j.Name) + "', ";
-                sql += "'" + Database.EscapeQuotes(j.Addr1) + "', ";
-                sql += "'" + Database.EscapeQuotes(j.Addr2) + "', ";
-                sql += "'" + Database.EscapeQuotes(j.City) + "', ";
-                sql += "'" + Database.EscapeQuotes(j.State) + "', ";
-                sql += "'" + Database.EscapeQuotes(j.Zip) + "', ";
-                sql += "'" + Database.EscapeQuotes(j.ContactName) + "', ";
-                sql += "'" + Database.EscapeQuotes(j.Email) + "', ";
-                sql += "'" + Database.EscapeQuotes(j.Phone) + "', ";
-                sql += "'" + Database.EscapeQuotes(j.Notes) + "' ";
+                sql += customer.PatientId.ToString() + ", ";
+                sql += "'" + Database.EscapeQuotes(customer.Name) + "', ";
+                sql += "'" + Database.EscapeQuotes(customer.Addr1) + "', ";
+                sql += "'" + Database.EscapeQuotes(customer.Addr2) + "', ";
+                sql += "'" + Database.EscapeQuotes(customer.City) + "', ";
+                sql += "'" + Database.EscapeQuotes(customer.State) + "', ";
+                sql += "'" + Database.EscapeQuotes(customer.Zip) + "', ";
+                sql += "'" + Database.EscapeQuotes(customer.ContactName) + "', ";
+                sql += "'" + Database.EscapeQuotes(customer.Email) + "', ";
+                sql += "'" + Database.EscapeQuotes(customer.Phone) + "', ";
+                sql += "'" + Database.EscapeQuotes(customer.Notes) + "' ";
                 sql += ")";
 
                 SQLiteCommand cmd = new SQLiteCommand(sql, conn);
@@ -190,24 +190,24 @@ namespace ObmeLio {
 
 
         /// <summary>
-        /// Rows are matched on j.Id, so an Id with no row changes nothing and raises no error.
-        /// PATIENT_ID is written too, which lets a customer move to another user.
+        /// Rows are matched on customer.Id, so an Id with no row changes nothing and raises no
+        /// error. PATIENT_ID is written too, which lets a customer move to another user.
         /// </summary>
-        public static void Update(SQLiteConnection conn, TimeLogCustomer j) {
+        public static void Update(SQLiteConnection conn, TimeLogCustomer customer) {
             try {
                 string sql = "UPDATE TIME_LOG_CUSTOMER SET ";
-                sql += "NAME = '" + Database.EscapeQuotes(j.Name) + "',";
-                sql += "ADDR1 = '" + Database.EscapeQuotes(j.Addr1) + "', ";
-                sql += "ADDR2 = '" + Database.EscapeQuotes(j.Addr2) + "', ";
-                sql += "PATIENT_ID = " + j.PatientId.ToString() + ", ";
-                sql += "CITY = '" + Database.EscapeQuotes(j.City) + "', ";
-                sql += "STATE = '" + Database.EscapeQuotes(j.State) + "', ";
-                sql += "ZIP = '" + Database.EscapeQuotes(j.Zip) + "', ";
-                sql += "CONTACT_NAME = '" + Database.EscapeQuotes(j.ContactName) + "', ";
-                sql += "EMAIL = '" + Database.EscapeQuotes(j.Email) + "', ";
-                sql += "PHONE = '" + Database.EscapeQuotes(j.Phone) + "', ";
-                sql += "NOTES = '" + Database.EscapeQuotes(j.Notes) + "' ";
-                sql += " WHERE ID = " + j.Id.ToString();
+                sql += "NAME = '" + Database.EscapeQuotes(customer.Name) + "',";
+                sql += "ADDR1 = '" + Database.EscapeQuotes(customer.Addr1) + "', ";
+                sql += "ADDR2 = '" + Database.EscapeQuotes(customer.Addr2) + "', ";
+                sql += "PATIENT_ID = " + customer.PatientId.ToString() + ", ";
+                sql += "CITY = '" + Database.EscapeQuotes(customer.City) + "', ";
+                sql += "STATE = '" + Database.EscapeQuotes(customer.State) + "', ";
+                sql += "ZIP = '" + Database.EscapeQuotes(customer.Zip) + "', ";
+                sql += "CONTACT_NAME = '" + Database.EscapeQuotes(customer.ContactName) + "', ";
+                sql += "EMAIL = '" + Database.EscapeQuotes(customer.Email) + "', ";
+                sql += "PHONE = '" + Database.EscapeQuotes(customer.Phone) + "', ";
+                sql += "NOTES = '" + Database.EscapeQuotes(customer.Notes) + "' ";
+                sql += " WHERE ID = " + customer.Id.ToString();
 
                 SQLiteCommand cmd = new SQLiteCommand(sql, conn);
                 cmd.ExecuteNonQuery();

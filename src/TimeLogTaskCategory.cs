@@ -35,7 +35,7 @@ namespace ObmeLio
         }
 
 
-        public static void PopulateDefaultToDoCategories( SQLiteConnection conn, long patientId )
+        public static void PopulateDefaultTaskCategories( SQLiteConnection conn, long patientId )
         {
             try
             {
