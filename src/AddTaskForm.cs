@@ -436,7 +436,7 @@ namespace ObmeLio
         // component
         private void LoadDataForEditing(long taskId )
         {
-        	// get the task from the database with tasDId and fill in the
+        	// get the task from the database with taskId and fill in the
         	// fields ready for editing
         	
         	TimeLogTask tlt = TimeLogTask.GetById( ObmeLio.conn, taskId );

@@ -90,10 +90,10 @@ namespace ObmeLio
         /// Refills the list, then selects the first customer whose Name starts with newItem,
         /// ignoring case. It must not be called before a form has built customerComboBox.
         /// </summary>
-        public static void LoadCustomerComboBox(long projectId, string newItem) 
+        public static void LoadCustomerComboBox(long patientId, string newItem) 
         {
             customerComboBox.Items.Clear();
-            List<TimeLogCustomer> list = TimeLogCustomer.GetAllByPatientId(projectId);
+            List<TimeLogCustomer> list = TimeLogCustomer.GetAllByPatientId(patientId);
 
             foreach (TimeLogCustomer cust in list)
             {
@@ -124,10 +124,10 @@ namespace ObmeLio
             else
             {
                 TimeLogCustomer cust = (TimeLogCustomer)customerComboBox.SelectedItem;
-                GenerateInvoiceForm giForm = new GenerateInvoiceForm(this.activePatientId, this.editTaskProjectId, 
+                GenerateInvoiceForm generateInvoiceForm = new GenerateInvoiceForm(this.activePatientId, this.editTaskProjectId, 
                     cust.Id);
-                giForm.ShowDialog();
-                giForm.Dispose();
+                generateInvoiceForm.ShowDialog();
+                generateInvoiceForm.Dispose();
             }
         }
         private void MakeButtons() 

@@ -268,10 +268,10 @@ namespace ObmeLio
                 }
 
                 //Convert minutes to decimal and add to total hours decimal
-                double temp = task.Minutes / 60.0;
+                double minutesAsHours = task.Minutes / 60.0;
                 // Dividing by 60.0 keeps the fraction; integer division would drop every value
                 // under 60 minutes.
-                double minutesDouble = temp * rateAmount;
+                double minutesDouble = minutesAsHours * rateAmount;
 
                 //Convert hours to decimal
                 double hoursDouble = task.Hours * rateAmount;
