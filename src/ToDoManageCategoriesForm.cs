@@ -111,10 +111,10 @@ namespace ObmeLio
                 return;
             }
 
-            ToDoCategory n = new ToDoCategory();
-            n.PatientId = this.activePatientId;
-            n.Name = this.categoryNameTextBox.Text;
-            ToDoCategory.Insert(ObmeLio.conn, n);
+            ToDoCategory category = new ToDoCategory();
+            category.PatientId = this.activePatientId;
+            category.Name = this.categoryNameTextBox.Text;
+            ToDoCategory.Insert(ObmeLio.conn, category);
             this.categoryNameTextBox.Text = "";
             
             LoadList();
