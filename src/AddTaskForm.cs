@@ -14,31 +14,18 @@ namespace ObmeLio
     /// </summary>
     public class AddTaskForm : Form
     {
-		// component
 		private long projectId;
-		// component
 		private long parentNodeId;
-		// component
 		private long activePatientId;
-		// component
 		private long editTaskId;
-		// component UI widgets
 		private Button saveButton;
-		// component UI widgets
 		private Button cancelButton;
-		// component UI widgets
 		private ComboBox completedComboBox;
-		// component UI widgets
 		private TextBox titleTextBox;
-		// component UI widgets
 		private TextBox descriptionTextBox;
-		// component UI widgets
 		private ComboBox priorityComboBox;
-		// component UI widgets
 		private DateTimePicker targetDatePicker;
-		// component UI widgets
 		private TextBox notesTextBox;
-		// componenet UI widgets
 		private DateTimePicker startDatePicker;
 		private TextBox hoursTextBox;
 		private TextBox minutesTextBox;
@@ -49,7 +36,6 @@ namespace ObmeLio
 
         private System.ComponentModel.IContainer components = null;
 
-        // component
         public AddTaskForm()
         {
             // This constructor never calls BuildLayout, so none of the fields exist and only the
@@ -59,7 +45,6 @@ namespace ObmeLio
             ObmeLio.SetTheme(this);
         }
 
-        // component
         public AddTaskForm(long nodeId, long activePatientId, long edTaskId, long activeProjectId)
         {
             // Must run first: MakeButtons places the buttons from this.Height, which comes from
@@ -83,7 +68,6 @@ namespace ObmeLio
             ObmeLio.SetTheme(this);
         }
         
-        // component
         private void BuildLayout()
         {
             this.Font = new Font("Microsoft Sans Serif", 10, FontStyle.Regular);
@@ -93,7 +77,6 @@ namespace ObmeLio
             MakeFields();
         }
 
-        // component
         private void MakeFields()
         {
 			// draw all the edit fields, etc. for the form
@@ -340,7 +323,6 @@ namespace ObmeLio
 		}
         
         
-        // component
         private void ManageCategoriesButtonClicked( object sender, EventArgs e )
         {
         	// The form is shown modeless, so new categories appear only after the next click on
@@ -350,7 +332,6 @@ namespace ObmeLio
         	form.Show();
         }
         
-        // component
         private void CategoryComboBoxClicked( object sender, EventArgs e )
         {
         	categoryComboBox.Items.Clear();
@@ -372,7 +353,6 @@ namespace ObmeLio
         	}
         }
         
-        // component
         public void UpdateHoursAndMinutes( long hours, long minutes )
         {
         	hoursTextBox.Text = hours.ToString();
@@ -382,7 +362,6 @@ namespace ObmeLio
         	timerForm = null;
         }
 
-        // component
         private void TimerButtonClicked( Object sender, EventArgs evt )
         {
 			// starting a timer session
@@ -409,7 +388,6 @@ namespace ObmeLio
 			}
         }
         
-        // component
         private void MakeButtons()
         {
         	// save button
@@ -433,7 +411,6 @@ namespace ObmeLio
 
         }
         
-        // component
         private void LoadDataForEditing(long taskId )
         {
         	// get the task from the database with taskId and fill in the
@@ -473,7 +450,6 @@ namespace ObmeLio
         	}
         }
         
-        // component
         private void SaveButtonClicked( Object sender, EventArgs evt )
         {
         	// save the new entry
@@ -580,7 +556,6 @@ namespace ObmeLio
         	}
         }
 
-        // component
         private void CancelButtonClicked( Object sender, EventArgs e )
         {
         	// dispose of the form
