@@ -134,7 +134,7 @@ namespace ObmeLio
             addTaskButton.Click += new EventHandler(AddTaskButtonClicked);
             Controls.Add(addTaskButton);
 
-            removeButton = UserInterface.GetIconizedButton(0, "Delete selected task item");
+            removeButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Delete selected task item");
             removeButton.Location = new Point(260, 490);
             removeButton.Click += new EventHandler(RemoveButtonClicked);
             Controls.Add(removeButton);
@@ -456,9 +456,7 @@ namespace ObmeLio
             }
 
             TreeNode treeNode = treeView.SelectedNode;
-            long parentProjectId = GetParentProjectId(treeNode);
-
-            activeProjectId = parentProjectId;
+            activeProjectId = GetParentProjectId(treeNode);
 
             // Passes 0 as the third argument, where EditTask passes an existing task's Id.
             AddTaskForm addTaskForm = new AddTaskForm(activeParentNodeId, activePatientId, 0, activeProjectId);
@@ -475,9 +473,7 @@ namespace ObmeLio
             }
 
             TreeNode treeNode = treeView.SelectedNode;
-            long parentProjectId = GetParentProjectId(treeNode);
-
-            activeProjectId = parentProjectId;
+            activeProjectId = GetParentProjectId(treeNode);
 
             AddTaskForm addTaskForm = new AddTaskForm(activeParentNodeId, activePatientId, 0, activeProjectId);
             addTaskForm.ShowDialog();
@@ -801,7 +797,7 @@ namespace ObmeLio
 
         static void LoadSubNodes(TreeNode parentNode, long parentId)
         {
-            long holdId = parentId;
+            long startParentId = parentId;
 
             try
             {
@@ -848,7 +844,7 @@ namespace ObmeLio
                     // parentId now holds this task's Id. A row whose Id equals the parent it was
                     // loaded under is still added, but it is not descended into, which keeps a
                     // self-parented row from recursing without end.
-                    if (holdId != parentId)
+                    if (startParentId != parentId)
                     {
                         LoadSubNodes(theNode, parentId);
                     }
@@ -907,8 +903,7 @@ namespace ObmeLio
                     }
 
                     treeView.Nodes.Add(treeNode);
-                    long parentId = timeLogProject.Id;
-                    LoadSubNodes(treeNode, parentId);
+                    LoadSubNodes(treeNode, timeLogProject.Id);
                 }
 
                 treeView.RestoreExpandedNodesState(state);
