@@ -530,7 +530,7 @@ namespace ObmeLio
 
         private void MakeButtons()
         {
-            exportBatchButton = UserInterface.GetIconizedButton(8, "Export Files");
+            exportBatchButton = UserInterface.GetIconizedButton((int)UserInterface.ButtonType.Export, "Export Files");
             exportBatchButton.Click += ExportBatchButtonClicked;
             exportBatchButton.Location = new Point(290, 520);
             this.Controls.Add(exportBatchButton);
@@ -545,17 +545,17 @@ namespace ObmeLio
             addFolderButton.Location = new Point(490, 520);
             this.Controls.Add(addFolderButton);
 
-            removeFilesButton = UserInterface.GetIconizedButton(0, "Remove FIle(s)");
+            removeFilesButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Remove FIle(s)");
             removeFilesButton.Click += new EventHandler(RemoveBackupBlobButtonClicked);
             removeFilesButton.Location = new Point(590, 520);
             this.Controls.Add(removeFilesButton);
 
-            removeBatchButton = UserInterface.GetIconizedButton(0, "Delete");
+            removeBatchButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Delete");
             removeBatchButton.Click += new EventHandler(RemoveBatchButtonClicked);
             removeBatchButton.Location = new Point(35, 250);
             this.Controls.Add(removeBatchButton);
 
-            editBatchButton = UserInterface.GetIconizedButton(1, "Edit");
+            editBatchButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.EDIT, "Edit");
             editBatchButton.Click += new EventHandler(EditBatchButtonClicked);
             editBatchButton.Location = new Point(93, 250);
             this.Controls.Add(editBatchButton);

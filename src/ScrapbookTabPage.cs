@@ -183,18 +183,18 @@ namespace ObmeLio
 
     private void MakeButtons()
     {
-      removeScrapbookButton = UserInterface.GetIconizedButton(0, "Delete Scrapbook");
+      removeScrapbookButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Delete Scrapbook");
       UserInterface.SetHint(removeScrapbookButton, "Delete Scrapbook");
       removeScrapbookButton.Location = new Point(30, 250);
       removeScrapbookButton.Click += new EventHandler(RemoveScrapbookButtonClicked);
       this.Controls.Add(removeScrapbookButton);
 
-      editScrapbookButton = UserInterface.GetIconizedButton(1, "Edit");
+      editScrapbookButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.EDIT, "Edit");
       editScrapbookButton.Click += new EventHandler(EditScrapbookButtonClicked);
       editScrapbookButton.Location = new Point(100, 250);
       this.Controls.Add(editScrapbookButton);
 
-      addScrapbookButton = UserInterface.GetIconizedButton(4, "Add Scrapbook");
+      addScrapbookButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.CREATE_NEW, "Add Scrapbook");
       addScrapbookButton.Location = new Point(170, 250);
       addScrapbookButton.Click += new EventHandler(AddScrapbookButtonClicked);
       this.Controls.Add(addScrapbookButton);
@@ -204,7 +204,7 @@ namespace ObmeLio
       addNoteButton.Click += new EventHandler(AddNoteButtonClicked);
       this.Controls.Add(addNoteButton);
 
-      removeScrapbookBlobButton = UserInterface.GetIconizedButton(0, "Delete");
+      removeScrapbookBlobButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Delete");
       removeScrapbookBlobButton.Location = new Point(410, 520);
       removeScrapbookBlobButton.Click += new EventHandler(RemoveScrapbookBlobButtonClicked);
       this.Controls.Add(removeScrapbookBlobButton);
