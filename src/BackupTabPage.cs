@@ -85,10 +85,10 @@ namespace ObmeLio
             batchListBox.Items.Clear();
             try
             {
-                List<BackupBatch> batchs = BackupBatch.GetAllByPatientId(conn, activePatientId);
-                foreach (BackupBatch el in batchs)
+                List<BackupBatch> batches = BackupBatch.GetAllByPatientId(conn, activePatientId);
+                foreach (BackupBatch batch in batches)
                 {
-                    batchListBox.Items.Add(el);
+                    batchListBox.Items.Add(batch);
                 }
             }
             catch (Exception ex)
@@ -198,32 +198,32 @@ namespace ObmeLio
 
             try
             {
-                var info = (string[])evt.Data.GetData(DataFormats.FileDrop, false);
-                if (info != null && info.Length > 0)
+                var files = (string[])evt.Data.GetData(DataFormats.FileDrop, false);
+                if (files != null && files.Length > 0)
                 {
                     // First Check to see if this is a directory or a file, because a user may have dragged in 1 or more files or a folder
-                    FileAttributes attr = File.GetAttributes(info[0]);
+                    FileAttributes attr = File.GetAttributes(files[0]);
                     // A single dropped folder is imported directly. Otherwise each entry is checked
                     // on its own, so files and folders can be mixed.
-                    if (info.Length == 1 && (attr & FileAttributes.Directory) == FileAttributes.Directory)
+                    if (files.Length == 1 && (attr & FileAttributes.Directory) == FileAttributes.Directory)
                     {
                         // We support dragged folders
-                        ProcessDragDropFolder(info[0]);
+                        ProcessDragDropFolder(files[0]);
                     }
                     else
                     {
                         // This block of code is for dragged in multiple files at once
-                        for (int i = 0; i < info.Length; i++)
+                        for (int i = 0; i < files.Length; i++)
                         {
-                            attr = File.GetAttributes(info[i]);
+                            attr = File.GetAttributes(files[i]);
                             if ((attr & FileAttributes.Directory) == FileAttributes.Directory)
                             {
                                 // We support dragged folders
-                                ProcessDragDropFolder(info[i]);
+                                ProcessDragDropFolder(files[i]);
                             }
                             else
                             {
-                                AddFile(info[i]);
+                                AddFile(files[i]);
                             }
                         }
                     }
@@ -394,8 +394,8 @@ namespace ObmeLio
                     // "ObmeLioExport_427". If that folder already exists, CreateDirectory
                     // leaves it as is and the files go into it.
                     Random rnd = new Random();
-                    int val = rnd.Next(1000);
-                    string pathFolderName = "ObmeLioExport_" + val;
+                    int folderNumber = rnd.Next(1000);
+                    string pathFolderName = "ObmeLioExport_" + folderNumber;
 
                     var userProfilePath = Environment.GetEnvironmentVariable("USERPROFILE");
                     System.Diagnostics.Debug.WriteLine("ExportBatchButtonClicked() : " + userProfilePath);
@@ -461,39 +461,39 @@ namespace ObmeLio
             batchTitleLabel.Width = 300;
             this.Controls.Add(batchTitleLabel);
 
-            Label dragAnDropLabel = new System.Windows.Forms.Label();
-            dragAnDropLabel.Text = "Drag and Drop files or folders";
-            dragAnDropLabel.Location = new Point(400, 495);
-            dragAnDropLabel.Width += 100;
-            this.Controls.Add(dragAnDropLabel);
+            Label dragAndDropLabel = new System.Windows.Forms.Label();
+            dragAndDropLabel.Text = "Drag and Drop files or folders";
+            dragAndDropLabel.Location = new Point(400, 495);
+            dragAndDropLabel.Width += 100;
+            this.Controls.Add(dragAndDropLabel);
 
 
             // The labels sit at x = 10 (50 wide) and the boxes at x = 80. Rows are 40 apart
             // starting at y = 320, giving 320, 360, 400 and 440.
             int y = 320;
             int x = 10;
-            int w = 80;
-            int lW = 50;
+            int fieldStart = 80;
+            int labelWidth = 50;
             Label titleLabel = new System.Windows.Forms.Label();
             titleLabel.Text = "Title";
             titleLabel.Location = new Point(x, y);
-            titleLabel.Width = lW;
+            titleLabel.Width = labelWidth;
             this.Controls.Add(titleLabel);
 
             titleTextBox = new System.Windows.Forms.TextBox();
-            titleTextBox.Location = new Point(w, y);
+            titleTextBox.Location = new Point(fieldStart, y);
             titleTextBox.ReadOnly = true;
             this.Controls.Add(titleTextBox);
             y += 40;
 
             Label dateLabel = new Label();
             dateLabel.Text = "Created";
-            dateLabel.Width = lW;
+            dateLabel.Width = labelWidth;
             dateLabel.Location = new Point(x, y);
             this.Controls.Add(dateLabel);
 
             dateTextBox = new TextBox();
-            dateTextBox.Location = new Point(w, y);
+            dateTextBox.Location = new Point(fieldStart, y);
             dateTextBox.ReadOnly = true;
             dateTextBox.Width += 40;
             this.Controls.Add(dateTextBox);
@@ -501,25 +501,25 @@ namespace ObmeLio
 
             Label descLabel = new Label();
             descLabel.Text = "Desc";
-            descLabel.Width = lW;
+            descLabel.Width = labelWidth;
             descLabel.Location = new Point(x, y);
             this.Controls.Add(descLabel);
 
             descriptionTextBox = new TextBox();
             descriptionTextBox.ReadOnly = true;
             descriptionTextBox.Width += 50;
-            descriptionTextBox.Location = new Point(w, y);
+            descriptionTextBox.Location = new Point(fieldStart, y);
             this.Controls.Add(descriptionTextBox);
             y += 40;
 
             Label notesLabel = new Label();
             notesLabel.Text = "Notes";
-            notesLabel.Width = lW;
+            notesLabel.Width = labelWidth;
             notesLabel.Location = new Point(x, y);
             this.Controls.Add(notesLabel);
 
             notesTextBox = new TextBox();
-            notesTextBox.Location = new Point(w, y);
+            notesTextBox.Location = new Point(fieldStart, y);
             notesTextBox.ReadOnly = true;
             notesTextBox.ScrollBars = ScrollBars.Vertical;
             notesTextBox.WordWrap = true;
@@ -633,8 +633,8 @@ namespace ObmeLio
             var result = folder.ShowDialog();
             if (result == DialogResult.OK)
             {
-                string sFileName = folder.SelectedPath;
-                ProcessDragDropFolder(sFileName);
+                string folderPath = folder.SelectedPath;
+                ProcessDragDropFolder(folderPath);
                 LoadImageList();
             }
         }
@@ -836,7 +836,7 @@ namespace ObmeLio
          */
         private static System.Drawing.Image GetFileThumbnail(BackupBlob backupBlob)
         {
-            System.Drawing.Image i = null;
+            System.Drawing.Image image = null;
             try
             {
                 byte[] bytes = BackupBlob.GetFileBlobById(conn, backupBlob.Id);
@@ -846,12 +846,12 @@ namespace ObmeLio
                 if (isImage)
                 {
                     // The image is fitted into a 128x128 box while keeping its aspect ratio.
-                    i = MakeThumbnailFromBytes(bytes, 128, 128);
+                    image = MakeThumbnailFromBytes(bytes, 128, 128);
                 }
                 else
                 {
                     // Not An Image so display a generic image for the file type
-                    i = Util.GetFileImageByExtension(fileExt);
+                    image = Util.GetFileImageByExtension(fileExt);
                 }
             }
             catch (Exception ex)
@@ -859,7 +859,7 @@ namespace ObmeLio
                 Util.Error(MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, ex);
             }
             // Returns null if the bytes could not be read or the thumbnail could not be made.
-            return i;
+            return image;
         }
 
         /**
