@@ -267,7 +267,7 @@ namespace ObmeLio
                 backupBlob.LastAccessTime = fi.LastAccessTime.ToString() ?? "";
                 backupBlob.Length = fi.Length;
                 backupBlob.Blob = bytes;
-                long newFileId = BackupBlob.Insert(conn, backupBlob);
+                BackupBlob.Insert(conn, backupBlob);
             }
             catch (Exception ex)
             {
@@ -434,9 +434,8 @@ namespace ObmeLio
             if (aIndex != -1)
             {
                 BackupBatch batch = (BackupBatch)batchListBox.SelectedItem;
-                long batchId = batch.Id;
                 // Opens the form for the selected batch's id.
-                AddBackupBatchForm frm = new AddBackupBatchForm(conn, activePatientId, batchId);
+                AddBackupBatchForm frm = new AddBackupBatchForm(conn, activePatientId, batch.Id);
                 frm.ShowDialog();
                 frm.Dispose();
             }
@@ -712,7 +711,7 @@ namespace ObmeLio
             {
                 // The whole stream is decoded as a test, and any exception is treated as "not an
                 // image".
-                System.Drawing.Image returnImage = System.Drawing.Image.FromStream(new MemoryStream(bytes));
+                System.Drawing.Image.FromStream(new MemoryStream(bytes));
             }
             catch (Exception)
             {
