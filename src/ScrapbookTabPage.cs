@@ -264,9 +264,9 @@ namespace ObmeLio
         return;
       }
       Scrapbook scrapbook = (Scrapbook)scrapbookListBox.SelectedItem;
-      AddScrapbookForm asf = new AddScrapbookForm(activePatientId, scrapbook.Id);
-      asf.ShowDialog();
-      asf.Dispose();
+      AddScrapbookForm scrapbookForm = new AddScrapbookForm(activePatientId, scrapbook.Id);
+      scrapbookForm.ShowDialog();
+      scrapbookForm.Dispose();
     }
 
     private void DragDrop(Object sender, DragEventArgs evt)
@@ -420,9 +420,9 @@ namespace ObmeLio
     private void AddNoteButtonClicked(Object sender, EventArgs evt)
     {
       // A second argument of 0 rather than an existing blob id opens the form for a new note.
-      AddScrapbookNoteForm asf = new AddScrapbookNoteForm(activeScrapbookId, 0);
-      asf.ShowDialog();
-      asf.Dispose();
+      AddScrapbookNoteForm noteForm = new AddScrapbookNoteForm(activeScrapbookId, 0);
+      noteForm.ShowDialog();
+      noteForm.Dispose();
     }
 
     private void RemoveScrapbookButtonClicked(Object sender, EventArgs evt)
@@ -481,9 +481,9 @@ namespace ObmeLio
     private void AddScrapbookButtonClicked(Object sender, EventArgs evt)
     {
       // The second argument is 0 here, while Edit passes the selected scrapbook's id.
-      AddScrapbookForm asf = new AddScrapbookForm(activePatientId, 0);
-      asf.ShowDialog(this);
-      asf.Dispose();
+      AddScrapbookForm scrapbookForm = new AddScrapbookForm(activePatientId, 0);
+      scrapbookForm.ShowDialog(this);
+      scrapbookForm.Dispose();
     }
 
     /// <summary>
@@ -836,9 +836,9 @@ namespace ObmeLio
           // matches because GetFileExtension lower-cases on insert.
           if (scrapbookBlob.Extension.Equals(".obmelio"))
           {
-            AddScrapbookNoteForm asnf = new AddScrapbookNoteForm(activeScrapbookId, scrapbookBlob.Id);
-            asnf.ShowDialog();
-            asnf.Dispose();
+            AddScrapbookNoteForm noteForm = new AddScrapbookNoteForm(activeScrapbookId, scrapbookBlob.Id);
+            noteForm.ShowDialog();
+            noteForm.Dispose();
           }
           else
           {
