@@ -759,7 +759,7 @@ namespace ObmeLio
           return;
         }
 
-        long pk = InsertScrapbookBlobFile(filePath, bytes);
+        InsertScrapbookBlobFile(filePath, bytes);
       }
       catch (Exception ex)
       {
