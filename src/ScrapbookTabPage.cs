@@ -532,7 +532,7 @@ namespace ObmeLio
         Rectangle rect = new Rectangle(0, 0, IMAGE_SIZE, IMAGE_SIZE);
         g.FillRectangle(b, rect);
 
-        g.DrawImage(image, GetImageVerticalStartPoint(image));
+        g.DrawImage(image, GetImageCenteredStartPoint(image));
       }
       catch (Exception ex)
       {
@@ -542,10 +542,10 @@ namespace ObmeLio
     }
 
     /// <summary>
-    /// The name says vertical, but this centres on both axes using integer halves. A 255x127
-    /// thumbnail gives X = 127 - 127 = 0 and Y = 127 - 63 = 64.
+    /// This centres on both axes using integer halves. A 255x127 thumbnail gives X = 127 - 127 = 0
+    /// and Y = 127 - 63 = 64.
     /// </summary>
-    private static Point GetImageVerticalStartPoint(Image thumb)
+    private static Point GetImageCenteredStartPoint(Image thumb)
     {
       Point point = new Point(0, 0);
 
