@@ -128,7 +128,7 @@ namespace ObmeLio
         /// </summary>
         public static Scrapbook GetById(SQLiteConnection conn, long id)
         {
-            Scrapbook j = new Scrapbook();
+            Scrapbook scrapbook = new Scrapbook();
             try
             {
                 string sql = "SELECT * FROM SCRAPBOOK WHERE ID = " + id;
@@ -136,15 +136,15 @@ namespace ObmeLio
                 SQLiteDataReader reader = command.ExecuteReader();
                 while (reader.Read())
                 {
-                    j.Id = id;
+                    scrapbook.Id = id;
                     // SQLite integers read as Int64, hence the long cast. A NULL in any column
                     // reads as DBNull, the cast throws, and the partly filled entry is returned.
-                    j.PatientId = (long)reader["PATIENT_ID"];
-                    j.Title = (string)reader["TITLE"];
-                    j.Notes = (string)reader["NOTES"];
-                    j.Description = (string)reader["DESCRIPTION"];
-                    j.Category = (string)reader["CATEGORY"];
-                    j.EntryDate = (string)reader["ENTRY_DATE"];
+                    scrapbook.PatientId = (long)reader["PATIENT_ID"];
+                    scrapbook.Title = (string)reader["TITLE"];
+                    scrapbook.Notes = (string)reader["NOTES"];
+                    scrapbook.Description = (string)reader["DESCRIPTION"];
+                    scrapbook.Category = (string)reader["CATEGORY"];
+                    scrapbook.EntryDate = (string)reader["ENTRY_DATE"];
                 }
             }
             catch (Exception ex)
@@ -152,7 +152,7 @@ namespace ObmeLio
                 Util.Error(MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, ex);
             }
 
-            return j;
+            return scrapbook;
         }
 
         /// <summary>
@@ -170,15 +170,15 @@ namespace ObmeLio
 
                 while (reader.Read())
                 {
-                    Scrapbook j = new Scrapbook();
-                    j.Id = (long)reader["ID"];
-                    j.PatientId = (long)reader["PATIENT_ID"];
-                    j.Title = (string)reader["TITLE"];
-                    j.Notes = (string)reader["NOTES"];
-                    j.Description = (string)reader["DESCRIPTION"];
-                    j.Category = (string)reader["CATEGORY"];
-                    j.EntryDate = (string)reader["ENTRY_DATE"];
-                    results.Add(j);
+                    Scrapbook scrapbook = new Scrapbook();
+                    scrapbook.Id = (long)reader["ID"];
+                    scrapbook.PatientId = (long)reader["PATIENT_ID"];
+                    scrapbook.Title = (string)reader["TITLE"];
+                    scrapbook.Notes = (string)reader["NOTES"];
+                    scrapbook.Description = (string)reader["DESCRIPTION"];
+                    scrapbook.Category = (string)reader["CATEGORY"];
+                    scrapbook.EntryDate = (string)reader["ENTRY_DATE"];
+                    results.Add(scrapbook);
                 }
             }
             catch (Exception ex)
@@ -217,7 +217,7 @@ namespace ObmeLio
         /// afterwards is returned as the new entry's id, or 0 on failure. The int cast drops ids
         /// above int.MaxValue.
         /// </summary>
-        public static int Insert(SQLiteConnection conn, Scrapbook j)
+        public static int Insert(SQLiteConnection conn, Scrapbook scrapbook)
         {
             long lastID = 0;
             try
@@ -227,12 +227,12 @@ namespace ObmeLio
                 sql += "ID, PATIENT_ID, TITLE, NOTES, ENTRY_DATE, CATEGORY, DESCRIPTION ) ";
                 sql += "VALUES ( ";
                 sql += "null, ";
-                sql += j.PatientId + ", ";
-                sql += "'" + Database.EscapeQuotes(j.Title) + "', ";
-                sql += "'" + Database.EscapeQuotes(j.Notes) + "', ";
-                sql += "'" + Database.EscapeQuotes(j.EntryDate) + "', ";
-                sql += "'" + Database.EscapeQuotes(j.Category) + "', ";
-                sql += "'" + Database.EscapeQuotes(j.Description) + "' ";
+                sql += scrapbook.PatientId + ", ";
+                sql += "'" + Database.EscapeQuotes(scrapbook.Title) + "', ";
+                sql += "'" + Database.EscapeQuotes(scrapbook.Notes) + "', ";
+                sql += "'" + Database.EscapeQuotes(scrapbook.EntryDate) + "', ";
+                sql += "'" + Database.EscapeQuotes(scrapbook.Category) + "', ";
+                sql += "'" + Database.EscapeQuotes(scrapbook.Description) + "' ";
                 sql += ")";
                 SQLiteCommand command = new SQLiteCommand(sql, conn);
                 command.ExecuteNonQuery();
@@ -257,18 +257,18 @@ namespace ObmeLio
         /// Rewrites every column but ID, including PATIENT_ID, so changing PatientId moves the
         /// entry to another patient. Matching no row changes nothing.
         /// </summary>
-        public static void Update(SQLiteConnection conn, Scrapbook j)
+        public static void Update(SQLiteConnection conn, Scrapbook scrapbook)
         {
             try
             {
                 string sql = "UPDATE SCRAPBOOK SET ";
-                sql += "TITLE = '" + Database.EscapeQuotes(j.Title) + "',";
-                sql += "NOTES = '" + Database.EscapeQuotes(j.Notes) + "', ";
-                sql += "ENTRY_DATE = '" + Database.EscapeQuotes(j.EntryDate) + "', ";
-                sql += "PATIENT_ID = " + j.PatientId + ", ";
-                sql += "CATEGORY = '" + Database.EscapeQuotes(j.Category) + "', ";
-                sql += "DESCRIPTION = '" + Database.EscapeQuotes(j.Description) + "' ";
-                sql += " WHERE ID = " + j.Id;
+                sql += "TITLE = '" + Database.EscapeQuotes(scrapbook.Title) + "',";
+                sql += "NOTES = '" + Database.EscapeQuotes(scrapbook.Notes) + "', ";
+                sql += "ENTRY_DATE = '" + Database.EscapeQuotes(scrapbook.EntryDate) + "', ";
+                sql += "PATIENT_ID = " + scrapbook.PatientId + ", ";
+                sql += "CATEGORY = '" + Database.EscapeQuotes(scrapbook.Category) + "', ";
+                sql += "DESCRIPTION = '" + Database.EscapeQuotes(scrapbook.Description) + "' ";
+                sql += " WHERE ID = " + scrapbook.Id;
                 SQLiteCommand command = new SQLiteCommand(sql, conn);
                 command.ExecuteNonQuery();
             }
