@@ -187,9 +187,9 @@ namespace ObmeLio
         /// Insert
         /// </summary>
         /// <param name="conn"></param>
-        /// <param name="j"></param>
+        /// <param name="batch"></param>
         /// <returns></returns>
-        public static int Insert(SQLiteConnection conn, BackupBatch j)
+        public static int Insert(SQLiteConnection conn, BackupBatch batch)
         {
             Int64 id = 0;
 
@@ -200,11 +200,11 @@ namespace ObmeLio
                 s = s + "VALUES ( ";
                 // Passing null for ID lets AUTOINCREMENT assign the next key.
                 s = s + "null, ";
-                s = s + j.PatientId.ToString() + ", ";
-                s = s + "'" + Database.EscapeQuotes(j.Title) + "', ";
-                s = s + "'" + Database.EscapeQuotes(j.Notes) + "', ";
-                s = s + "'" + Database.EscapeQuotes(j.Description) + "', ";
-                // j.Date is not used here. The stored date is the tick count at insert time, and
+                s = s + batch.PatientId.ToString() + ", ";
+                s = s + "'" + Database.EscapeQuotes(batch.Title) + "', ";
+                s = s + "'" + Database.EscapeQuotes(batch.Notes) + "', ";
+                s = s + "'" + Database.EscapeQuotes(batch.Description) + "', ";
+                // batch.Date is not used here. The stored date is the tick count at insert time, and
                 // one second adds 10,000,000 to it.
                 s = s + "'" + DateTime.Now.Ticks.ToString() + "'";
                 s = s + ")";
@@ -235,24 +235,24 @@ namespace ObmeLio
         /// Update
         /// </summary>
         /// <param name="conn"></param>
-        /// <param name="j"></param>
-        public static void Update(SQLiteConnection conn, BackupBatch j)
+        /// <param name="batch"></param>
+        public static void Update(SQLiteConnection conn, BackupBatch batch)
         {
             try
             {
                 string s = "UPDATE BACKUP_BATCH SET ";
-                s = s + "TITLE = '" + Database.EscapeQuotes(j.Title) + "',";
-                s = s + "DESCRIPTION = '" + Database.EscapeQuotes(j.Description) + "', ";
+                s = s + "TITLE = '" + Database.EscapeQuotes(batch.Title) + "',";
+                s = s + "DESCRIPTION = '" + Database.EscapeQuotes(batch.Description) + "', ";
                 // DATE is bound as a parameter. A null Date is stored as an empty string rather
                 // than NULL, which keeps the string casts in the readers working.
                 s = s + "DATE = @DATE, ";
-                s = s + "PATIENT_ID = " + j.PatientId.ToString() + ", ";
-                s = s + "NOTES = '" + Database.EscapeQuotes(j.Notes) + "' ";
+                s = s + "PATIENT_ID = " + batch.PatientId.ToString() + ", ";
+                s = s + "NOTES = '" + Database.EscapeQuotes(batch.Notes) + "' ";
                 // Id 0, the value of a never-saved object, matches no row because AUTOINCREMENT
                 // keys start at 1. The update then changes nothing.
-                s = s + " WHERE ID = " + j.Id.ToString();
+                s = s + " WHERE ID = " + batch.Id.ToString();
                 SQLiteCommand cmd = new SQLiteCommand(s, conn);
-                cmd.Parameters.AddWithValue("@DATE", j.Date ?? string.Empty);
+                cmd.Parameters.AddWithValue("@DATE", batch.Date ?? string.Empty);
                 cmd.ExecuteNonQuery();
             }
             catch (Exception ex)
