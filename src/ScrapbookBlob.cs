@@ -262,7 +262,7 @@ namespace ObmeLio
     {
       // Returns an empty list when no rows match or the query throws, and the rows read so far if
       // it throws partway.
-      List<ScrapbookBlob> sbob = new List<ScrapbookBlob>();
+      List<ScrapbookBlob> scrapbookBlobs = new List<ScrapbookBlob>();
       try
       {
 
@@ -283,7 +283,7 @@ namespace ObmeLio
           // Blob is left null here; callers fetch the bytes for one entry with GetFileBlobById.
           sb.Blob = null;
 
-          sbob.Add(sb);
+          scrapbookBlobs.Add(sb);
         }
 
       }
@@ -291,7 +291,7 @@ namespace ObmeLio
       {
         Util.Error(MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, e);
       }
-      return sbob;
+      return scrapbookBlobs;
     } // GetAllByScrapbookIdWithoutBlob
 
 
