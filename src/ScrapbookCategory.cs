@@ -115,14 +115,14 @@ namespace ObmeLio
       {
         // Each name is placed inside single quotes in the SQL text, so a name added to this list
         // must not contain a quote.
-        string[] catergoryNames =
+        string[] categoryNames =
           { "NO CATEGORY", "Personal", "Family", "Friends", "Work",
           "Relationships", "Health", "Finances", "Other"};
 
         // Each row is inserted by its own command, so a failure leaves the rows already written in
         // place; calling this twice for one patient duplicates the whole set, as nothing here or
         // in the table stops it.
-        foreach (string category in catergoryNames)
+        foreach (string category in categoryNames)
         {
           string SQL = "INSERT INTO SCRAPBOOK_CATEGORY(ID, NAME, PATIENT_ID) ";
           SQL += "VALUES( ";
@@ -301,7 +301,7 @@ namespace ObmeLio
     // ------------------------------------------------
     public static int Insert(SQLiteConnection conn, ScrapbookCategory c)
     {
-      long sbc_id = 0;
+      long categoryId = 0;
 
       try
       {
@@ -325,7 +325,7 @@ namespace ObmeLio
         SQLiteDataReader reader = cmd.ExecuteReader();
         while (reader.Read())
         {
-          sbc_id = ((long)reader["MAX_ID"]);
+          categoryId = ((long)reader["MAX_ID"]);
         }
       }
       catch (Exception e)
@@ -334,7 +334,7 @@ namespace ObmeLio
       }
 
       // Returns 0 when the insert or the lookup throws.
-      return (int)sbc_id;
+      return (int)categoryId;
     } // Insert
 
 
