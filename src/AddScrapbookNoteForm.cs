@@ -116,7 +116,7 @@ namespace ObmeLio {
 				note.Description = "We did this in the summer, it was awesome.";
 				note.Extension = ".obmelio";
 				note.Blob = noteBlob;
-				long rowid = ScrapbookBlob.Insert(ObmeLio.conn,note);
+				ScrapbookBlob.Insert(ObmeLio.conn,note);
 				ScrapbookTabPage.LoadImageList();
 			}
 			Close();
