@@ -721,7 +721,7 @@ namespace ObmeLio
         }
 
         /**
-         * Used by MakeThumbnailFromBlob to adjust the scale of an image without destroying it
+         * Used by MakeThumbnailFromBytes to adjust the scale of an image without destroying it
          */
         private static RectangleF ScaleRect(RectangleF source_rect, RectangleF dest_rect)
         {
