@@ -79,7 +79,7 @@ namespace ObmeLio
          */
         public static void LoadBatchList()
         {
-            // Resetting the batch id to 0 makes DragDrop refuse files until a batch is selected
+            // Resetting the batch id to 0 makes ListViewDragDrop refuse files until a batch is selected
             // again. BatchListSelectedIndexChanged sets it back.
             activeBatchId = 0;
             batchListBox.Items.Clear();
@@ -127,8 +127,8 @@ namespace ObmeLio
             listView.Location = new Point(280, 40);
             listView.Size = new Size(380, 450);
             listView.AllowDrop = true;
-            listView.DragEnter += new DragEventHandler(DragEnter);
-            listView.DragDrop += new DragEventHandler(DragDrop);
+            listView.DragEnter += new DragEventHandler(ListViewDragEnter);
+            listView.DragDrop += new DragEventHandler(ListViewDragDrop);
             listView.MouseDoubleClick += new MouseEventHandler(ListViewDoubleClicked);
             imageList = new ImageList();
             // The ImageList draws every image at 64x64, so the thumbnails built in a 128x128 box
@@ -173,7 +173,7 @@ namespace ObmeLio
             }
         }
 
-        private void DragEnter(object sender, DragEventArgs evt)
+        private void ListViewDragEnter(object sender, DragEventArgs evt)
         {
             if (evt.Data.GetDataPresent(DataFormats.FileDrop))
             {
@@ -186,7 +186,7 @@ namespace ObmeLio
         }
         
 
-        private void DragDrop(object sender, DragEventArgs evt)
+        private void ListViewDragDrop(object sender, DragEventArgs evt)
         {
             // Every stored blob takes activeBatchId as its BatchId, so a drop without a selected
             // batch is rejected before anything is read.

@@ -96,8 +96,8 @@ namespace ObmeLio
       listView.Location = new Point(280, 40);
       listView.Size = new Size(380, 450);
       listView.AllowDrop = true;
-      listView.DragEnter += new DragEventHandler(DragEnter);
-      listView.DragDrop += new DragEventHandler(DragDrop);
+      listView.DragEnter += new DragEventHandler(ListViewDragEnter);
+      listView.DragDrop += new DragEventHandler(ListViewDragDrop);
       listView.MouseDoubleClick += new MouseEventHandler(ListViewDoubleClicked);
 
       imageList = new ImageList();
@@ -269,7 +269,7 @@ namespace ObmeLio
       scrapbookForm.Dispose();
     }
 
-    private void DragDrop(Object sender, DragEventArgs evt)
+    private void ListViewDragDrop(Object sender, DragEventArgs evt)
     {
       // A zero or negative id means no scrapbook is selected, so there is nothing to attach files
       // to.
@@ -316,7 +316,7 @@ namespace ObmeLio
       }
     }
 
-    private void DragEnter(Object sender, DragEventArgs evt)
+    private void ListViewDragEnter(Object sender, DragEventArgs evt)
     {
       // Only file drops from the shell are accepted. Any other data shows the no-drop cursor.
       if (evt.Data.GetDataPresent(DataFormats.FileDrop))
@@ -451,7 +451,7 @@ namespace ObmeLio
 
     public static void LoadScrapbookList()
     {
-      // Zero means no scrapbook is selected. DragDrop refuses drops until a selection sets a real
+      // Zero means no scrapbook is selected. ListViewDragDrop refuses drops until a selection sets a real
       // id.
       activeScrapbookId = 0;
 

@@ -49,7 +49,7 @@ namespace ObmeLio.Tests
         private static void Drop(params string[] paths)
         {
             var args = new DragEventArgs(new DataObject(DataFormats.FileDrop, paths), 0, 0, 0, DragDropEffects.All, DragDropEffects.All);
-            AppFixture.Call(Tab, "DragDrop", FileView, args);
+            AppFixture.Call(Tab, "ListViewDragDrop", FileView, args);
         }
 
         private static void Select(string fileName)
