@@ -79,16 +79,16 @@ namespace ObmeLio
          */
         public static void LoadBatchList()
         {
-            // Resetting the batch id to 0 makes DragDrop refuse files until a batch is selected
+            // Resetting the batch id to 0 makes ListViewDragDrop refuse files until a batch is selected
             // again. BatchListSelectedIndexChanged sets it back.
             activeBatchId = 0;
             batchListBox.Items.Clear();
             try
             {
-                List<BackupBatch> batchs = BackupBatch.GetAllByPatientId(conn, activePatientId);
-                foreach (BackupBatch el in batchs)
+                List<BackupBatch> batches = BackupBatch.GetAllByPatientId(conn, activePatientId);
+                foreach (BackupBatch batch in batches)
                 {
-                    batchListBox.Items.Add(el);
+                    batchListBox.Items.Add(batch);
                 }
             }
             catch (Exception ex)
@@ -127,8 +127,8 @@ namespace ObmeLio
             listView.Location = new Point(280, 40);
             listView.Size = new Size(380, 450);
             listView.AllowDrop = true;
-            listView.DragEnter += new DragEventHandler(DragEnter);
-            listView.DragDrop += new DragEventHandler(DragDrop);
+            listView.DragEnter += new DragEventHandler(ListViewDragEnter);
+            listView.DragDrop += new DragEventHandler(ListViewDragDrop);
             listView.MouseDoubleClick += new MouseEventHandler(ListViewDoubleClicked);
             imageList = new ImageList();
             // The ImageList draws every image at 64x64, so the thumbnails built in a 128x128 box
@@ -173,7 +173,7 @@ namespace ObmeLio
             }
         }
 
-        private void DragEnter(object sender, DragEventArgs evt)
+        private void ListViewDragEnter(object sender, DragEventArgs evt)
         {
             if (evt.Data.GetDataPresent(DataFormats.FileDrop))
             {
@@ -186,7 +186,7 @@ namespace ObmeLio
         }
         
 
-        private void DragDrop(object sender, DragEventArgs evt)
+        private void ListViewDragDrop(object sender, DragEventArgs evt)
         {
             // Every stored blob takes activeBatchId as its BatchId, so a drop without a selected
             // batch is rejected before anything is read.
@@ -198,32 +198,32 @@ namespace ObmeLio
 
             try
             {
-                var info = (string[])evt.Data.GetData(DataFormats.FileDrop, false);
-                if (info != null && info.Length > 0)
+                var files = (string[])evt.Data.GetData(DataFormats.FileDrop, false);
+                if (files != null && files.Length > 0)
                 {
                     // First Check to see if this is a directory or a file, because a user may have dragged in 1 or more files or a folder
-                    FileAttributes attr = File.GetAttributes(info[0]);
+                    FileAttributes attr = File.GetAttributes(files[0]);
                     // A single dropped folder is imported directly. Otherwise each entry is checked
                     // on its own, so files and folders can be mixed.
-                    if (info.Length == 1 && (attr & FileAttributes.Directory) == FileAttributes.Directory)
+                    if (files.Length == 1 && (attr & FileAttributes.Directory) == FileAttributes.Directory)
                     {
                         // We support dragged folders
-                        ProcessDragDropFolder(info[0]);
+                        ProcessDragDropFolder(files[0]);
                     }
                     else
                     {
                         // This block of code is for dragged in multiple files at once
-                        for (int i = 0; i < info.Length; i++)
+                        for (int i = 0; i < files.Length; i++)
                         {
-                            attr = File.GetAttributes(info[i]);
+                            attr = File.GetAttributes(files[i]);
                             if ((attr & FileAttributes.Directory) == FileAttributes.Directory)
                             {
                                 // We support dragged folders
-                                ProcessDragDropFolder(info[i]);
+                                ProcessDragDropFolder(files[i]);
                             }
                             else
                             {
-                                AddFile(info[i]);
+                                AddFile(files[i]);
                             }
                         }
                     }
@@ -267,7 +267,7 @@ namespace ObmeLio
                 backupBlob.LastAccessTime = fi.LastAccessTime.ToString() ?? "";
                 backupBlob.Length = fi.Length;
                 backupBlob.Blob = bytes;
-                long newFileId = BackupBlob.Insert(conn, backupBlob);
+                BackupBlob.Insert(conn, backupBlob);
             }
             catch (Exception ex)
             {
@@ -394,8 +394,8 @@ namespace ObmeLio
                     // "ObmeLioExport_427". If that folder already exists, CreateDirectory
                     // leaves it as is and the files go into it.
                     Random rnd = new Random();
-                    int val = rnd.Next(1000);
-                    string pathFolderName = "ObmeLioExport_" + val;
+                    int folderNumber = rnd.Next(1000);
+                    string pathFolderName = "ObmeLioExport_" + folderNumber;
 
                     var userProfilePath = Environment.GetEnvironmentVariable("USERPROFILE");
                     System.Diagnostics.Debug.WriteLine("ExportBatchButtonClicked() : " + userProfilePath);
@@ -434,9 +434,8 @@ namespace ObmeLio
             if (aIndex != -1)
             {
                 BackupBatch batch = (BackupBatch)batchListBox.SelectedItem;
-                long batchId = batch.Id;
                 // Opens the form for the selected batch's id.
-                AddBackupBatchForm frm = new AddBackupBatchForm(conn, activePatientId, batchId);
+                AddBackupBatchForm frm = new AddBackupBatchForm(conn, activePatientId, batch.Id);
                 frm.ShowDialog();
                 frm.Dispose();
             }
@@ -461,39 +460,39 @@ namespace ObmeLio
             batchTitleLabel.Width = 300;
             this.Controls.Add(batchTitleLabel);
 
-            Label dragAnDropLabel = new System.Windows.Forms.Label();
-            dragAnDropLabel.Text = "Drag and Drop files or folders";
-            dragAnDropLabel.Location = new Point(400, 495);
-            dragAnDropLabel.Width += 100;
-            this.Controls.Add(dragAnDropLabel);
+            Label dragAndDropLabel = new System.Windows.Forms.Label();
+            dragAndDropLabel.Text = "Drag and Drop files or folders";
+            dragAndDropLabel.Location = new Point(400, 495);
+            dragAndDropLabel.Width += 100;
+            this.Controls.Add(dragAndDropLabel);
 
 
             // The labels sit at x = 10 (50 wide) and the boxes at x = 80. Rows are 40 apart
             // starting at y = 320, giving 320, 360, 400 and 440.
             int y = 320;
             int x = 10;
-            int w = 80;
-            int lW = 50;
+            int fieldStart = 80;
+            int labelWidth = 50;
             Label titleLabel = new System.Windows.Forms.Label();
             titleLabel.Text = "Title";
             titleLabel.Location = new Point(x, y);
-            titleLabel.Width = lW;
+            titleLabel.Width = labelWidth;
             this.Controls.Add(titleLabel);
 
             titleTextBox = new System.Windows.Forms.TextBox();
-            titleTextBox.Location = new Point(w, y);
+            titleTextBox.Location = new Point(fieldStart, y);
             titleTextBox.ReadOnly = true;
             this.Controls.Add(titleTextBox);
             y += 40;
 
             Label dateLabel = new Label();
             dateLabel.Text = "Created";
-            dateLabel.Width = lW;
+            dateLabel.Width = labelWidth;
             dateLabel.Location = new Point(x, y);
             this.Controls.Add(dateLabel);
 
             dateTextBox = new TextBox();
-            dateTextBox.Location = new Point(w, y);
+            dateTextBox.Location = new Point(fieldStart, y);
             dateTextBox.ReadOnly = true;
             dateTextBox.Width += 40;
             this.Controls.Add(dateTextBox);
@@ -501,25 +500,25 @@ namespace ObmeLio
 
             Label descLabel = new Label();
             descLabel.Text = "Desc";
-            descLabel.Width = lW;
+            descLabel.Width = labelWidth;
             descLabel.Location = new Point(x, y);
             this.Controls.Add(descLabel);
 
             descriptionTextBox = new TextBox();
             descriptionTextBox.ReadOnly = true;
             descriptionTextBox.Width += 50;
-            descriptionTextBox.Location = new Point(w, y);
+            descriptionTextBox.Location = new Point(fieldStart, y);
             this.Controls.Add(descriptionTextBox);
             y += 40;
 
             Label notesLabel = new Label();
             notesLabel.Text = "Notes";
-            notesLabel.Width = lW;
+            notesLabel.Width = labelWidth;
             notesLabel.Location = new Point(x, y);
             this.Controls.Add(notesLabel);
 
             notesTextBox = new TextBox();
-            notesTextBox.Location = new Point(w, y);
+            notesTextBox.Location = new Point(fieldStart, y);
             notesTextBox.ReadOnly = true;
             notesTextBox.ScrollBars = ScrollBars.Vertical;
             notesTextBox.WordWrap = true;
@@ -530,7 +529,7 @@ namespace ObmeLio
 
         private void MakeButtons()
         {
-            exportBatchButton = UserInterface.GetIconizedButton(8, "Export Files");
+            exportBatchButton = UserInterface.GetIconizedButton((int)UserInterface.ButtonType.Export, "Export Files");
             exportBatchButton.Click += ExportBatchButtonClicked;
             exportBatchButton.Location = new Point(290, 520);
             this.Controls.Add(exportBatchButton);
@@ -545,17 +544,17 @@ namespace ObmeLio
             addFolderButton.Location = new Point(490, 520);
             this.Controls.Add(addFolderButton);
 
-            removeFilesButton = UserInterface.GetIconizedButton(0, "Remove FIle(s)");
+            removeFilesButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Remove FIle(s)");
             removeFilesButton.Click += new EventHandler(RemoveBackupBlobButtonClicked);
             removeFilesButton.Location = new Point(590, 520);
             this.Controls.Add(removeFilesButton);
 
-            removeBatchButton = UserInterface.GetIconizedButton(0, "Delete");
+            removeBatchButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Delete");
             removeBatchButton.Click += new EventHandler(RemoveBatchButtonClicked);
             removeBatchButton.Location = new Point(35, 250);
             this.Controls.Add(removeBatchButton);
 
-            editBatchButton = UserInterface.GetIconizedButton(1, "Edit");
+            editBatchButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.EDIT, "Edit");
             editBatchButton.Click += new EventHandler(EditBatchButtonClicked);
             editBatchButton.Location = new Point(93, 250);
             this.Controls.Add(editBatchButton);
@@ -633,8 +632,8 @@ namespace ObmeLio
             var result = folder.ShowDialog();
             if (result == DialogResult.OK)
             {
-                string sFileName = folder.SelectedPath;
-                ProcessDragDropFolder(sFileName);
+                string folderPath = folder.SelectedPath;
+                ProcessDragDropFolder(folderPath);
                 LoadImageList();
             }
         }
@@ -712,7 +711,7 @@ namespace ObmeLio
             {
                 // The whole stream is decoded as a test, and any exception is treated as "not an
                 // image".
-                System.Drawing.Image returnImage = System.Drawing.Image.FromStream(new MemoryStream(bytes));
+                System.Drawing.Image.FromStream(new MemoryStream(bytes));
             }
             catch (Exception)
             {
@@ -722,7 +721,7 @@ namespace ObmeLio
         }
 
         /**
-         * Used by MakeThumbnailFromBlob to adjust the scale of an image without destroying it
+         * Used by MakeThumbnailFromBytes to adjust the scale of an image without destroying it
          */
         private static RectangleF ScaleRect(RectangleF source_rect, RectangleF dest_rect)
         {
@@ -836,7 +835,7 @@ namespace ObmeLio
          */
         private static System.Drawing.Image GetFileThumbnail(BackupBlob backupBlob)
         {
-            System.Drawing.Image i = null;
+            System.Drawing.Image image = null;
             try
             {
                 byte[] bytes = BackupBlob.GetFileBlobById(conn, backupBlob.Id);
@@ -846,12 +845,12 @@ namespace ObmeLio
                 if (isImage)
                 {
                     // The image is fitted into a 128x128 box while keeping its aspect ratio.
-                    i = MakeThumbnailFromBytes(bytes, 128, 128);
+                    image = MakeThumbnailFromBytes(bytes, 128, 128);
                 }
                 else
                 {
                     // Not An Image so display a generic image for the file type
-                    i = Util.GetFileImageByExtension(fileExt);
+                    image = Util.GetFileImageByExtension(fileExt);
                 }
             }
             catch (Exception ex)
@@ -859,7 +858,7 @@ namespace ObmeLio
                 Util.Error(MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, ex);
             }
             // Returns null if the bytes could not be read or the thumbnail could not be made.
-            return i;
+            return image;
         }
 
         /**

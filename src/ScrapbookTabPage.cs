@@ -96,8 +96,8 @@ namespace ObmeLio
       listView.Location = new Point(280, 40);
       listView.Size = new Size(380, 450);
       listView.AllowDrop = true;
-      listView.DragEnter += new DragEventHandler(DragEnter);
-      listView.DragDrop += new DragEventHandler(DragDrop);
+      listView.DragEnter += new DragEventHandler(ListViewDragEnter);
+      listView.DragDrop += new DragEventHandler(ListViewDragDrop);
       listView.MouseDoubleClick += new MouseEventHandler(ListViewDoubleClicked);
 
       imageList = new ImageList();
@@ -183,18 +183,18 @@ namespace ObmeLio
 
     private void MakeButtons()
     {
-      removeScrapbookButton = UserInterface.GetIconizedButton(0, "Delete Scrapbook");
+      removeScrapbookButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Delete Scrapbook");
       UserInterface.SetHint(removeScrapbookButton, "Delete Scrapbook");
       removeScrapbookButton.Location = new Point(30, 250);
       removeScrapbookButton.Click += new EventHandler(RemoveScrapbookButtonClicked);
       this.Controls.Add(removeScrapbookButton);
 
-      editScrapbookButton = UserInterface.GetIconizedButton(1, "Edit");
+      editScrapbookButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.EDIT, "Edit");
       editScrapbookButton.Click += new EventHandler(EditScrapbookButtonClicked);
       editScrapbookButton.Location = new Point(100, 250);
       this.Controls.Add(editScrapbookButton);
 
-      addScrapbookButton = UserInterface.GetIconizedButton(4, "Add Scrapbook");
+      addScrapbookButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.CREATE_NEW, "Add Scrapbook");
       addScrapbookButton.Location = new Point(170, 250);
       addScrapbookButton.Click += new EventHandler(AddScrapbookButtonClicked);
       this.Controls.Add(addScrapbookButton);
@@ -204,7 +204,7 @@ namespace ObmeLio
       addNoteButton.Click += new EventHandler(AddNoteButtonClicked);
       this.Controls.Add(addNoteButton);
 
-      removeScrapbookBlobButton = UserInterface.GetIconizedButton(0, "Delete");
+      removeScrapbookBlobButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Delete");
       removeScrapbookBlobButton.Location = new Point(410, 520);
       removeScrapbookBlobButton.Click += new EventHandler(RemoveScrapbookBlobButtonClicked);
       this.Controls.Add(removeScrapbookBlobButton);
@@ -264,12 +264,12 @@ namespace ObmeLio
         return;
       }
       Scrapbook scrapbook = (Scrapbook)scrapbookListBox.SelectedItem;
-      AddScrapbookForm asf = new AddScrapbookForm(activePatientId, scrapbook.Id);
-      asf.ShowDialog();
-      asf.Dispose();
+      AddScrapbookForm scrapbookForm = new AddScrapbookForm(activePatientId, scrapbook.Id);
+      scrapbookForm.ShowDialog();
+      scrapbookForm.Dispose();
     }
 
-    private void DragDrop(Object sender, DragEventArgs evt)
+    private void ListViewDragDrop(Object sender, DragEventArgs evt)
     {
       // A zero or negative id means no scrapbook is selected, so there is nothing to attach files
       // to.
@@ -316,7 +316,7 @@ namespace ObmeLio
       }
     }
 
-    private void DragEnter(Object sender, DragEventArgs evt)
+    private void ListViewDragEnter(Object sender, DragEventArgs evt)
     {
       // Only file drops from the shell are accepted. Any other data shows the no-drop cursor.
       if (evt.Data.GetDataPresent(DataFormats.FileDrop))
@@ -420,9 +420,9 @@ namespace ObmeLio
     private void AddNoteButtonClicked(Object sender, EventArgs evt)
     {
       // A second argument of 0 rather than an existing blob id opens the form for a new note.
-      AddScrapbookNoteForm asf = new AddScrapbookNoteForm(activeScrapbookId, 0);
-      asf.ShowDialog();
-      asf.Dispose();
+      AddScrapbookNoteForm noteForm = new AddScrapbookNoteForm(activeScrapbookId, 0);
+      noteForm.ShowDialog();
+      noteForm.Dispose();
     }
 
     private void RemoveScrapbookButtonClicked(Object sender, EventArgs evt)
@@ -451,7 +451,7 @@ namespace ObmeLio
 
     public static void LoadScrapbookList()
     {
-      // Zero means no scrapbook is selected. DragDrop refuses drops until a selection sets a real
+      // Zero means no scrapbook is selected. ListViewDragDrop refuses drops until a selection sets a real
       // id.
       activeScrapbookId = 0;
 
@@ -481,9 +481,9 @@ namespace ObmeLio
     private void AddScrapbookButtonClicked(Object sender, EventArgs evt)
     {
       // The second argument is 0 here, while Edit passes the selected scrapbook's id.
-      AddScrapbookForm asf = new AddScrapbookForm(activePatientId, 0);
-      asf.ShowDialog(this);
-      asf.Dispose();
+      AddScrapbookForm scrapbookForm = new AddScrapbookForm(activePatientId, 0);
+      scrapbookForm.ShowDialog(this);
+      scrapbookForm.Dispose();
     }
 
     /// <summary>
@@ -532,7 +532,7 @@ namespace ObmeLio
         Rectangle rect = new Rectangle(0, 0, IMAGE_SIZE, IMAGE_SIZE);
         g.FillRectangle(b, rect);
 
-        g.DrawImage(image, GetImageVerticalStartPoint(image));
+        g.DrawImage(image, GetImageCenteredStartPoint(image));
       }
       catch (Exception ex)
       {
@@ -542,10 +542,10 @@ namespace ObmeLio
     }
 
     /// <summary>
-    /// The name says vertical, but this centres on both axes using integer halves. A 255x127
-    /// thumbnail gives X = 127 - 127 = 0 and Y = 127 - 63 = 64.
+    /// This centres on both axes using integer halves. A 255x127 thumbnail gives X = 127 - 127 = 0
+    /// and Y = 127 - 63 = 64.
     /// </summary>
-    private static Point GetImageVerticalStartPoint(Image thumb)
+    private static Point GetImageCenteredStartPoint(Image thumb)
     {
       Point point = new Point(0, 0);
 
@@ -759,7 +759,7 @@ namespace ObmeLio
           return;
         }
 
-        long pk = InsertScrapbookBlobFile(filePath, bytes);
+        InsertScrapbookBlobFile(filePath, bytes);
       }
       catch (Exception ex)
       {
@@ -836,9 +836,9 @@ namespace ObmeLio
           // matches because GetFileExtension lower-cases on insert.
           if (scrapbookBlob.Extension.Equals(".obmelio"))
           {
-            AddScrapbookNoteForm asnf = new AddScrapbookNoteForm(activeScrapbookId, scrapbookBlob.Id);
-            asnf.ShowDialog();
-            asnf.Dispose();
+            AddScrapbookNoteForm noteForm = new AddScrapbookNoteForm(activeScrapbookId, scrapbookBlob.Id);
+            noteForm.ShowDialog();
+            noteForm.Dispose();
           }
           else
           {
