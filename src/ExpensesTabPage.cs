@@ -126,7 +126,7 @@ namespace ObmeLio
 			{
 				costAmount = double.Parse(cost);
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
 				MessageBox.Show("ExpensesTabPage.RemoveButtonClicked() - An error occurred parsing Cost");
 				return;
@@ -402,7 +402,7 @@ namespace ObmeLio
 					try {
 						cost = double.Parse(costStr);
 					}
-					catch (Exception e) {				
+					catch (Exception) {				
 					}
 					
 					total += cost;
@@ -476,7 +476,7 @@ namespace ObmeLio
 						double balance = double.Parse(eb.Balance);
 						balanceTextBox.Text = balance.ToString("#,##0.00");
 					}
-					catch (Exception e) {
+					catch (Exception) {
 						balanceTextBox.Text = "0.00";
 					}
 				}
