@@ -427,7 +427,7 @@ namespace ObmeLio
 
                     for (int j = 1; j < NUM_COLS; j++)      // start at 1 because don't style the 'id' col
                     {
-                        if (ObmeLio.GetCurrentTheme(activePatientId) == 1)       // sweet
+                        if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_BLACK)
                         {
                             dataGridView.BackgroundColor = Color.Black;
                             dataGridView.Rows[i].Cells[j].Style.BackColor = Color.Black;
@@ -437,7 +437,7 @@ namespace ObmeLio
 
                             dataGridView.GridColor = Color.White;
                         }
-                        if (ObmeLio.GetCurrentTheme(activePatientId) == 3)        // edge
+                        if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_SUBMARINE)
                         {
                             dataGridView.Rows[i].Cells[j].Style.BackColor = Color.Black;
                             dataGridView.Rows[i].Cells[j].Style.ForeColor = Color.OrangeRed;
@@ -447,14 +447,14 @@ namespace ObmeLio
 
                             dataGridView.GridColor = Color.White;
                         }
-                        else if (ObmeLio.GetCurrentTheme(activePatientId) == 2)   // classic white
+                        else if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_WHITE)
                         {
                             dataGridView.BackgroundColor = Color.White;
                             dataGridView.Rows[i].Cells[j].Style.BackColor = Color.White;
                             dataGridView.Rows[i].Cells[j].Style.ForeColor = Color.Black;
                             dataGridView.GridColor = Color.Black;
                         }
-                        else if (ObmeLio.GetCurrentTheme(activePatientId) == 0)   // gtk
+                        else if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_CLASSIC)
                         {
                             dataGridView.BackgroundColor = SystemColors.Control;
                             dataGridView.Rows[i].Cells[j].Style.BackColor = SystemColors.Control;

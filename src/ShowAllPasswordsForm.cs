@@ -117,7 +117,7 @@ namespace ObmeLio
                         // Column 0 is skipped because it is hidden.
                         for (int i = 1; i < dataGridView.ColumnCount; i++)      // start at 1 because don't style the 'id' col
                         {
-                            if (ObmeLio.GetCurrentTheme(activePatientId) == 1)       // sweet
+                            if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_BLACK)
                             {
                                 dataGridView.BackgroundColor = Color.Black;
                                 dataGridView.Rows[row].Cells[i].Style.BackColor = Color.Black;
@@ -127,7 +127,7 @@ namespace ObmeLio
 
                                 dataGridView.GridColor = Color.White;
                             }
-                            if (ObmeLio.GetCurrentTheme(activePatientId) == 3)        // edge
+                            if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_SUBMARINE)
                             {
                                 dataGridView.Rows[row].Cells[i].Style.BackColor = Color.Black;
                                 dataGridView.Rows[row].Cells[i].Style.ForeColor = Color.OrangeRed;
@@ -137,14 +137,14 @@ namespace ObmeLio
 
                                 dataGridView.GridColor = Color.White;
                             }
-                            else if (ObmeLio.GetCurrentTheme(activePatientId) == 2)   // classic white
+                            else if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_WHITE)
                             {
                                 dataGridView.BackgroundColor = Color.White;
                                 dataGridView.Rows[row].Cells[i].Style.BackColor = Color.White;
                                 dataGridView.Rows[row].Cells[i].Style.ForeColor = Color.Black;
                                 dataGridView.GridColor = Color.Black;
                             }
-                            else if (ObmeLio.GetCurrentTheme(activePatientId) == 0)   // gtk
+                            else if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_CLASSIC)
                             {
                                 dataGridView.BackgroundColor = SystemColors.Control;
                                 dataGridView.Rows[row].Cells[i].Style.BackColor = SystemColors.Control;
