@@ -186,7 +186,7 @@ namespace ObmeLio {
 				return;
 			}
 			string passwd = passwordTextBox.Text;
-			string masterPasswdd = masterPasswordTextBox.Text;
+			string masterPasswd = masterPasswordTextBox.Text;
 
 
 			// For an edit, the box is compared with the stored encrypted text to tell whether a
@@ -194,8 +194,8 @@ namespace ObmeLio {
 			bool changed = false;
 			if(editId > 0) {
 				Password pwd = Password.GetById(ObmeLio.conn,editId);
-				string v = pwd.Pwd;
-				if(v == passwordTextBox.Text) {
+				string storedPwd = pwd.Pwd;
+				if(storedPwd == passwordTextBox.Text) {
 					changed = false;
 				}
 				else {
@@ -210,13 +210,13 @@ namespace ObmeLio {
 				// encrypting it directly would wrap it twice. For a new entry the typed password
 				// is used as is.
 				if(editId>0) {
-					passwd = StringCipher.Decrypt(passwordTextBox.Text,masterPasswdd);
+					passwd = StringCipher.Decrypt(passwordTextBox.Text,masterPasswd);
 				}
 			}
 			// Both new and edited entries are encrypted with the master password just verified.
-			string encPass = StringCipher.Encrypt(passwd,masterPasswdd);
+			string encPass = StringCipher.Encrypt(passwd,masterPasswd);
 			passwd = string.Empty;
-			masterPasswdd = string.Empty;
+			masterPasswd = string.Empty;
 
 			Password password = new Password();
 			password.Title = titleTextBox.Text;

@@ -36,33 +36,33 @@ namespace ObmeLio
         {
             int y = 40;
 
-            Label l = new Label();
-            l.Text = "Old Master Password";
-            l.Location = new Point(20, y);
-            l.Width += 50;
-            Controls.Add(l);
+            Label oldMasterPasswordLabel = new Label();
+            oldMasterPasswordLabel.Text = "Old Master Password";
+            oldMasterPasswordLabel.Location = new Point(20, y);
+            oldMasterPasswordLabel.Width += 50;
+            Controls.Add(oldMasterPasswordLabel);
             oldMasterPasswordTextBox = new TextBox();
             oldMasterPasswordTextBox.Location = new Point(170, y);
             oldMasterPasswordTextBox.UseSystemPasswordChar = true;
             Controls.Add(oldMasterPasswordTextBox);
             y += 40;
 
-            Label l2 = new Label();
-            l2.Text = "New Master Password";
-            l2.Location = new Point(20, y);
-            l2.Width += 50;
-            Controls.Add(l2);
+            Label newMasterPasswordLabel = new Label();
+            newMasterPasswordLabel.Text = "New Master Password";
+            newMasterPasswordLabel.Location = new Point(20, y);
+            newMasterPasswordLabel.Width += 50;
+            Controls.Add(newMasterPasswordLabel);
             newMasterPasswordTextBox = new TextBox();
             newMasterPasswordTextBox.Location = new Point(170, y);
             newMasterPasswordTextBox.UseSystemPasswordChar = true;
             Controls.Add(newMasterPasswordTextBox);
             y += 40;
 
-            Label l3 = new Label();
-            l3.Text = "Re-enter New Master";
-            l3.Location = new Point(20, y);
-            l3.Width += 50;
-            Controls.Add(l3);
+            Label reEnterNewMasterPasswordLabel = new Label();
+            reEnterNewMasterPasswordLabel.Text = "Re-enter New Master";
+            reEnterNewMasterPasswordLabel.Location = new Point(20, y);
+            reEnterNewMasterPasswordLabel.Width += 50;
+            Controls.Add(reEnterNewMasterPasswordLabel);
             reEnterNewMasterPasswordTextBox = new TextBox();
             reEnterNewMasterPasswordTextBox.Location = new Point(170, y);
             reEnterNewMasterPasswordTextBox.UseSystemPasswordChar = true;
@@ -144,15 +144,15 @@ namespace ObmeLio
 
             ProgressForm pf = new ProgressForm();
 
-            List<Password> llist = Password.GetAllByPasswordSearch(ObmeLio.conn, activePatientId, "");
+            List<Password> passwords = Password.GetAllByPasswordSearch(ObmeLio.conn, activePatientId, "");
             pf.Show();
             // Steps are the entry count plus one for the opening step. For example, 4 entries give
             // 5 steps.
-            pf.SetMaxSteps(llist.Count + 1);
+            pf.SetMaxSteps(passwords.Count + 1);
             pf.Step("Updating existing passwords");
             try
             {
-                foreach (Password item in llist)
+                foreach (Password item in passwords)
                 {
                     pf.Step("Updating " + item.Title);
                     // Each entry must decrypt with exactly the old text the user typed before it is

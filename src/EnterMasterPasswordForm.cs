@@ -35,10 +35,10 @@ namespace ObmeLio
 
         private void MakeFields()
         {
-            Label l = new System.Windows.Forms.Label();
-            l.Location = new System.Drawing.Point(30, 50);
-            l.Text = "Master Password";
-            this.Controls.Add(l);
+            Label masterPasswordLabel = new System.Windows.Forms.Label();
+            masterPasswordLabel.Location = new System.Drawing.Point(30, 50);
+            masterPasswordLabel.Text = "Master Password";
+            this.Controls.Add(masterPasswordLabel);
 
             masterPasswordTextBox = new TextBox();
             masterPasswordTextBox.UseSystemPasswordChar = true;
