@@ -361,7 +361,7 @@ namespace ObmeLio
         ///  </param>
         public static int Insert(SQLiteConnection conn, Expense e)
         {
-            long how_many = 0;
+            long lastId = 0;
             try
             {
                 string sql = "INSERT INTO EXPENSE ( ";
@@ -396,17 +396,17 @@ namespace ObmeLio
                 SQLiteDataReader reader = command.ExecuteReader();
                 while (reader.Read())
                 {
-                    how_many = (long)reader["MAX_ID"];
+                    lastId = (long)reader["MAX_ID"];
                 }
             }
             catch (Exception ex)
             {
                 Util.Error(MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, ex);
             }
-            // how_many stays 0 when the insert or the lookup fails, so 0 means no id was obtained.
+            // lastId stays 0 when the insert or the lookup fails, so 0 means no id was obtained.
             // The int cast holds ids only up to 2,147,483,647; larger ones wrap in the default
             // unchecked context.
-            return (int)how_many;
+            return (int)lastId;
         }
     }
 }

@@ -63,8 +63,8 @@ namespace ObmeLio
 		{
 			try
 			{
-				string createTable = "DROP TABLE IF EXISTS EXPENSE_BALANCE ";
-				SQLiteCommand cmd = new SQLiteCommand(createTable, conn);
+				string dropTable = "DROP TABLE IF EXISTS EXPENSE_BALANCE ";
+				SQLiteCommand cmd = new SQLiteCommand(dropTable, conn);
 				cmd.ExecuteNonQuery();
 				Debug.WriteLine("EXPENSE_BALANCE TABLE DROPPED");
 			} catch (Exception e)
@@ -331,10 +331,10 @@ namespace ObmeLio
 
 				//get the old balance amount and add it to the existing balance
 				//if it exists
-				ExpenseBalance miniblog = ExpenseBalance.GetById(conn, eb.Id);
-				double oldBalance = Double.Parse(miniblog.Balance);
-				double newBalalance = Double.Parse(eb.Balance);
-				double finalBalance = oldBalance + newBalalance;
+				ExpenseBalance storedBalance = ExpenseBalance.GetById(conn, eb.Id);
+				double oldBalance = Double.Parse(storedBalance.Balance);
+				double newBalance = Double.Parse(eb.Balance);
+				double finalBalance = oldBalance + newBalance;
 
 				string commandStr = "UPDATE EXPENSE_BALANCE SET ";
 				commandStr += "BALANCE = '" + finalBalance + "',";

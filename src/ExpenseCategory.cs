@@ -28,8 +28,8 @@ namespace ObmeLio
 
 			try
 			{
-				string createTable = "DROP TABLE IF EXISTS EXPENSE_CATEGORY ";
-				SQLiteCommand cmd = new SQLiteCommand(createTable, conn);
+				string dropTable = "DROP TABLE IF EXISTS EXPENSE_CATEGORY ";
+				SQLiteCommand cmd = new SQLiteCommand(dropTable, conn);
 				cmd.ExecuteNonQuery();
 				Debug.WriteLine("EXPENSE_CATEGORY TABLE DROPPED");
 			}
