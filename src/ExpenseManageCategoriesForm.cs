@@ -50,10 +50,10 @@ namespace ObmeLio
 
 			this.Controls.Add(categoryListBox);
 
-			Label RuleNameLabel = new Label();
-			RuleNameLabel.Text = "Category";
-			RuleNameLabel.Location = new Point(230, 20);
-			this.Controls.Add(RuleNameLabel);
+			Label categoryLabel = new Label();
+			categoryLabel.Text = "Category";
+			categoryLabel.Location = new Point(230, 20);
+			this.Controls.Add(categoryLabel);
 
 			categoryTextBox = new TextBox();
 			categoryTextBox.Location = new Point(330, 20);
@@ -102,13 +102,13 @@ namespace ObmeLio
 			int selected = categoryListBox.SelectedIndex;
 			if (selected != -1)
 			{
-				ExpenseCategory rem = (ExpenseCategory)categoryListBox.SelectedItem;
+				ExpenseCategory category = (ExpenseCategory)categoryListBox.SelectedItem;
 				// The item leaves the list before the database delete. If the delete fails,
 				// Util.Error reports it and the item stays hidden until the list reloads.
 				categoryListBox.Items.RemoveAt(selected);
 
 				//now delete from the database entirely
-				ExpenseCategory.DeleteById(ObmeLio.conn, rem.Id);
+				ExpenseCategory.DeleteById(ObmeLio.conn, category.Id);
 			}
 		}
 

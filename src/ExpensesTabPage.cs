@@ -132,10 +132,10 @@ namespace ObmeLio
 				return;
 			}
 			
-			string tmsg = "Are you sure? This action cannot be undone. If you remove this entry, ";
-			tmsg += costAmount.ToString("#,##0.00");
-			tmsg += " will be added back into your Balance.";
-			if (Util.AreYouSure(tmsg)) 
+			string message = "Are you sure? This action cannot be undone. If you remove this entry, ";
+			message += costAmount.ToString("#,##0.00");
+			message += " will be added back into your Balance.";
+			if (Util.AreYouSure(message)) 
 			{
 				// The balance is credited before the record is deleted, and the list entry is then
 				// removed by index instead of reloading the list. For example, removing an expense
@@ -222,10 +222,10 @@ namespace ObmeLio
 			balanceTextBox.TextAlign = HorizontalAlignment.Right;
 			this.Controls.Add(balanceTextBox);
 			
-			Label b = new Label();
-			b.Text = "Date";
-			b.Location = new Point(leftLoc, yLoc);
-			this.Controls.Add(b);
+			Label dateLabel = new Label();
+			dateLabel.Text = "Date";
+			dateLabel.Location = new Point(leftLoc, yLoc);
+			this.Controls.Add(dateLabel);
 			
 			dateTextBox = new TextBox();
 			dateTextBox.Location = new Point(rightLoc, yLoc);
@@ -235,10 +235,10 @@ namespace ObmeLio
 			
 			yLoc += 40;
 			
-			Label c = new Label();
-			c.Text = "Category";
-			c.Location = new Point(leftLoc, yLoc);
-			this.Controls.Add(c);
+			Label categoryLabel = new Label();
+			categoryLabel.Text = "Category";
+			categoryLabel.Location = new Point(leftLoc, yLoc);
+			this.Controls.Add(categoryLabel);
 			
 			categoryTextBox = new TextBox();
 			categoryTextBox.Location = new Point(rightLoc, yLoc);
@@ -248,10 +248,10 @@ namespace ObmeLio
 			
 			yLoc += 40;
 			
-			Label d = new Label();
-			d.Text = "Item";
-			d.Location = new Point(leftLoc, yLoc);
-			this.Controls.Add(d);
+			Label itemLabel = new Label();
+			itemLabel.Text = "Item";
+			itemLabel.Location = new Point(leftLoc, yLoc);
+			this.Controls.Add(itemLabel);
 			
 			itemTextBox = new TextBox();
 			itemTextBox.Location = new Point(rightLoc, yLoc);
@@ -261,10 +261,10 @@ namespace ObmeLio
 			
 			yLoc += 40;
 			
-			Label e = new Label();
-			e.Text = "Description";
-			e.Location = new Point(leftLoc, yLoc);
-			this.Controls.Add(e);
+			Label descriptionLabel = new Label();
+			descriptionLabel.Text = "Description";
+			descriptionLabel.Location = new Point(leftLoc, yLoc);
+			this.Controls.Add(descriptionLabel);
 			
 			descriptionTextBox = new TextBox();
 			descriptionTextBox.Location = new Point(rightLoc, yLoc);
@@ -274,10 +274,10 @@ namespace ObmeLio
 			
 			yLoc += 40;
 			
-			Label f = new Label();
-			f.Text = "Quantity";
-			f.Location = new Point(leftLoc, yLoc);
-			this.Controls.Add(f);
+			Label quantityLabel = new Label();
+			quantityLabel.Text = "Quantity";
+			quantityLabel.Location = new Point(leftLoc, yLoc);
+			this.Controls.Add(quantityLabel);
 			
 			quantityTextBox = new TextBox();
 			quantityTextBox.Location = new Point(rightLoc, yLoc);
@@ -286,10 +286,10 @@ namespace ObmeLio
 			
 			yLoc += 40;
 			
-			Label g = new Label();
-			g.Text = "Vendor";
-			g.Location = new Point(leftLoc, yLoc);
-			this.Controls.Add(g);
+			Label vendorLabel = new Label();
+			vendorLabel.Text = "Vendor";
+			vendorLabel.Location = new Point(leftLoc, yLoc);
+			this.Controls.Add(vendorLabel);
 			
 			vendorTextBox = new TextBox();
 			vendorTextBox.Location = new Point(rightLoc, yLoc);
@@ -299,10 +299,10 @@ namespace ObmeLio
 			
 			yLoc += 40;
 			
-			Label h = new Label();
-			h.Text = "Cost";
-			h.Location = new Point(leftLoc, yLoc);
-			this.Controls.Add(h);
+			Label costLabel = new Label();
+			costLabel.Text = "Cost";
+			costLabel.Location = new Point(leftLoc, yLoc);
+			this.Controls.Add(costLabel);
 			
 			costTextBox = new TextBox();
 			costTextBox.Location = new Point(rightLoc, yLoc);
@@ -311,10 +311,10 @@ namespace ObmeLio
 			
 			yLoc += 40;
 			
-			Label i = new Label();
-			i.Text = "Notes";
-			i.Location = new Point(leftLoc, yLoc);
-			this.Controls.Add(i);
+			Label notesLabel = new Label();
+			notesLabel.Text = "Notes";
+			notesLabel.Location = new Point(leftLoc, yLoc);
+			this.Controls.Add(notesLabel);
 			
 			notesTextBox = new TextBox();
 			notesTextBox.Multiline = true;
@@ -327,10 +327,10 @@ namespace ObmeLio
 			
 			yLoc += 90;
 			
-			Label j = new Label();
-			j.Text = "Total Spent";
-			j.Location = new Point(leftLoc, yLoc);
-			this.Controls.Add(j);
+			Label totalSpentLabel = new Label();
+			totalSpentLabel.Text = "Total Spent";
+			totalSpentLabel.Location = new Point(leftLoc, yLoc);
+			this.Controls.Add(totalSpentLabel);
 			
 			totalTextBox = new TextBox();
 			totalTextBox.Location = new Point(rightLoc, yLoc);
@@ -342,10 +342,10 @@ namespace ObmeLio
 
 			yLoc += 30;
 			
-			Label k = new Label();
-			k.Text = "From";
-			k.Location = new Point(leftLoc, yLoc);
-			this.Controls.Add(k);
+			Label fromLabel = new Label();
+			fromLabel.Text = "From";
+			fromLabel.Location = new Point(leftLoc, yLoc);
+			this.Controls.Add(fromLabel);
 			
 			dateFromPicker = new DateTimePicker();
 			// From starts at today's midnight and To at the current time. Both are set before
@@ -358,10 +358,10 @@ namespace ObmeLio
 			
 			yLoc += 30;
 			
-			Label l = new Label();
-			l.Text = "To";
-			l.Location = new Point(leftLoc, yLoc);
-			this.Controls.Add(l);
+			Label toLabel = new Label();
+			toLabel.Text = "To";
+			toLabel.Location = new Point(leftLoc, yLoc);
+			this.Controls.Add(toLabel);
 			
 			dateToPicker = new DateTimePicker();
 			dateToPicker.Value = DateTime.Now;
@@ -381,14 +381,14 @@ namespace ObmeLio
 			try 
 			{
 				long start = dateFromPicker.Value.Ticks;
-				DateTime tmpDate = new DateTime(start);
-				DateTime startDate = new DateTime(tmpDate.Year, tmpDate.Month, tmpDate.Day, 0, 0, 0);
+				DateTime pickedDate = new DateTime(start);
+				DateTime startDate = new DateTime(pickedDate.Year, pickedDate.Month, pickedDate.Day, 0, 0, 0);
 				
 				start = startDate.Ticks;
 
 				long end = dateToPicker.Value.Ticks;
-				tmpDate = new DateTime(end);
-				DateTime endDate = new DateTime(tmpDate.Year, tmpDate.Month, tmpDate.Day, 0, 0, 0);
+				pickedDate = new DateTime(end);
+				DateTime endDate = new DateTime(pickedDate.Year, pickedDate.Month, pickedDate.Day, 0, 0, 0);
 				endDate = endDate.AddDays(1);
 				
 				end = endDate.Ticks;
@@ -435,9 +435,9 @@ namespace ObmeLio
 			}
 			
 			List<Expense> expenseList = Expense.GetByPatientId(ObmeLio.conn, activePatientId);
-			foreach (Expense t in expenseList)
+			foreach (Expense expense in expenseList)
 			{
-				expensesListBox.Items.Add(t);
+				expensesListBox.Items.Add(expense);
 			}
 			
 			// Setting SelectedIndex raises SelectedIndexChanged, which fills the detail fields and
