@@ -95,7 +95,7 @@ namespace ObmeLio
                     retval.Id = (long)rdr["ID"];
                     // PatientId comes from the argument, not the column, and is set only when a
                     // row is found.
-                    retval.patientId = (long)patientId;
+                    retval.patientId = patientId;
                     retval.Use = (long)rdr["USE"];
                 }
 
