@@ -151,22 +151,22 @@ namespace ObmeLio
                 // read before it are still returned.
                 while (reader.Read())
                 {
-                    ShoppingItem ei = new ShoppingItem();
+                    ShoppingItem shoppingItem = new ShoppingItem();
 
                     // Taken from the argument; the WHERE clause makes it equal to the stored
                     // PATIENT_ID.
-                    ei.PatientId = patientId;
-                    ei.Id = (long)reader["ID"];
-                    ei.ShoppingId = (long)reader["SHOPPING_ID"];
-                    ei.Cost = (String)reader["COST"];
-                    ei.Date = (String)reader["DATE"];
-                    ei.Description = (String)reader["DESCRIPTION"];                   
-                    ei.Quantity = (String)reader["QUANTITY"];
-                    ei.Item = (String)reader["ITEM"];
-                    ei.Notes = (String)reader["NOTES"];
-                    ei.listDisplayMember = Database.FormatDate(ei.Date);
+                    shoppingItem.PatientId = patientId;
+                    shoppingItem.Id = (long)reader["ID"];
+                    shoppingItem.ShoppingId = (long)reader["SHOPPING_ID"];
+                    shoppingItem.Cost = (String)reader["COST"];
+                    shoppingItem.Date = (String)reader["DATE"];
+                    shoppingItem.Description = (String)reader["DESCRIPTION"];                   
+                    shoppingItem.Quantity = (String)reader["QUANTITY"];
+                    shoppingItem.Item = (String)reader["ITEM"];
+                    shoppingItem.Notes = (String)reader["NOTES"];
+                    shoppingItem.listDisplayMember = Database.FormatDate(shoppingItem.Date);
 
-                    allItems.Add(ei);
+                    allItems.Add(shoppingItem);
                 }
 
             }
@@ -196,20 +196,20 @@ namespace ObmeLio
 
                 while (reader.Read())
                 {
-                    ShoppingItem ei = new ShoppingItem();
+                    ShoppingItem shoppingItem = new ShoppingItem();
 
-                    ei.PatientId = patientId;
-                    ei.ShoppingId = (long)reader["SHOPPING_ID"];
-                    ei.Id = (long)reader["ID"];
-                    ei.Cost = (String)reader["COST"];
-                    ei.Date = (String)reader["DATE"];
-                    ei.Description = (String)reader["DESCRIPTION"];                    
-                    ei.Quantity = (String)reader["QUANTITY"];
-                    ei.Item = (String)reader["ITEM"];
-                    ei.Notes = (String)reader["NOTES"];
-                    ei.listDisplayMember = Database.FormatDate(ei.Date);
+                    shoppingItem.PatientId = patientId;
+                    shoppingItem.ShoppingId = (long)reader["SHOPPING_ID"];
+                    shoppingItem.Id = (long)reader["ID"];
+                    shoppingItem.Cost = (String)reader["COST"];
+                    shoppingItem.Date = (String)reader["DATE"];
+                    shoppingItem.Description = (String)reader["DESCRIPTION"];                    
+                    shoppingItem.Quantity = (String)reader["QUANTITY"];
+                    shoppingItem.Item = (String)reader["ITEM"];
+                    shoppingItem.Notes = (String)reader["NOTES"];
+                    shoppingItem.listDisplayMember = Database.FormatDate(shoppingItem.Date);
 
-                    allItems.Add(ei);
+                    allItems.Add(shoppingItem);
                 }
 
             }
@@ -226,7 +226,7 @@ namespace ObmeLio
         /// </summary>
         public static ShoppingItem GetById(SQLiteConnection conn, long id)
         {
-            ShoppingItem gi = new ShoppingItem();
+            ShoppingItem shoppingItem = new ShoppingItem();
 
             try
             {
@@ -239,16 +239,16 @@ namespace ObmeLio
                 while (reader.Read())
                 {
 
-                    gi.PatientId = (long)reader["PATIENT_ID"];
-                    gi.ShoppingId = (long)reader["SHOPPING_ID"];
-                    gi.Id = (long)reader["ID"];
-                    gi.Date = (String)reader["DATE"];
-                    gi.Cost = (String)reader["COST"];
-                    gi.Description = (String)reader["DESCRIPTION"];                    
-                    gi.Item = (String)reader["ITEM"];
-                    gi.Quantity = (String)reader["QUANTITY"];                  
-                    gi.Notes = (String)reader["NOTES"];
-                    gi.listDisplayMember = Database.FormatDate(gi.Date);
+                    shoppingItem.PatientId = (long)reader["PATIENT_ID"];
+                    shoppingItem.ShoppingId = (long)reader["SHOPPING_ID"];
+                    shoppingItem.Id = (long)reader["ID"];
+                    shoppingItem.Date = (String)reader["DATE"];
+                    shoppingItem.Cost = (String)reader["COST"];
+                    shoppingItem.Description = (String)reader["DESCRIPTION"];                    
+                    shoppingItem.Item = (String)reader["ITEM"];
+                    shoppingItem.Quantity = (String)reader["QUANTITY"];                  
+                    shoppingItem.Notes = (String)reader["NOTES"];
+                    shoppingItem.listDisplayMember = Database.FormatDate(shoppingItem.Date);
                 }
 
             }
@@ -258,7 +258,7 @@ namespace ObmeLio
 
             }
 
-            return gi;
+            return shoppingItem;
 
         }
 
@@ -266,30 +266,30 @@ namespace ObmeLio
         /// Unlike ShoppingStore.Update, this also rewrites SHOPPING_ID and PATIENT_ID, so it can
         /// move an item to another trip.
         /// </summary>
-        public static void Update(SQLiteConnection conn, ShoppingItem e)
+        public static void Update(SQLiteConnection conn, ShoppingItem shoppingItem)
         {
             try
             {
                 String sql = "UPDATE SHOPPING_ITEM SET ";
                 sql += "DATE = @date , ";
-                sql += "SHOPPING_ID = " + e.ShoppingId.ToString() + ", ";
-                sql += "PATIENT_ID = " + e.PatientId.ToString() + " , ";
+                sql += "SHOPPING_ID = " + shoppingItem.ShoppingId.ToString() + ", ";
+                sql += "PATIENT_ID = " + shoppingItem.PatientId.ToString() + " , ";
                 sql += "ITEM = @item ,";
                 sql += "COST = @cost ,";
                 sql += "DESCRIPTION = @description ,";
                 sql += "QUANTITY = @quantity ,";                
                 sql += "NOTES = @notes ";
-                sql += " WHERE ID = " + e.Id.ToString();
+                sql += " WHERE ID = " + shoppingItem.Id.ToString();
 
                 SQLiteCommand command = new SQLiteCommand(sql, conn);
                 // Nulls become empty strings so the read methods can cast every text column to
                 // String.
-                command.Parameters.AddWithValue("@date", e.Date ?? "");
-                command.Parameters.AddWithValue("@item", e.Item ?? "");
-                command.Parameters.AddWithValue("@cost", e.Cost ?? "");
-                command.Parameters.AddWithValue("@description", e.Description ?? "");
-                command.Parameters.AddWithValue("@quantity", e.Quantity ?? "");
-                command.Parameters.AddWithValue("@notes", e.Notes ?? "");
+                command.Parameters.AddWithValue("@date", shoppingItem.Date ?? "");
+                command.Parameters.AddWithValue("@item", shoppingItem.Item ?? "");
+                command.Parameters.AddWithValue("@cost", shoppingItem.Cost ?? "");
+                command.Parameters.AddWithValue("@description", shoppingItem.Description ?? "");
+                command.Parameters.AddWithValue("@quantity", shoppingItem.Quantity ?? "");
+                command.Parameters.AddWithValue("@notes", shoppingItem.Notes ?? "");
                 command.ExecuteNonQuery();
             }
             catch (Exception ex)
@@ -304,7 +304,7 @@ namespace ObmeLio
         /// Returns the new row's id, or 0 if the insert or the read back fails; the long id is
         /// narrowed to int.
         /// </summary>
-        public static int Insert(SQLiteConnection conn, ShoppingItem e)
+        public static int Insert(SQLiteConnection conn, ShoppingItem shoppingItem)
         {
             long id = 0;
             try
@@ -317,8 +317,8 @@ namespace ObmeLio
                 sql += "VALUES ( ";
                 // A null ID lets AUTOINCREMENT assign the next key.
                 sql += "null, ";
-                sql += e.PatientId.ToString() + ", ";
-                sql += e.ShoppingId.ToString() + ", ";
+                sql += shoppingItem.PatientId.ToString() + ", ";
+                sql += shoppingItem.ShoppingId.ToString() + ", ";
                 sql += "@date , ";
                 sql += "@item ,";
                 sql += "@description , ";
@@ -328,12 +328,12 @@ namespace ObmeLio
                 sql += ")";
 
                 SQLiteCommand command = new SQLiteCommand(sql, conn);
-                command.Parameters.AddWithValue("@date", e.Date ?? "");
-                command.Parameters.AddWithValue("@item", e.Item ?? "");
-                command.Parameters.AddWithValue("@description", e.Description ?? "");
-                command.Parameters.AddWithValue("@quantity", e.Quantity ?? "");
-                command.Parameters.AddWithValue("@notes", e.Notes ?? "");
-                command.Parameters.AddWithValue("@cost", e.Cost ?? "");
+                command.Parameters.AddWithValue("@date", shoppingItem.Date ?? "");
+                command.Parameters.AddWithValue("@item", shoppingItem.Item ?? "");
+                command.Parameters.AddWithValue("@description", shoppingItem.Description ?? "");
+                command.Parameters.AddWithValue("@quantity", shoppingItem.Quantity ?? "");
+                command.Parameters.AddWithValue("@notes", shoppingItem.Notes ?? "");
+                command.Parameters.AddWithValue("@cost", shoppingItem.Cost ?? "");
                 command.ExecuteNonQuery();
 
                 // The highest ID is the row just added only while no other insert into this table

@@ -161,7 +161,7 @@ namespace ObmeLio
         /// <summary>
         /// Returns the new row's id, or 0 if the insert or the read back fails.
         /// </summary>
-        public static int Insert(SQLiteConnection conn, ShoppingStore j)
+        public static int Insert(SQLiteConnection conn, ShoppingStore shoppingStore)
         {
             long id = 0;
 
@@ -172,7 +172,7 @@ namespace ObmeLio
                 sql += "VALUES ( ";
                 // A null ID lets AUTOINCREMENT assign the next key.
                 sql += "null, ";
-                sql += j.PatientId.ToString() + ", ";
+                sql += shoppingStore.PatientId.ToString() + ", ";
                 sql += "@title, ";
                 sql += "@store, ";
                 sql += "@date  ";
@@ -181,9 +181,9 @@ namespace ObmeLio
                 SQLiteCommand command = new SQLiteCommand(sql, conn);
                 // Null fields are stored as empty strings so later reads can cast every column to
                 // String.
-                command.Parameters.AddWithValue("@title", j.Title ?? "");
-                command.Parameters.AddWithValue("@store", j.Store ?? "");
-                command.Parameters.AddWithValue("@date", j.Date ?? "");
+                command.Parameters.AddWithValue("@title", shoppingStore.Title ?? "");
+                command.Parameters.AddWithValue("@store", shoppingStore.Store ?? "");
+                command.Parameters.AddWithValue("@date", shoppingStore.Date ?? "");
                 command.ExecuteNonQuery();
 
                 // With AUTOINCREMENT the newest row has the highest ID, so this is the row just
@@ -209,9 +209,9 @@ namespace ObmeLio
 
 
         /// <summary>
-        /// Changes title, store and date of the row with j.Id; PATIENT_ID is left as it was.
+        /// Changes title, store and date of the row with shoppingStore.Id; PATIENT_ID is left as it was.
         /// </summary>
-        public static void Update(SQLiteConnection conn, ShoppingStore j)
+        public static void Update(SQLiteConnection conn, ShoppingStore shoppingStore)
         {
             try
             {
@@ -220,13 +220,13 @@ namespace ObmeLio
                 sql += "STORE = @store, ";
                 sql += "DATE = @date ";
                
-                sql += " WHERE ID = " + j.Id.ToString();
+                sql += " WHERE ID = " + shoppingStore.Id.ToString();
 
 
                 SQLiteCommand command = new SQLiteCommand(sql, conn);
-                command.Parameters.AddWithValue("@title", j.Title ?? "");
-                command.Parameters.AddWithValue("@store", j.Store ?? "");
-                command.Parameters.AddWithValue("@date", j.Date ?? "");
+                command.Parameters.AddWithValue("@title", shoppingStore.Title ?? "");
+                command.Parameters.AddWithValue("@store", shoppingStore.Store ?? "");
+                command.Parameters.AddWithValue("@date", shoppingStore.Date ?? "");
                 command.ExecuteNonQuery();
             }
             catch (Exception e)
@@ -272,15 +272,15 @@ namespace ObmeLio
                 // still returned.
                 while (reader.Read())
                 {
-                    ShoppingStore gp = new ShoppingStore();
+                    ShoppingStore shoppingStore = new ShoppingStore();
 
-                    gp.Id = (long)reader["ID"];
-                    gp.PatientId = (long)reader["PATIENT_ID"];
-                    gp.Title = (String)reader["TITLE"];
-                    gp.Store = (String)reader["STORE"];
-                    gp.Date = (String)reader["DATE"];
+                    shoppingStore.Id = (long)reader["ID"];
+                    shoppingStore.PatientId = (long)reader["PATIENT_ID"];
+                    shoppingStore.Title = (String)reader["TITLE"];
+                    shoppingStore.Store = (String)reader["STORE"];
+                    shoppingStore.Date = (String)reader["DATE"];
 
-                    allItems.Add(gp);
+                    allItems.Add(shoppingStore);
                 }
 
             }
@@ -312,15 +312,15 @@ namespace ObmeLio
 
                 while (reader.Read())
                 {
-                    ShoppingStore gp = new ShoppingStore();
+                    ShoppingStore shoppingStore = new ShoppingStore();
 
-                    gp.Id = (long)reader["ID"];
-                    gp.PatientId = (long)reader["PATIENT_ID"];
-                    gp.Title = (String)reader["TITLE"];
-                    gp.Store = (String)reader["STORE"];
-                    gp.Date = (String)reader["DATE"];
+                    shoppingStore.Id = (long)reader["ID"];
+                    shoppingStore.PatientId = (long)reader["PATIENT_ID"];
+                    shoppingStore.Title = (String)reader["TITLE"];
+                    shoppingStore.Store = (String)reader["STORE"];
+                    shoppingStore.Date = (String)reader["DATE"];
 
-                    allItems.Add(gp);
+                    allItems.Add(shoppingStore);
                 }
 
             }
