@@ -364,11 +364,10 @@ namespace ObmeLio
                 if (dataGridView.SelectedRows.Count > 0)
                 {
                     // The unboxing cast needs the cell to hold a boxed long exactly; any other
-                    // numeric type throws InvalidCastException. The Id cell is filled from x.Id in
+                    // numeric type throws InvalidCastException. The Id cell is filled from item.Id in
                     // LoadDataGridView.
                     long id = (long)dataGridView.SelectedRows[0].Cells[0].Value;
-                    long storeId = shoppingStore.Id;
-                    AddShoppingItemForm form = new AddShoppingItemForm(activePatientId, storeId, id);
+                    AddShoppingItemForm form = new AddShoppingItemForm(activePatientId, shoppingStore.Id, id);
                     form.Show();
                 }
             }
@@ -384,9 +383,9 @@ namespace ObmeLio
                 shoppingStoreListBox.Items.Clear();
                 List<ShoppingStore> shoppingStores = ShoppingStore.GetAllByPatientId(ObmeLio.conn, activePatientId);
 
-                foreach (ShoppingStore ss in shoppingStores)
+                foreach (ShoppingStore shoppingStore in shoppingStores)
                 {
-                    shoppingStoreListBox.Items.Add(ss);
+                    shoppingStoreListBox.Items.Add(shoppingStore);
                 }
             }
             catch (Exception e)
@@ -410,18 +409,18 @@ namespace ObmeLio
                 if (index == -1)
                     return;
 
-                ShoppingStore ss = (ShoppingStore)shoppingStoreListBox.SelectedItem;
-                if (ss == null) 
+                ShoppingStore shoppingStore = (ShoppingStore)shoppingStoreListBox.SelectedItem;
+                if (shoppingStore == null) 
                     return;
 
-                List<ShoppingItem> shoppingItems = ShoppingItem.GetByPatientIdAndStoreId(ObmeLio.conn, activePatientId, ss.Id);
+                List<ShoppingItem> shoppingItems = ShoppingItem.GetByPatientIdAndStoreId(ObmeLio.conn, activePatientId, shoppingStore.Id);
 
                 double total = 0.0;
                 int i = 0;
-                foreach (ShoppingItem x in shoppingItems)
+                foreach (ShoppingItem item in shoppingItems)
                 {
-                    var columns = new object[NUM_COLS] { x.Id, Database.FormatShortDate(x.Date ?? ""),
-                        x.Item, x.Cost, x.Quantity, x.Description, x.Notes};
+                    var columns = new object[NUM_COLS] { item.Id, Database.FormatShortDate(item.Date ?? ""),
+                        item.Item, item.Cost, item.Quantity, item.Description, item.Notes};
                     dataGridView.Rows.Add(columns);
                     dataGridView.Rows[i].ReadOnly = true;
 
@@ -467,13 +466,13 @@ namespace ObmeLio
                     // before it.
                     i++;
 
-                    if (!String.IsNullOrEmpty(x.Cost))
+                    if (!String.IsNullOrEmpty(item.Cost))
                     {
                         // Double.Parse uses the current culture, and a cost it cannot parse throws
                         // into the catch below. The grid then stays partly filled and totalTextBox
                         // keeps its previous text. Empty or null costs are skipped. Example: costs
                         // "2.50", "" and "3" give 5.5.
-                        total += Double.Parse(x.Cost);
+                        total += Double.Parse(item.Cost);
                     }
                 }
                 // Default double formatting with no fixed decimals or currency symbol, so 2.50 + 3
@@ -499,14 +498,14 @@ namespace ObmeLio
                 if (index == -1)
                     return;
 
-                ShoppingStore ss = (ShoppingStore)shoppingStoreListBox.SelectedItem;
+                ShoppingStore shoppingStore = (ShoppingStore)shoppingStoreListBox.SelectedItem;
 
-                if (ss != null)
+                if (shoppingStore != null)
                 {
                     if (dataGridView.SelectedRows.Count > 0)
                     {
                         long id = (long)dataGridView.SelectedRows[0].Cells[0].Value;
-                        long storeId = ss != null ? ss.Id : 0;
+                        long storeId = shoppingStore != null ? shoppingStore.Id : 0;
                         AddShoppingItemForm form = new AddShoppingItemForm(activePatientId, storeId, id);
                         form.Show();
                     }

@@ -91,15 +91,15 @@ namespace ObmeLio
             double total = 0;
 
             List <ShoppingItem> items = ShoppingItem.GetByDateRangeAndPatientId(ObmeLio.conn, activePatientId, fromTS, toTS);
-            foreach (ShoppingItem i in items)
+            foreach (ShoppingItem item in items)
             {
                 try
                 {
                     // An unparseable cost is skipped rather than aborting the total. For example,
                     // "4", "abc" and "1.5" give 5.5.
-                    if (!String.IsNullOrEmpty(i.Cost))
+                    if (!String.IsNullOrEmpty(item.Cost))
                     {
-                        total += Double.Parse(i.Cost);
+                        total += Double.Parse(item.Cost);
                     }
                 }
                 catch (Exception) { }
