@@ -185,7 +185,6 @@ namespace ObmeLio
                     // The hidden Id cell of the selected row is read as the interaction id. LoadList
                     // fills that column with a long.
                     long interactionId = (long)dataGridView.SelectedRows[0].Cells[0].Value;
-                    bool dirty = true;
                     AddInteractionForm f = new AddInteractionForm(activePatientId, interactionId);
                     f.ShowDialog();
                     f.Dispose();
@@ -205,7 +204,6 @@ namespace ObmeLio
                 if (dataGridView.SelectedCells.Count > 0 && dataGridView.SelectedCells[0].OwningRow.Cells[0].Value != null)
                 {
                     long interactionId = (long)dataGridView.SelectedCells[0].OwningRow.Cells[0].Value;
-                    bool dirty = true;
                     LoadData(interactionId);
                 }
             }
@@ -450,7 +448,6 @@ namespace ObmeLio
                     if (answer == true)
                     {
                         long interactionId = (long)dataGridView.SelectedRows[0].Cells[0].Value;
-                        bool dirty = true;
                         Interaction.DeleteById(ObmeLio.conn, interactionId);
                         dataGridView.Rows.RemoveAt(dataGridView.SelectedRows[0].Index);
 
@@ -465,7 +462,6 @@ namespace ObmeLio
                 if (dataGridView.SelectedRows.Count > 0)
                 {
                     long interactionId = (long)dataGridView.SelectedRows[0].Cells[0].Value;
-                    bool dirty = true;
                     AddInteractionForm f = new AddInteractionForm(activePatientId, interactionId);
                     f.ShowDialog();
                     f.Dispose();
