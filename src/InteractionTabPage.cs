@@ -75,10 +75,10 @@ namespace ObmeLio
             int xtext = 120;
 
             // Col One
-            Label tl = new Label();
-            tl.Text = "Title";
-            tl.Location = new Point(xlabel, y);
-            Controls.Add(tl);
+            Label titleLabel = new Label();
+            titleLabel.Text = "Title";
+            titleLabel.Location = new Point(xlabel, y);
+            Controls.Add(titleLabel);
             titleTextBox = new TextBox();
             titleTextBox.Location = new Point(xtext, y);
             titleTextBox.ReadOnly = true;
@@ -87,10 +87,10 @@ namespace ObmeLio
             y += 40;
 
 
-            Label tp = new Label();
-            tp.Text = "Type";
-            tp.Location = new Point(xlabel, y);
-            Controls.Add(tp);
+            Label typeLabel = new Label();
+            typeLabel.Text = "Type";
+            typeLabel.Location = new Point(xlabel, y);
+            Controls.Add(typeLabel);
             typeTextBox = new TextBox();
             typeTextBox.Location = new Point(xtext, y);
             typeTextBox.ReadOnly = true;
@@ -98,10 +98,10 @@ namespace ObmeLio
             Controls.Add(typeTextBox);
             y += 40;
 
-            Label wh = new Label();
-            wh.Text = "With Who?";
-            wh.Location = new Point(xlabel, y);
-            Controls.Add(wh);
+            Label withWhoLabel = new Label();
+            withWhoLabel.Text = "With Who?";
+            withWhoLabel.Location = new Point(xlabel, y);
+            Controls.Add(withWhoLabel);
             withWhoTextBox = new TextBox();
             withWhoTextBox.ReadOnly = true;
             withWhoTextBox.Size = new Size(150, 70);
@@ -112,20 +112,20 @@ namespace ObmeLio
             Controls.Add(withWhoTextBox);
             y += 80;
 
-            Label da = new Label();
-            da.Text = "Date";
-            da.Location = new Point(xlabel, y);
-            Controls.Add(da);
+            Label dateLabel = new Label();
+            dateLabel.Text = "Date";
+            dateLabel.Location = new Point(xlabel, y);
+            Controls.Add(dateLabel);
             dateTextBox = new TextBox();
             dateTextBox.Location = new Point(xtext, y);
             dateTextBox.ReadOnly = true;
             Controls.Add(dateTextBox);
             y += 40;
 
-            Label ti = new Label();
-            ti.Text = "Time";
-            ti.Location = new Point(xlabel, y);
-            Controls.Add(ti);
+            Label timeLabel = new Label();
+            timeLabel.Text = "Time";
+            timeLabel.Location = new Point(xlabel, y);
+            Controls.Add(timeLabel);
             timeTextBox = new TextBox();
             timeTextBox.Location = new Point(xtext, y);
             timeTextBox.ReadOnly = true;
@@ -138,20 +138,20 @@ namespace ObmeLio
             xtext = 400;
 
 
-            Label dur = new Label();
-            dur.Text = "Duration";
-            dur.Location = new Point(xlabel, y);
-            Controls.Add(dur);
+            Label durationLabel = new Label();
+            durationLabel.Text = "Duration";
+            durationLabel.Location = new Point(xlabel, y);
+            Controls.Add(durationLabel);
             durationTextBox = new TextBox();
             durationTextBox.Location = new Point(xtext, y);
             durationTextBox.ReadOnly = true;
             Controls.Add(durationTextBox);
             y += 40;
 
-            Label disc = new Label();
-            disc.Location = new Point(xlabel, y);
-            disc.Text = "Discussion";
-            Controls.Add(disc);
+            Label discussionLabel = new Label();
+            discussionLabel.Location = new Point(xlabel, y);
+            discussionLabel.Text = "Discussion";
+            Controls.Add(discussionLabel);
             discussionTextBox = new TextBox();
             discussionTextBox.ReadOnly = true;
             discussionTextBox.Location = new Point(xtext, y);
@@ -162,10 +162,10 @@ namespace ObmeLio
             Controls.Add(discussionTextBox);
             y += 110;
 
-            Label note = new Label();
-            note.Text = "Notes";
-            note.Location = new Point(xlabel, y);
-            Controls.Add(note);
+            Label notesLabel = new Label();
+            notesLabel.Text = "Notes";
+            notesLabel.Location = new Point(xlabel, y);
+            Controls.Add(notesLabel);
             notesTextBox = new TextBox();
             notesTextBox.Location = new Point(xtext, y);
             notesTextBox.ReadOnly = true;
