@@ -248,7 +248,7 @@ namespace ObmeLio
             {
                 dataGridView = new DataGridView();
                 dataGridView.ColumnHeadersDefaultCellStyle.Font = new Font(dataGridView.Font, FontStyle.Bold);
-                dataGridView.Location = new Point(0, 60);     // single tab - taypages starts at 30 and the tabpger row is 30
+                dataGridView.Location = new Point(0, 60);     // single tab - tab pages start at 30 and the tab pager row is 30
 
                 dataGridView.AllowUserToAddRows = false;
                 dataGridView.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
