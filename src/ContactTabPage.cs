@@ -355,7 +355,7 @@ namespace ObmeLio
 
             // ADD NEW CONTACT
 
-            addNewButton = UserInterface.GetIconizedButton(4, "Add Contact");
+            addNewButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.CREATE_NEW, "Add Contact");
             addNewButton.Location = new Point(280, 15);
 
             addNewButton.Click += new EventHandler(AddContactButtonClicked);
@@ -363,7 +363,7 @@ namespace ObmeLio
 
             // EDIT
 
-            Button editButton = UserInterface.GetIconizedButton(1, "Edit");
+            Button editButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.EDIT, "Edit");
             editButton.Location = new Point(360, 15);
 
             editButton.Click += new EventHandler(EditContact);
@@ -371,7 +371,7 @@ namespace ObmeLio
 
             // REMOVE
 
-            Button removeButton = UserInterface.GetIconizedButton(0, "Delete");
+            Button removeButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Delete");
             removeButton.Location = new Point(440, 15);
 
             removeButton.Click += new EventHandler(RemoveContact);

@@ -415,19 +415,19 @@ namespace ObmeLio
             Controls.Add(searchButton);
 
             // Crud - Create Interaction
-            Button addButton = UserInterface.GetIconizedButton(4, "Add Interaction");
+            Button addButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.CREATE_NEW, "Add Interaction");
             addButton.Location = new Point(searchTextBox.Width + 120, 15);
             addButton.Click += new EventHandler(AddInteractionButtonClicked);
             Controls.Add(addButton);
 
             // Update Interaction
-            Button editButton = UserInterface.GetIconizedButton(1, "Edit Interaction");
+            Button editButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.EDIT, "Edit Interaction");
             editButton.Location = new Point(searchTextBox.Width + 200, 15);
             editButton.Click += new EventHandler(EditInteractionButtonClicked);
             Controls.Add(editButton);
 
             // Delete 
-            Button deleteButton = UserInterface.GetIconizedButton(0, "Delete Interaction");
+            Button deleteButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Delete Interaction");
             deleteButton.Location = new Point(searchTextBox.Width + 280, 15);
             deleteButton.Click += new EventHandler(DeleteButtonClicked);
             Controls.Add(deleteButton);
