@@ -301,11 +301,11 @@ namespace ObmeLio
         /// </summary>
         private void DrawRect(Graphics g, Rectangle dayRect)
         {
-            if (ObmeLio.THEME_CURRENT == 3)
+            if (ObmeLio.THEME_CURRENT == ObmeLio.THEME_SUBMARINE)
             {
                 g.DrawRectangle(Pens.Red, dayRect);
 
-            }else if(ObmeLio.THEME_CURRENT == 1)
+            }else if(ObmeLio.THEME_CURRENT == ObmeLio.THEME_BLACK)
             {
                 g.DrawRectangle(Pens.YellowGreen, dayRect);
 
@@ -473,12 +473,12 @@ namespace ObmeLio
         {
             SolidBrush bruch = null;
 
-            if (ObmeLio.THEME_CURRENT == 3)
+            if (ObmeLio.THEME_CURRENT == ObmeLio.THEME_SUBMARINE)
             {
                 bruch = new SolidBrush(Color.Red);
 
             }
-            else if (ObmeLio.THEME_CURRENT == 1)
+            else if (ObmeLio.THEME_CURRENT == ObmeLio.THEME_BLACK)
             {
                 bruch = new SolidBrush(Color.YellowGreen);
             }
@@ -564,11 +564,11 @@ namespace ObmeLio
         {
             SolidBrush bruch = null;
 
-            if (ObmeLio.THEME_CURRENT == 3)
+            if (ObmeLio.THEME_CURRENT == ObmeLio.THEME_SUBMARINE)
             {
                 bruch = new SolidBrush(Color.Red);
 
-            }else if (ObmeLio.THEME_CURRENT == 1)
+            }else if (ObmeLio.THEME_CURRENT == ObmeLio.THEME_BLACK)
             {
                 bruch = new SolidBrush(Color.YellowGreen);
             }else

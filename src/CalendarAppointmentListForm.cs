@@ -258,10 +258,10 @@ namespace ObmeLio
 				// Starts at 1 to skip the hidden column 0. The bound 5 must match ColumnCount.
 				for ( int i = 1; i < 5; i++ )
 				{
-					// Theme 1 is a separate check, not part of the else-if chain below. Themes 1
-					// and 3 give black cells, 2 white, 0 system colors, and any other value leaves
-					// default styling.
-					if ( ObmeLio.GetCurrentTheme( activePatientId ) == 1 )
+					// THEME_BLACK is a separate check, not part of the else-if chain below.
+					// THEME_BLACK and THEME_SUBMARINE give black cells, THEME_WHITE white,
+					// THEME_CLASSIC system colors, and any other value leaves default styling.
+					if ( ObmeLio.GetCurrentTheme( activePatientId ) == ObmeLio.THEME_BLACK )
 					{
 						// reset the Backgorund and foreground colors
 						dataGridView.BackgroundColor = Color.Black;
@@ -275,7 +275,7 @@ namespace ObmeLio
 						dataGridView.GridColor = Color.White;
 					}
 					
-					if ( ObmeLio.GetCurrentTheme( activePatientId ) == 3 )
+					if ( ObmeLio.GetCurrentTheme( activePatientId ) == ObmeLio.THEME_SUBMARINE )
 					{
 						//  Black background with Orange text
 						
@@ -292,7 +292,7 @@ namespace ObmeLio
 						
 						dataGridView.GridColor = Color.White;
 					}
-					else if ( ObmeLio.GetCurrentTheme( activePatientId ) == 2 )
+					else if ( ObmeLio.GetCurrentTheme( activePatientId ) == ObmeLio.THEME_WHITE )
 					{
 						//  White background with Black text
 						
@@ -303,7 +303,7 @@ namespace ObmeLio
 						
 						dataGridView.GridColor = Color.Black;
 					}
-					else if ( ObmeLio.GetCurrentTheme( activePatientId ) == 0 )
+					else if ( ObmeLio.GetCurrentTheme( activePatientId ) == ObmeLio.THEME_CLASSIC )
 					{
 						// reset the Backgorund and foreground colors
 						dataGridView.BackgroundColor = SystemColors.Control;

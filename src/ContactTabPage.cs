@@ -201,10 +201,10 @@ namespace ObmeLio
                 // Columns 1 to 4 only, because column 0 is the hidden Id.
                 for (int i = 1; i < 5; i++)
                 {
-                    // Theme 1 is tested on its own, while 3, 2 and 0 form a chain. The values
-                    // differ, so at most one branch applies. Any other value leaves the new cell's
-                    // default styles in place.
-                    if (ObmeLio.GetCurrentTheme(activePatientId) == 1L)
+                    // THEME_BLACK is tested on its own, while THEME_SUBMARINE, THEME_WHITE and
+                    // THEME_CLASSIC form a chain. The values differ, so at most one branch
+                    // applies. Any other value leaves the new cell's default styles in place.
+                    if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_BLACK)
                     {
                         dataGridView.BackgroundColor = Color.Black;
 
@@ -218,7 +218,7 @@ namespace ObmeLio
                         dataGridView.GridColor = Color.White;
                     }
 
-                    if (ObmeLio.GetCurrentTheme(activePatientId) == 3L)
+                    if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_SUBMARINE)
                     {
                         dataGridView.Rows[rowCount].Cells[i].Style.BackColor = Color.Black;
                         dataGridView.Rows[rowCount].Cells[i].Style.ForeColor = Color.OrangeRed;
@@ -229,7 +229,7 @@ namespace ObmeLio
                         dataGridView.RowHeadersDefaultCellStyle.BackColor = Color.Black;
                         dataGridView.GridColor = Color.White;
                     }
-                    else if (ObmeLio.GetCurrentTheme(activePatientId) == 2L)
+                    else if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_WHITE)
                     {
                         dataGridView.BackgroundColor = Color.White;
 
@@ -238,7 +238,7 @@ namespace ObmeLio
 
                         dataGridView.GridColor = Color.Black;
                     }
-                    else if (ObmeLio.GetCurrentTheme(activePatientId) == 0L)
+                    else if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_CLASSIC)
                     {
                         dataGridView.BackgroundColor = SystemColors.Control;
                         dataGridView.Rows[rowCount].Cells[i].Style.BackColor = SystemColors.Control;

@@ -341,13 +341,13 @@ namespace ObmeLio
                     dataGridView.Rows.Add(row);
                     dataGridView.Rows[i].ReadOnly = true;
           
-                    // Column 0 is skipped because it is hidden. Theme 1 has its own if; themes 3,
-                    // 2 and 0 form a separate chain. Other theme values leave the new cells with
-                    // the grid's defaults.
+                    // Column 0 is skipped because it is hidden. THEME_BLACK has its own if;
+                    // THEME_SUBMARINE, THEME_WHITE and THEME_CLASSIC form a separate chain. Other
+                    // theme values leave the new cells with the grid's defaults.
                     for (int j = 1; j < NUM_COLUMNS; j++)
                     {
                         //set theme color - If black set it to green text
-                        if (ObmeLio.GetCurrentTheme(activePatientId) == 1)
+                        if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_BLACK)
                         {
                             dataGridView.BackgroundColor = System.Drawing.Color.Black;
                             dataGridView.Rows[i].Cells[j].Style.BackColor = System.Drawing.Color.Black;
@@ -357,7 +357,7 @@ namespace ObmeLio
                             dataGridView.GridColor = System.Drawing.Color.White;
                         }
                         //set theme-color orange
-                        if (ObmeLio.GetCurrentTheme(activePatientId) == 3)
+                        if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_SUBMARINE)
                         {
                             dataGridView.Rows[i].Cells[j].Style.BackColor = System.Drawing.Color.Black;
                             dataGridView.Rows[i].Cells[j].Style.ForeColor = System.Drawing.Color.OrangeRed;
@@ -369,7 +369,7 @@ namespace ObmeLio
 
                         }
                         //else if theme black and white
-                        else if (ObmeLio.GetCurrentTheme(activePatientId) == 2)
+                        else if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_WHITE)
                         {
                             dataGridView.BackgroundColor = System.Drawing.Color.White;
                             dataGridView.Rows[i].Cells[j].Style.BackColor = System.Drawing.Color.White;
@@ -377,7 +377,7 @@ namespace ObmeLio
                             dataGridView.GridColor = System.Drawing.Color.Black;
                         }
                         //else set windows default
-                        else if (ObmeLio.GetCurrentTheme(activePatientId) == 0)
+                        else if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_CLASSIC)
                         {
                             dataGridView.BackgroundColor = System.Drawing.SystemColors.Control;
                             dataGridView.Rows[i].Cells[j].Style.BackColor = System.Drawing.SystemColors.Control;
