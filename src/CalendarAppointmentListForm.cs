@@ -241,17 +241,17 @@ namespace ObmeLio
         	dataGridView.Rows.Clear();
 			
 			// The day number is passed as a string, while month and year go in as they stand.
-			List<CalendarAppointment> recs = CalendarAppointment.GetAllByPatientIdAndDayAndMonthAndYear( activePatientId, day.DayNumber.ToString(), day.Month, day.Year );
+			List<CalendarAppointment> appointments = CalendarAppointment.GetAllByPatientIdAndDayAndMonthAndYear( activePatientId, day.DayNumber.ToString(), day.Month, day.Year );
 	
 			int index = 0;
-			foreach( CalendarAppointment x in recs )
+			foreach( CalendarAppointment appointment in appointments )
         	{
 				// The Id text is replaced by the object itself on the next line. The counter
 				// matches the row index only because the grid was just cleared and has no new-row
 				// placeholder.
-				string[] tmp = { x.Id.ToString(), x.Type, x.Title, x.FromTime, x.ToTime };
-				dataGridView.Rows.Add( tmp );
-        		dataGridView.Rows[index].Cells[0].Value = x;
+				string[] row = { appointment.Id.ToString(), appointment.Type, appointment.Title, appointment.FromTime, appointment.ToTime };
+				dataGridView.Rows.Add( row );
+        		dataGridView.Rows[index].Cells[0].Value = appointment;
         		// make each row read only
 				dataGridView.Rows[index].ReadOnly = true;
 				
