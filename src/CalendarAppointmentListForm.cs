@@ -136,13 +136,13 @@ namespace ObmeLio
 			this.Controls.Add( deleteButton );
 			
 			// "Edit" button
-			Button editNoteButton = new Button();
-			editNoteButton.Text = "Edit";
+			Button editButton = new Button();
+			editButton.Text = "Edit";
 			
-			editNoteButton.Location = new Point( 200, this.Height - 70 );
+			editButton.Location = new Point( 200, this.Height - 70 );
 			
-			editNoteButton.Click += new EventHandler( EditButtonClicked );
-			this.Controls.Add( editNoteButton );
+			editButton.Click += new EventHandler( EditButtonClicked );
+			this.Controls.Add( editButton );
 			
 			// "Add Appointment" button
 			Button addAppointmentButton = new Button();
