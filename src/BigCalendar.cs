@@ -370,7 +370,7 @@ namespace ObmeLio
             bool bFirstDayOccurred = false;
 
             // Day number to print in the UI.
-            int iDayNumberGl = 0;
+            int iDayNumber = 0;
 
             // Row loop.
             for (int row = 0; row < iTotalRows; row++)
@@ -397,7 +397,7 @@ namespace ObmeLio
                         if (DayOfWeekFromXcoordinate(col).Equals(dowFirstDay.ToString()))
                         {
                             bFirstDayOccurred = true;
-                            iDayNumberGl = 1;
+                            iDayNumber = 1;
                         }
                     }
 
@@ -406,19 +406,19 @@ namespace ObmeLio
                     {
                         // After the last day the counter keeps rising; later cells get a border
                         // but no number.
-                        if (iDayNumberGl <= iNumberOfDaysInMonth)
+                        if (iDayNumber <= iNumberOfDaysInMonth)
                         {
-                            DrawDayNumber(g, dayRect, iDayNumberGl);
+                            DrawDayNumber(g, dayRect, iDayNumber);
                         }
                     }
 
                     // Add this Day to the day list
-                    if (iDayNumberGl > 0 && iDayNumberGl <= iNumberOfDaysInMonth)
+                    if (iDayNumber > 0 && iDayNumber <= iNumberOfDaysInMonth)
                     {
                         Day d = new Day();
                         d.DayOfWeek = col;
                         d.DayRect = dayRect;
-                        d.DayNumber = iDayNumberGl;
+                        d.DayNumber = iDayNumber;
                         d.DayOfWeekAsString = DayOfWeekFromXcoordinate(col);
                         d.Month = selectedDateTime.Month.ToString() ?? "";
                         d.Year = selectedDateTime.Year.ToString() ?? "";
@@ -457,7 +457,7 @@ namespace ObmeLio
                     // Increment the day number once the first day has occurred.
                     if (bFirstDayOccurred)
                     {
-                        iDayNumberGl++;
+                        iDayNumber++;
                     }
                 }
             }
@@ -471,25 +471,25 @@ namespace ObmeLio
 
         private void DrawDayNumber(Graphics g, Rectangle dayRect, int dayNumber)
         {
-            SolidBrush bruch = null;
+            SolidBrush brush = null;
 
             if (ObmeLio.THEME_CURRENT == ObmeLio.THEME_SUBMARINE)
             {
-                bruch = new SolidBrush(Color.Red);
+                brush = new SolidBrush(Color.Red);
 
             }
             else if (ObmeLio.THEME_CURRENT == ObmeLio.THEME_BLACK)
             {
-                bruch = new SolidBrush(Color.YellowGreen);
+                brush = new SolidBrush(Color.YellowGreen);
             }
             else
             {
-                bruch = new SolidBrush(Color.Black);
+                brush = new SolidBrush(Color.Black);
             }
 
             Point p = new Point(dayRect.X + 15, dayRect.Y + 5);
             Font f = new Font("Microsoft Sans Serif", 10, FontStyle.Bold);
-            g.DrawString(dayNumber.ToString() ?? "", f, bruch, p);
+            g.DrawString(dayNumber.ToString() ?? "", f, brush, p);
         }
 
         /// <summary>
@@ -562,18 +562,18 @@ namespace ObmeLio
 
         private void DrawDayOfWeekHeaders(Graphics g)
         {
-            SolidBrush bruch = null;
+            SolidBrush brush = null;
 
             if (ObmeLio.THEME_CURRENT == ObmeLio.THEME_SUBMARINE)
             {
-                bruch = new SolidBrush(Color.Red);
+                brush = new SolidBrush(Color.Red);
 
             }else if (ObmeLio.THEME_CURRENT == ObmeLio.THEME_BLACK)
             {
-                bruch = new SolidBrush(Color.YellowGreen);
+                brush = new SolidBrush(Color.YellowGreen);
             }else
             {
-                bruch = new SolidBrush(Color.Black);
+                brush = new SolidBrush(Color.Black);
             }
 
             Font f = new Font("Microsoft Sans Serif", 10, FontStyle.Bold);
@@ -588,7 +588,7 @@ namespace ObmeLio
                 // Uses the same 15 px inset as the day numbers so each header lines up with its
                 // column.
                 Point p = new Point((iWidth * i) + 15, 10);
-                g.DrawString(arrDayOfWeekHeaderNames[i], f, bruch, p);
+                g.DrawString(arrDayOfWeekHeaderNames[i], f, brush, p);
             }
         }
 
@@ -602,11 +602,11 @@ namespace ObmeLio
             int iYearSelected = int.Parse(strYear);
 
             // SelectedIndex is zero-based while DateTime months run from 1 to 12.
-            DateTime date1 = new DateTime(iYearSelected, iMonthSelectedIndex + 1, 1);
+            DateTime firstDayOfMonth = new DateTime(iYearSelected, iMonthSelectedIndex + 1, 1);
 
             // The paint has erased the panel, so the grid is drawn again.
             this.bAlreadyDrawn = false;
-            this.Draw(date1);
+            this.Draw(firstDayOfMonth);
         }
 
         private int GetNumberOfDaysInMonth()
