@@ -147,7 +147,7 @@ namespace ObmeLio
                 // If selected year is the upper limit, show a message instead.
                 if (!UPPER_YEAR_LIMIT.Equals(strSelectedYear))
                 {
-                    this.monthComboBox.SelectedIndex = 0; // Go to january.
+                    this.monthComboBox.SelectedIndex = JANUARY;
                     this.yearComboBox.SelectedIndex = iSelectedYearIndex + 1;
                 }
                 else
@@ -266,25 +266,25 @@ namespace ObmeLio
 
             switch (x)
             {
-                case 1:
+                case Day.MONDAY:
                     strDayOfWeekName = "Monday";
                     break;
-                case 2:
+                case Day.TUESDAY:
                     strDayOfWeekName = "Tuesday";
                     break;
-                case 3:
+                case Day.WEDNESDAY:
                     strDayOfWeekName = "Wednesday";
                     break;
-                case 4:
+                case Day.THURSDAY:
                     strDayOfWeekName = "Thursday";
                     break;
-                case 5:
+                case Day.FRIDAY:
                     strDayOfWeekName = "Friday";
                     break;
-                case 6:
+                case Day.SATURDAY:
                     strDayOfWeekName = "Saturday";
                     break;
-                case 0:
+                case Day.SUNDAY:
                     strDayOfWeekName = "Sunday";
                     break;
                 default:
