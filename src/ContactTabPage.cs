@@ -71,56 +71,56 @@ namespace ObmeLio
         {
             // Used as the Y coordinate of each row of fields. Starting at 300 puts the first row
             // 40 pixels below the grid, which runs from 60 to 260.
-            int xDelta = 300;
+            int top = 300;
 
-            firstNameTextBox.Location = new Point(40, xDelta);
+            firstNameTextBox.Location = new Point(40, top);
             firstNameTextBox.Font = new Font("Microsoft Sans Serif", 16, FontStyle.Regular);
             firstNameTextBox.ReadOnly = true;
             Controls.Add(firstNameTextBox);
 
-            lastNameTextBox.Location = new Point(150, xDelta);
+            lastNameTextBox.Location = new Point(150, top);
             lastNameTextBox.Width = lastNameTextBox.Width + 100;
             lastNameTextBox.Font = new Font("Microsoft Sans Serif", 16, FontStyle.Regular);
             lastNameTextBox.ReadOnly = true;
             Controls.Add(lastNameTextBox);
 
-            xDelta += 80;
+            top += 80;
 
             Label mobileLabel = new Label();
-            mobileLabel.Location = new Point(40, xDelta);
+            mobileLabel.Location = new Point(40, top);
             mobileLabel.Text = "Mobile";
             Controls.Add(mobileLabel);
 
-            mobilePhoneNumberTextBox.Location = new Point(150, xDelta);
+            mobilePhoneNumberTextBox.Location = new Point(150, top);
             mobilePhoneNumberTextBox.ReadOnly = true;
             mobilePhoneNumberTextBox.Font = new Font("Microsoft Sans Serif", 16, FontStyle.Regular);
             mobilePhoneNumberTextBox.Width = mobilePhoneNumberTextBox.Width + 80;
             Controls.Add(mobilePhoneNumberTextBox);
 
-            xDelta += 40;
+            top += 40;
             Label homeLabel = new Label();
             homeLabel.Text = "Home";
-            homeLabel.Location = new Point(40, xDelta);
+            homeLabel.Location = new Point(40, top);
             Controls.Add(homeLabel);
 
-            homePhoneNumberTextBox.Location = new Point(150, xDelta);
+            homePhoneNumberTextBox.Location = new Point(150, top);
             homePhoneNumberTextBox.ReadOnly = true;
             Controls.Add(homePhoneNumberTextBox);
 
-            xDelta += 40;
+            top += 40;
             Label emailLabel = new Label();
             emailLabel.Text = "Email";
-            emailLabel.Location = new Point(40, xDelta);
+            emailLabel.Location = new Point(40, top);
             Controls.Add(emailLabel);
 
-            emailTextBox.Location = new Point(150, xDelta);
+            emailTextBox.Location = new Point(150, top);
             emailTextBox.ReadOnly = true;
             emailTextBox.Width = emailTextBox.Width + 90;
             Controls.Add(emailTextBox);
             // Back to 300 so the address box on the right lines up with the name row.
-            xDelta = 300;
+            top = 300;
        
-            addressTextBox.Location = new Point(400, xDelta);
+            addressTextBox.Location = new Point(400, top);
             addressTextBox.ReadOnly = true;
             addressTextBox.Size = new Size(250, 100);
             addressTextBox.Multiline = true;
@@ -129,9 +129,9 @@ namespace ObmeLio
             Controls.Add(addressTextBox);
 
             // The address box spans 300 to 400, so the notes start at 410, leaving a 10 pixel gap.
-            xDelta += 110;
+            top += 110;
 
-            notesTextBox.Location = new Point(400, xDelta);
+            notesTextBox.Location = new Point(400, top);
             notesTextBox.ReadOnly = true;
             notesTextBox.Size = new Size(250, 100);
             notesTextBox.ScrollBars = ScrollBars.Vertical;
