@@ -392,7 +392,7 @@ namespace ObmeLio
 
         private void SearchButtonEnterKey(object sender, KeyPressEventArgs evt)
         {
-            if (evt.KeyChar == (char)13) // carriage return, enter key
+            if (evt.KeyChar == (char)Keys.Enter)
             {
                 LoadList(searchTextBox.Text);
                 // Marking the key handled stops the beep a single-line TextBox gives on Enter.
