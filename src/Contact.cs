@@ -287,10 +287,10 @@ namespace ObmeLio
             return data;
         }
         /// <summary>
-        /// Overwrites every column of the row whose ID is p.Id, PATIENT_ID included. An Id matching
+        /// Overwrites every column of the row whose ID is c.Id, PATIENT_ID included. An Id matching
         /// no row changes nothing. Nulls become empty strings for the same reason as in Insert.
         /// </summary>
-        public static void Update(SQLiteConnection conn, Contact p)
+        public static void Update(SQLiteConnection conn, Contact c)
         {
             try
             {
@@ -298,7 +298,7 @@ namespace ObmeLio
                 SQLiteCommand command;
 
                 sql = "UPDATE CONTACT SET ";
-                sql += "PATIENT_ID = " + p.PatientId.ToString() + ", ";
+                sql += "PATIENT_ID = " + c.PatientId.ToString() + ", ";
                 sql += "LAST_NAME = @lastName,";
                 sql += "FIRST_NAME = @firstName, ";
                 sql += "ADDR1 = @addr1, ";
@@ -311,20 +311,20 @@ namespace ObmeLio
                 sql += "EMAIL = @email, ";
                 sql += "NOTES = @notes ";
 
-                sql += " WHERE ID = " + p.Id.ToString();
+                sql += " WHERE ID = " + c.Id.ToString();
 
                 command = new SQLiteCommand(sql, conn);
-                command.Parameters.AddWithValue("@lastName", p.LastName ?? string.Empty);
-                command.Parameters.AddWithValue("@firstName", p.FirstName ?? string.Empty);
-                command.Parameters.AddWithValue("@addr1", p.Addr1 ?? string.Empty);
-                command.Parameters.AddWithValue("@addr2", p.Addr2 ?? string.Empty);
-                command.Parameters.AddWithValue("@city", p.City ?? string.Empty);
-                command.Parameters.AddWithValue("@state", p.State ?? string.Empty);
-                command.Parameters.AddWithValue("@zip", p.Zip ?? string.Empty);
-                command.Parameters.AddWithValue("@homePhoneNumber", p.HomePhoneNumber ?? string.Empty);
-                command.Parameters.AddWithValue("@mobilePhoneNumber", p.MobilePhoneNumber ?? string.Empty);
-                command.Parameters.AddWithValue("@email", p.Email ?? string.Empty);
-                command.Parameters.AddWithValue("@notes", p.Notes ?? string.Empty);
+                command.Parameters.AddWithValue("@lastName", c.LastName ?? string.Empty);
+                command.Parameters.AddWithValue("@firstName", c.FirstName ?? string.Empty);
+                command.Parameters.AddWithValue("@addr1", c.Addr1 ?? string.Empty);
+                command.Parameters.AddWithValue("@addr2", c.Addr2 ?? string.Empty);
+                command.Parameters.AddWithValue("@city", c.City ?? string.Empty);
+                command.Parameters.AddWithValue("@state", c.State ?? string.Empty);
+                command.Parameters.AddWithValue("@zip", c.Zip ?? string.Empty);
+                command.Parameters.AddWithValue("@homePhoneNumber", c.HomePhoneNumber ?? string.Empty);
+                command.Parameters.AddWithValue("@mobilePhoneNumber", c.MobilePhoneNumber ?? string.Empty);
+                command.Parameters.AddWithValue("@email", c.Email ?? string.Empty);
+                command.Parameters.AddWithValue("@notes", c.Notes ?? string.Empty);
                 command.ExecuteNonQuery();
             }
             catch (Exception e) { Util.Error(MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, e); }
