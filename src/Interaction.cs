@@ -337,7 +337,7 @@ namespace ObmeLio
         /// </summary>
         public static List<Interaction> GetAllByPatientId(long patientId)
         {
-            List<Interaction> journalEntries = new List<Interaction>();
+            List<Interaction> interactions = new List<Interaction>();
             string sql = string.Format("SELECT * FROM INTERACTION WHERE PATIENT_ID = {0} ", patientId);
 
             sql += " ORDER BY DATE ";
@@ -360,7 +360,7 @@ namespace ObmeLio
                     j.Direction = (string)reader["DIRECTION"];
                     j.Notes = (string)reader["NOTES"];
                     
-                    journalEntries.Add(j);
+                    interactions.Add(j);
                 }
 
             }
@@ -368,7 +368,7 @@ namespace ObmeLio
             {
                 Util.Error(MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, e);
             }
-            return journalEntries;
+            return interactions;
         }
     }
 }
