@@ -264,7 +264,7 @@ namespace ObmeLio
         /// </summary>
         public static List<CalendarAppointment> GetAllByPatientIdAndSearchString(long patientId, string searchText)
         {
-            List<CalendarAppointment> llist = new List<CalendarAppointment>();
+            List<CalendarAppointment> appointments = new List<CalendarAppointment>();
             String sql = String.Format("SELECT * FROM CALENDAR_APPOINTMENT WHERE PATIENT_ID = {0} ", patientId);
             if (!String.IsNullOrEmpty(searchText))
             {
@@ -297,14 +297,14 @@ namespace ObmeLio
                     j.FromTime = (string)dr["FROM_TIME"];
                     j.ToTime = (string)dr["TO_TIME"];
                     j.Type = (string)dr["TYPE"];
-                    llist.Add(j);
+                    appointments.Add(j);
                 }
             }
             catch (Exception e)
             {
                 Util.Error(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, e);
             }
-            return llist;
+            return appointments;
 
         }
 
@@ -315,7 +315,7 @@ namespace ObmeLio
         /// </summary>
         public static List<CalendarAppointment> GetAllByPatientIdAndDayAndMonthAndYear(long patientId, string dayNumber, string month, string year)
         {
-            List<CalendarAppointment> llist = new List<CalendarAppointment>();
+            List<CalendarAppointment> appointments = new List<CalendarAppointment>();
             String sql = String.Format("SELECT * FROM CALENDAR_APPOINTMENT WHERE PATIENT_ID = {0} ", patientId);
             sql += " AND DAY_NUMBER = @dayNumber ";
             sql += " AND MONTH = @month ";
@@ -342,14 +342,14 @@ namespace ObmeLio
                     j.FromTime = (string)dr["FROM_TIME"];
                     j.ToTime = (string)dr["TO_TIME"];
                     j.Type = (string)dr["TYPE"];
-                    llist.Add(j);
+                    appointments.Add(j);
                 }
             }
             catch (Exception e)
             {
                 Util.Error(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, e);
             }
-            return llist;
+            return appointments;
 
         }
     }
