@@ -13,18 +13,13 @@ namespace ObmeLio
 	/// </summary>
 	public class CalendarAppointmentListForm : Form
     {
-        // component
         private static DataGridView dataGridView;
-        // component
         private static long activePatientId;
-        // component
         private static Day day;
-        // component
         public BigCalendar calendar;
 
         private System.ComponentModel.IContainer components = null;
 
-        // component
         public CalendarAppointmentListForm(long patientId, Day d)
         {
         	// Order matters: ClientSize is set first for the layout math, the day is stored before
@@ -40,7 +35,6 @@ namespace ObmeLio
             ObmeLio.SetTheme(this);
         }
         
-        // component
         public void SetCalendar( BigCalendar cal )
         {
             // Must be called before Done is clicked, because DoneButtonClicked uses calendar
@@ -48,7 +42,6 @@ namespace ObmeLio
             calendar = cal;
         }
 
-        // component
         private void BuildLayout()
         {
             this.Font = new Font("Microsoft Sans Serif", 10, FontStyle.Regular);
@@ -60,7 +53,6 @@ namespace ObmeLio
             ShowDate();
         }
         
-        // component
         private void ShowDate()
         {
         	Label l = new Label();
@@ -76,7 +68,6 @@ namespace ObmeLio
         	this.Controls.Add( l );
         }
         
-        // component
         private void DeleteButtonClicked( Object sender, EventArgs evt )
         {
 						
@@ -114,7 +105,6 @@ namespace ObmeLio
 			}
         }
 
-        // component
         private void MakeButtons()
         {
         	// Done button
@@ -157,7 +147,6 @@ namespace ObmeLio
         }
         
         
-        // component
         private void AddAppointmentButtonClicked( Object sender, EventArgs evt )
         {
         	// An id of 0 asks AddCalendarAppointmentForm for a new appointment. The edit paths
@@ -167,7 +156,6 @@ namespace ObmeLio
         	addForm.Dispose();
         }
         
-        // component
         private void EditButtonClicked(Object sender, EventArgs evt )
         {
 			// get the id of the selected appointment
@@ -196,7 +184,6 @@ namespace ObmeLio
 			}
         }
         
-		// component
 		private void DoneButtonClicked(Object sender, EventArgs evt )
 		{
         	// Reset before Invalidate so the repaint draws the day's entries again rather than
@@ -209,7 +196,6 @@ namespace ObmeLio
         	this.Close();
 		}
         
-        // component
         private void ListDoubleClicked( Object sender, EventArgs evt )
         {
 			// CurrentRow is null when the grid has no rows.
@@ -232,7 +218,6 @@ namespace ObmeLio
 			}
         }
         
-        // component
         public static void LoadList()
         {
         	// loads a list from the DB
@@ -327,7 +312,6 @@ namespace ObmeLio
 			}
         }
         
-        // component
         private void MakeGridView()
         {
         	try
