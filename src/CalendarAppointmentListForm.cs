@@ -13,18 +13,13 @@ namespace ObmeLio
 	/// </summary>
 	public class CalendarAppointmentListForm : Form
     {
-        // component
         private static DataGridView dataGridView;
-        // component
         private static long activePatientId;
-        // component
         private static Day day;
-        // component
         public BigCalendar calendar;
 
         private System.ComponentModel.IContainer components = null;
 
-        // component
         public CalendarAppointmentListForm(long patientId, Day d)
         {
         	// Order matters: ClientSize is set first for the layout math, the day is stored before
@@ -40,7 +35,6 @@ namespace ObmeLio
             ObmeLio.SetTheme(this);
         }
         
-        // component
         public void SetCalendar( BigCalendar cal )
         {
             // Must be called before Done is clicked, because DoneButtonClicked uses calendar
@@ -48,7 +42,6 @@ namespace ObmeLio
             calendar = cal;
         }
 
-        // component
         private void BuildLayout()
         {
             this.Font = new Font("Microsoft Sans Serif", 10, FontStyle.Regular);
@@ -60,7 +53,6 @@ namespace ObmeLio
             ShowDate();
         }
         
-        // component
         private void ShowDate()
         {
         	Label l = new Label();
@@ -76,7 +68,6 @@ namespace ObmeLio
         	this.Controls.Add( l );
         }
         
-        // component
         private void DeleteButtonClicked( Object sender, EventArgs evt )
         {
 						
@@ -114,7 +105,6 @@ namespace ObmeLio
 			}
         }
 
-        // component
         private void MakeButtons()
         {
         	// Done button
@@ -136,13 +126,13 @@ namespace ObmeLio
 			this.Controls.Add( deleteButton );
 			
 			// "Edit" button
-			Button editNoteButton = new Button();
-			editNoteButton.Text = "Edit";
+			Button editButton = new Button();
+			editButton.Text = "Edit";
 			
-			editNoteButton.Location = new Point( 200, this.Height - 70 );
+			editButton.Location = new Point( 200, this.Height - 70 );
 			
-			editNoteButton.Click += new EventHandler( EditButtonClicked );
-			this.Controls.Add( editNoteButton );
+			editButton.Click += new EventHandler( EditButtonClicked );
+			this.Controls.Add( editButton );
 			
 			// "Add Appointment" button
 			Button addAppointmentButton = new Button();
@@ -157,7 +147,6 @@ namespace ObmeLio
         }
         
         
-        // component
         private void AddAppointmentButtonClicked( Object sender, EventArgs evt )
         {
         	// An id of 0 asks AddCalendarAppointmentForm for a new appointment. The edit paths
@@ -167,7 +156,6 @@ namespace ObmeLio
         	addForm.Dispose();
         }
         
-        // component
         private void EditButtonClicked(Object sender, EventArgs evt )
         {
 			// get the id of the selected appointment
@@ -196,7 +184,6 @@ namespace ObmeLio
 			}
         }
         
-		// component
 		private void DoneButtonClicked(Object sender, EventArgs evt )
 		{
         	// Reset before Invalidate so the repaint draws the day's entries again rather than
@@ -209,7 +196,6 @@ namespace ObmeLio
         	this.Close();
 		}
         
-        // component
         private void ListDoubleClicked( Object sender, EventArgs evt )
         {
 			// CurrentRow is null when the grid has no rows.
@@ -232,7 +218,6 @@ namespace ObmeLio
 			}
         }
         
-        // component
         public static void LoadList()
         {
         	// loads a list from the DB
@@ -241,27 +226,27 @@ namespace ObmeLio
         	dataGridView.Rows.Clear();
 			
 			// The day number is passed as a string, while month and year go in as they stand.
-			List<CalendarAppointment> recs = CalendarAppointment.GetAllByPatientIdAndDayAndMonthAndYear( activePatientId, day.DayNumber.ToString(), day.Month, day.Year );
+			List<CalendarAppointment> appointments = CalendarAppointment.GetAllByPatientIdAndDayAndMonthAndYear( activePatientId, day.DayNumber.ToString(), day.Month, day.Year );
 	
 			int index = 0;
-			foreach( CalendarAppointment x in recs )
+			foreach( CalendarAppointment appointment in appointments )
         	{
 				// The Id text is replaced by the object itself on the next line. The counter
 				// matches the row index only because the grid was just cleared and has no new-row
 				// placeholder.
-				string[] tmp = { x.Id.ToString(), x.Type, x.Title, x.FromTime, x.ToTime };
-				dataGridView.Rows.Add( tmp );
-        		dataGridView.Rows[index].Cells[0].Value = x;
+				string[] row = { appointment.Id.ToString(), appointment.Type, appointment.Title, appointment.FromTime, appointment.ToTime };
+				dataGridView.Rows.Add( row );
+        		dataGridView.Rows[index].Cells[0].Value = appointment;
         		// make each row read only
 				dataGridView.Rows[index].ReadOnly = true;
 				
 				// Starts at 1 to skip the hidden column 0. The bound 5 must match ColumnCount.
 				for ( int i = 1; i < 5; i++ )
 				{
-					// Theme 1 is a separate check, not part of the else-if chain below. Themes 1
-					// and 3 give black cells, 2 white, 0 system colors, and any other value leaves
-					// default styling.
-					if ( ObmeLio.GetCurrentTheme( activePatientId ) == 1 )
+					// THEME_BLACK is a separate check, not part of the else-if chain below.
+					// THEME_BLACK and THEME_SUBMARINE give black cells, THEME_WHITE white,
+					// THEME_CLASSIC system colors, and any other value leaves default styling.
+					if ( ObmeLio.GetCurrentTheme( activePatientId ) == ObmeLio.THEME_BLACK )
 					{
 						// reset the Backgorund and foreground colors
 						dataGridView.BackgroundColor = Color.Black;
@@ -275,7 +260,7 @@ namespace ObmeLio
 						dataGridView.GridColor = Color.White;
 					}
 					
-					if ( ObmeLio.GetCurrentTheme( activePatientId ) == 3 )
+					if ( ObmeLio.GetCurrentTheme( activePatientId ) == ObmeLio.THEME_SUBMARINE )
 					{
 						//  Black background with Orange text
 						
@@ -292,7 +277,7 @@ namespace ObmeLio
 						
 						dataGridView.GridColor = Color.White;
 					}
-					else if ( ObmeLio.GetCurrentTheme( activePatientId ) == 2 )
+					else if ( ObmeLio.GetCurrentTheme( activePatientId ) == ObmeLio.THEME_WHITE )
 					{
 						//  White background with Black text
 						
@@ -303,7 +288,7 @@ namespace ObmeLio
 						
 						dataGridView.GridColor = Color.Black;
 					}
-					else if ( ObmeLio.GetCurrentTheme( activePatientId ) == 0 )
+					else if ( ObmeLio.GetCurrentTheme( activePatientId ) == ObmeLio.THEME_CLASSIC )
 					{
 						// reset the Backgorund and foreground colors
 						dataGridView.BackgroundColor = SystemColors.Control;
@@ -327,7 +312,6 @@ namespace ObmeLio
 			}
         }
         
-        // component
         private void MakeGridView()
         {
         	try

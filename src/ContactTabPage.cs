@@ -71,56 +71,56 @@ namespace ObmeLio
         {
             // Used as the Y coordinate of each row of fields. Starting at 300 puts the first row
             // 40 pixels below the grid, which runs from 60 to 260.
-            int xDelta = 300;
+            int top = 300;
 
-            firstNameTextBox.Location = new Point(40, xDelta);
+            firstNameTextBox.Location = new Point(40, top);
             firstNameTextBox.Font = new Font("Microsoft Sans Serif", 16, FontStyle.Regular);
             firstNameTextBox.ReadOnly = true;
             Controls.Add(firstNameTextBox);
 
-            lastNameTextBox.Location = new Point(150, xDelta);
+            lastNameTextBox.Location = new Point(150, top);
             lastNameTextBox.Width = lastNameTextBox.Width + 100;
             lastNameTextBox.Font = new Font("Microsoft Sans Serif", 16, FontStyle.Regular);
             lastNameTextBox.ReadOnly = true;
             Controls.Add(lastNameTextBox);
 
-            xDelta += 80;
+            top += 80;
 
             Label mobileLabel = new Label();
-            mobileLabel.Location = new Point(40, xDelta);
+            mobileLabel.Location = new Point(40, top);
             mobileLabel.Text = "Mobile";
             Controls.Add(mobileLabel);
 
-            mobilePhoneNumberTextBox.Location = new Point(150, xDelta);
+            mobilePhoneNumberTextBox.Location = new Point(150, top);
             mobilePhoneNumberTextBox.ReadOnly = true;
             mobilePhoneNumberTextBox.Font = new Font("Microsoft Sans Serif", 16, FontStyle.Regular);
             mobilePhoneNumberTextBox.Width = mobilePhoneNumberTextBox.Width + 80;
             Controls.Add(mobilePhoneNumberTextBox);
 
-            xDelta += 40;
+            top += 40;
             Label homeLabel = new Label();
             homeLabel.Text = "Home";
-            homeLabel.Location = new Point(40, xDelta);
+            homeLabel.Location = new Point(40, top);
             Controls.Add(homeLabel);
 
-            homePhoneNumberTextBox.Location = new Point(150, xDelta);
+            homePhoneNumberTextBox.Location = new Point(150, top);
             homePhoneNumberTextBox.ReadOnly = true;
             Controls.Add(homePhoneNumberTextBox);
 
-            xDelta += 40;
+            top += 40;
             Label emailLabel = new Label();
             emailLabel.Text = "Email";
-            emailLabel.Location = new Point(40, xDelta);
+            emailLabel.Location = new Point(40, top);
             Controls.Add(emailLabel);
 
-            emailTextBox.Location = new Point(150, xDelta);
+            emailTextBox.Location = new Point(150, top);
             emailTextBox.ReadOnly = true;
             emailTextBox.Width = emailTextBox.Width + 90;
             Controls.Add(emailTextBox);
             // Back to 300 so the address box on the right lines up with the name row.
-            xDelta = 300;
+            top = 300;
        
-            addressTextBox.Location = new Point(400, xDelta);
+            addressTextBox.Location = new Point(400, top);
             addressTextBox.ReadOnly = true;
             addressTextBox.Size = new Size(250, 100);
             addressTextBox.Multiline = true;
@@ -129,9 +129,9 @@ namespace ObmeLio
             Controls.Add(addressTextBox);
 
             // The address box spans 300 to 400, so the notes start at 410, leaving a 10 pixel gap.
-            xDelta += 110;
+            top += 110;
 
-            notesTextBox.Location = new Point(400, xDelta);
+            notesTextBox.Location = new Point(400, top);
             notesTextBox.ReadOnly = true;
             notesTextBox.Size = new Size(250, 100);
             notesTextBox.ScrollBars = ScrollBars.Vertical;
@@ -201,10 +201,10 @@ namespace ObmeLio
                 // Columns 1 to 4 only, because column 0 is the hidden Id.
                 for (int i = 1; i < 5; i++)
                 {
-                    // Theme 1 is tested on its own, while 3, 2 and 0 form a chain. The values
-                    // differ, so at most one branch applies. Any other value leaves the new cell's
-                    // default styles in place.
-                    if (ObmeLio.GetCurrentTheme(activePatientId) == 1L)
+                    // THEME_BLACK is tested on its own, while THEME_SUBMARINE, THEME_WHITE and
+                    // THEME_CLASSIC form a chain. The values differ, so at most one branch
+                    // applies. Any other value leaves the new cell's default styles in place.
+                    if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_BLACK)
                     {
                         dataGridView.BackgroundColor = Color.Black;
 
@@ -218,7 +218,7 @@ namespace ObmeLio
                         dataGridView.GridColor = Color.White;
                     }
 
-                    if (ObmeLio.GetCurrentTheme(activePatientId) == 3L)
+                    if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_SUBMARINE)
                     {
                         dataGridView.Rows[rowCount].Cells[i].Style.BackColor = Color.Black;
                         dataGridView.Rows[rowCount].Cells[i].Style.ForeColor = Color.OrangeRed;
@@ -229,7 +229,7 @@ namespace ObmeLio
                         dataGridView.RowHeadersDefaultCellStyle.BackColor = Color.Black;
                         dataGridView.GridColor = Color.White;
                     }
-                    else if (ObmeLio.GetCurrentTheme(activePatientId) == 2L)
+                    else if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_WHITE)
                     {
                         dataGridView.BackgroundColor = Color.White;
 
@@ -238,7 +238,7 @@ namespace ObmeLio
 
                         dataGridView.GridColor = Color.Black;
                     }
-                    else if (ObmeLio.GetCurrentTheme(activePatientId) == 0L)
+                    else if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_CLASSIC)
                     {
                         dataGridView.BackgroundColor = SystemColors.Control;
                         dataGridView.Rows[rowCount].Cells[i].Style.BackColor = SystemColors.Control;
@@ -355,7 +355,7 @@ namespace ObmeLio
 
             // ADD NEW CONTACT
 
-            addNewButton = UserInterface.GetIconizedButton(4, "Add Contact");
+            addNewButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.CREATE_NEW, "Add Contact");
             addNewButton.Location = new Point(280, 15);
 
             addNewButton.Click += new EventHandler(AddContactButtonClicked);
@@ -363,7 +363,7 @@ namespace ObmeLio
 
             // EDIT
 
-            Button editButton = UserInterface.GetIconizedButton(1, "Edit");
+            Button editButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.EDIT, "Edit");
             editButton.Location = new Point(360, 15);
 
             editButton.Click += new EventHandler(EditContact);
@@ -371,7 +371,7 @@ namespace ObmeLio
 
             // REMOVE
 
-            Button removeButton = UserInterface.GetIconizedButton(0, "Delete");
+            Button removeButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Delete");
             removeButton.Location = new Point(440, 15);
 
             removeButton.Click += new EventHandler(RemoveContact);
@@ -392,7 +392,7 @@ namespace ObmeLio
 
         private void SearchButtonEnterKey(object sender, KeyPressEventArgs evt)
         {
-            if (evt.KeyChar == (char)13) // carriage return, enter key
+            if (evt.KeyChar == (char)Keys.Enter)
             {
                 LoadList(searchTextBox.Text);
                 // Marking the key handled stops the beep a single-line TextBox gives on Enter.

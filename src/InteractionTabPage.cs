@@ -75,10 +75,10 @@ namespace ObmeLio
             int xtext = 120;
 
             // Col One
-            Label tl = new Label();
-            tl.Text = "Title";
-            tl.Location = new Point(xlabel, y);
-            Controls.Add(tl);
+            Label titleLabel = new Label();
+            titleLabel.Text = "Title";
+            titleLabel.Location = new Point(xlabel, y);
+            Controls.Add(titleLabel);
             titleTextBox = new TextBox();
             titleTextBox.Location = new Point(xtext, y);
             titleTextBox.ReadOnly = true;
@@ -87,10 +87,10 @@ namespace ObmeLio
             y += 40;
 
 
-            Label tp = new Label();
-            tp.Text = "Type";
-            tp.Location = new Point(xlabel, y);
-            Controls.Add(tp);
+            Label typeLabel = new Label();
+            typeLabel.Text = "Type";
+            typeLabel.Location = new Point(xlabel, y);
+            Controls.Add(typeLabel);
             typeTextBox = new TextBox();
             typeTextBox.Location = new Point(xtext, y);
             typeTextBox.ReadOnly = true;
@@ -98,10 +98,10 @@ namespace ObmeLio
             Controls.Add(typeTextBox);
             y += 40;
 
-            Label wh = new Label();
-            wh.Text = "With Who?";
-            wh.Location = new Point(xlabel, y);
-            Controls.Add(wh);
+            Label withWhoLabel = new Label();
+            withWhoLabel.Text = "With Who?";
+            withWhoLabel.Location = new Point(xlabel, y);
+            Controls.Add(withWhoLabel);
             withWhoTextBox = new TextBox();
             withWhoTextBox.ReadOnly = true;
             withWhoTextBox.Size = new Size(150, 70);
@@ -112,20 +112,20 @@ namespace ObmeLio
             Controls.Add(withWhoTextBox);
             y += 80;
 
-            Label da = new Label();
-            da.Text = "Date";
-            da.Location = new Point(xlabel, y);
-            Controls.Add(da);
+            Label dateLabel = new Label();
+            dateLabel.Text = "Date";
+            dateLabel.Location = new Point(xlabel, y);
+            Controls.Add(dateLabel);
             dateTextBox = new TextBox();
             dateTextBox.Location = new Point(xtext, y);
             dateTextBox.ReadOnly = true;
             Controls.Add(dateTextBox);
             y += 40;
 
-            Label ti = new Label();
-            ti.Text = "Time";
-            ti.Location = new Point(xlabel, y);
-            Controls.Add(ti);
+            Label timeLabel = new Label();
+            timeLabel.Text = "Time";
+            timeLabel.Location = new Point(xlabel, y);
+            Controls.Add(timeLabel);
             timeTextBox = new TextBox();
             timeTextBox.Location = new Point(xtext, y);
             timeTextBox.ReadOnly = true;
@@ -138,20 +138,20 @@ namespace ObmeLio
             xtext = 400;
 
 
-            Label dur = new Label();
-            dur.Text = "Duration";
-            dur.Location = new Point(xlabel, y);
-            Controls.Add(dur);
+            Label durationLabel = new Label();
+            durationLabel.Text = "Duration";
+            durationLabel.Location = new Point(xlabel, y);
+            Controls.Add(durationLabel);
             durationTextBox = new TextBox();
             durationTextBox.Location = new Point(xtext, y);
             durationTextBox.ReadOnly = true;
             Controls.Add(durationTextBox);
             y += 40;
 
-            Label disc = new Label();
-            disc.Location = new Point(xlabel, y);
-            disc.Text = "Discussion";
-            Controls.Add(disc);
+            Label discussionLabel = new Label();
+            discussionLabel.Location = new Point(xlabel, y);
+            discussionLabel.Text = "Discussion";
+            Controls.Add(discussionLabel);
             discussionTextBox = new TextBox();
             discussionTextBox.ReadOnly = true;
             discussionTextBox.Location = new Point(xtext, y);
@@ -162,10 +162,10 @@ namespace ObmeLio
             Controls.Add(discussionTextBox);
             y += 110;
 
-            Label note = new Label();
-            note.Text = "Notes";
-            note.Location = new Point(xlabel, y);
-            Controls.Add(note);
+            Label notesLabel = new Label();
+            notesLabel.Text = "Notes";
+            notesLabel.Location = new Point(xlabel, y);
+            Controls.Add(notesLabel);
             notesTextBox = new TextBox();
             notesTextBox.Location = new Point(xtext, y);
             notesTextBox.ReadOnly = true;
@@ -185,7 +185,6 @@ namespace ObmeLio
                     // The hidden Id cell of the selected row is read as the interaction id. LoadList
                     // fills that column with a long.
                     long interactionId = (long)dataGridView.SelectedRows[0].Cells[0].Value;
-                    bool dirty = true;
                     AddInteractionForm f = new AddInteractionForm(activePatientId, interactionId);
                     f.ShowDialog();
                     f.Dispose();
@@ -205,7 +204,6 @@ namespace ObmeLio
                 if (dataGridView.SelectedCells.Count > 0 && dataGridView.SelectedCells[0].OwningRow.Cells[0].Value != null)
                 {
                     long interactionId = (long)dataGridView.SelectedCells[0].OwningRow.Cells[0].Value;
-                    bool dirty = true;
                     LoadData(interactionId);
                 }
             }
@@ -250,7 +248,7 @@ namespace ObmeLio
             {
                 dataGridView = new DataGridView();
                 dataGridView.ColumnHeadersDefaultCellStyle.Font = new Font(dataGridView.Font, FontStyle.Bold);
-                dataGridView.Location = new Point(0, 60);     // single tab - taypages starts at 30 and the tabpger row is 30
+                dataGridView.Location = new Point(0, 60);     // single tab - tab pages start at 30 and the tab pager row is 30
 
                 dataGridView.AllowUserToAddRows = false;
                 dataGridView.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
@@ -343,13 +341,13 @@ namespace ObmeLio
                     dataGridView.Rows.Add(row);
                     dataGridView.Rows[i].ReadOnly = true;
           
-                    // Column 0 is skipped because it is hidden. Theme 1 has its own if; themes 3,
-                    // 2 and 0 form a separate chain. Other theme values leave the new cells with
-                    // the grid's defaults.
+                    // Column 0 is skipped because it is hidden. THEME_BLACK has its own if;
+                    // THEME_SUBMARINE, THEME_WHITE and THEME_CLASSIC form a separate chain. Other
+                    // theme values leave the new cells with the grid's defaults.
                     for (int j = 1; j < NUM_COLUMNS; j++)
                     {
                         //set theme color - If black set it to green text
-                        if (ObmeLio.GetCurrentTheme(activePatientId) == 1)
+                        if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_BLACK)
                         {
                             dataGridView.BackgroundColor = System.Drawing.Color.Black;
                             dataGridView.Rows[i].Cells[j].Style.BackColor = System.Drawing.Color.Black;
@@ -359,7 +357,7 @@ namespace ObmeLio
                             dataGridView.GridColor = System.Drawing.Color.White;
                         }
                         //set theme-color orange
-                        if (ObmeLio.GetCurrentTheme(activePatientId) == 3)
+                        if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_SUBMARINE)
                         {
                             dataGridView.Rows[i].Cells[j].Style.BackColor = System.Drawing.Color.Black;
                             dataGridView.Rows[i].Cells[j].Style.ForeColor = System.Drawing.Color.OrangeRed;
@@ -371,7 +369,7 @@ namespace ObmeLio
 
                         }
                         //else if theme black and white
-                        else if (ObmeLio.GetCurrentTheme(activePatientId) == 2)
+                        else if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_WHITE)
                         {
                             dataGridView.BackgroundColor = System.Drawing.Color.White;
                             dataGridView.Rows[i].Cells[j].Style.BackColor = System.Drawing.Color.White;
@@ -379,7 +377,7 @@ namespace ObmeLio
                             dataGridView.GridColor = System.Drawing.Color.Black;
                         }
                         //else set windows default
-                        else if (ObmeLio.GetCurrentTheme(activePatientId) == 0)
+                        else if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_CLASSIC)
                         {
                             dataGridView.BackgroundColor = System.Drawing.SystemColors.Control;
                             dataGridView.Rows[i].Cells[j].Style.BackColor = System.Drawing.SystemColors.Control;
@@ -417,19 +415,19 @@ namespace ObmeLio
             Controls.Add(searchButton);
 
             // Crud - Create Interaction
-            Button addButton = UserInterface.GetIconizedButton(4, "Add Interaction");
+            Button addButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.CREATE_NEW, "Add Interaction");
             addButton.Location = new Point(searchTextBox.Width + 120, 15);
             addButton.Click += new EventHandler(AddInteractionButtonClicked);
             Controls.Add(addButton);
 
             // Update Interaction
-            Button editButton = UserInterface.GetIconizedButton(1, "Edit Interaction");
+            Button editButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.EDIT, "Edit Interaction");
             editButton.Location = new Point(searchTextBox.Width + 200, 15);
             editButton.Click += new EventHandler(EditInteractionButtonClicked);
             Controls.Add(editButton);
 
             // Delete 
-            Button deleteButton = UserInterface.GetIconizedButton(0, "Delete Interaction");
+            Button deleteButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Delete Interaction");
             deleteButton.Location = new Point(searchTextBox.Width + 280, 15);
             deleteButton.Click += new EventHandler(DeleteButtonClicked);
             Controls.Add(deleteButton);
@@ -450,7 +448,6 @@ namespace ObmeLio
                     if (answer == true)
                     {
                         long interactionId = (long)dataGridView.SelectedRows[0].Cells[0].Value;
-                        bool dirty = true;
                         Interaction.DeleteById(ObmeLio.conn, interactionId);
                         dataGridView.Rows.RemoveAt(dataGridView.SelectedRows[0].Index);
 
@@ -465,7 +462,6 @@ namespace ObmeLio
                 if (dataGridView.SelectedRows.Count > 0)
                 {
                     long interactionId = (long)dataGridView.SelectedRows[0].Cells[0].Value;
-                    bool dirty = true;
                     AddInteractionForm f = new AddInteractionForm(activePatientId, interactionId);
                     f.ShowDialog();
                     f.Dispose();
