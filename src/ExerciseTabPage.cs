@@ -211,17 +211,17 @@ namespace ObmeLio
         /// </summary>
         private void MakeButtons()
         {
-            addNewButton = UserInterface.GetIconizedButton(4, "Add Exercise item");
+            addNewButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.CREATE_NEW, "Add Exercise item");
             // The list box spans y 40 to 490 (40 + 450), so the button row sits just below it,
             // with buttons 80 px apart at x 50, 130 and 210.
             addNewButton.Location = new Point(50, 490);
             addNewButton.Click += new EventHandler(AddNewButtonClicked);
             this.Controls.Add(addNewButton);
-            editButton = UserInterface.GetIconizedButton(1, "Edit");
+            editButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.EDIT, "Edit");
             editButton.Location = new Point(130, 490);
             editButton.Click += new EventHandler(EditButtonClicked);
             this.Controls.Add(editButton);
-            removeButton = UserInterface.GetIconizedButton(0, "Delete");
+            removeButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Delete");
             removeButton.Location = new Point(210, 490);
             removeButton.Click += new EventHandler(RemoveButtonClicked);
             this.Controls.Add(removeButton);

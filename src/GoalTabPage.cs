@@ -516,42 +516,41 @@ namespace ObmeLio
             }
         }
         /// <summary>
-        /// Icon index 4 is used for "new", 0 for "delete" and 1 for "edit". The goal buttons sit at
-        /// y=210, just under the list (10 + 200). The progress buttons sit at y=500, under the
-        /// grid, which ends at 480.
+        /// The goal buttons sit at y=210, just under the list (10 + 200). The progress buttons sit
+        /// at y=500, under the grid, which ends at 480.
         /// </summary>
         private void MakeButtons()
         {
             int top = 210;
 
-            Button addGoalButton = UserInterface.GetIconizedButton(4, "New Goal");
+            Button addGoalButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.CREATE_NEW, "New Goal");
             addGoalButton.Location = new Point(20, top);
             addGoalButton.Click += new EventHandler(AddGoalButtonClicked);
             Controls.Add(addGoalButton);
 
 
-            Button removeGoalButton = UserInterface.GetIconizedButton(0, "Delete");
+            Button removeGoalButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Delete");
             removeGoalButton.Location = new Point(100, top);
             removeGoalButton.Click += new EventHandler(RemoveGoalButtonClicked);
             Controls.Add(removeGoalButton);
 
 
-            editGoalButton= UserInterface.GetIconizedButton(1, "Edit");
+            editGoalButton= UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.EDIT, "Edit");
             editGoalButton.Location = new Point(180, top);
             editGoalButton.Click += new EventHandler(EditGoalButtonClicked);
             Controls.Add(editGoalButton);
 
-            addProgressButton = UserInterface.GetIconizedButton(4, "New Progress");
+            addProgressButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.CREATE_NEW, "New Progress");
             addProgressButton.Location = new Point(30, 500);
             addProgressButton.Click += new EventHandler(AddProgressButtonClicked);
             Controls.Add(addProgressButton);
 
-            removeProgressButton= UserInterface.GetIconizedButton(0, "Delete");
+            removeProgressButton= UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Delete");
             removeProgressButton.Location = new Point(100, 500);
             removeProgressButton.Click += new EventHandler(RemoveGoalProgressButtonClicked);
             Controls.Add(removeProgressButton);
 
-            editGoalButton = UserInterface.GetIconizedButton(1, "Edit");
+            editGoalButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.EDIT, "Edit");
             editGoalButton.Location = new Point(170, 500);
             editGoalButton.Click += new EventHandler(EditGoalProgressButtonClicked);
             Controls.Add(editGoalButton);

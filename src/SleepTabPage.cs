@@ -156,17 +156,17 @@ namespace ObmeLio
         /* Create buttons in the user interface */
         private void MakeButtons()
         {
-            addNewButton = UserInterface.GetIconizedButton(4, "Add Sleep");
+            addNewButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.CREATE_NEW, "Add Sleep");
             addNewButton.Location = new Point(50, 490);
             addNewButton.Click += new EventHandler(AddNewButtonClicked);
             this.Controls.Add(addNewButton);
 
-            editButton = UserInterface.GetIconizedButton(1, "Edit");
+            editButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.EDIT, "Edit");
             editButton.Location = new Point(130, 490);
             editButton.Click += new EventHandler(EditButtonClicked);
             this.Controls.Add(editButton);
 
-            removeButton = UserInterface.GetIconizedButton(0, "Delete Sleep");
+            removeButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Delete Sleep");
             removeButton.Location = new Point(210, 490);
             removeButton.Click += new EventHandler(RemoveButtonClicked);
             this.Controls.Add(removeButton);
