@@ -239,9 +239,9 @@ namespace ObmeLio
                 // store the goal progress DTO in the table, but hide it
                 dataGridView.Rows[rowCount].Cells[0].Value = block;
 
-                // Theme 1 is tested on its own. The 3/2/0 chain that follows then matches nothing
-                // for theme 1. Any other theme value leaves the default cell styles.
-                if (ObmeLio.GetCurrentTheme(activePatientId) == 1)
+                // THEME_BLACK is tested on its own. The submarine/white/classic chain that follows
+                // then matches nothing for it. Any other theme value leaves the default cell styles.
+                if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_BLACK)
                 {
                     dataGridView.BackgroundColor = System.Drawing.Color.Black;
 
@@ -252,7 +252,7 @@ namespace ObmeLio
 
                     dataGridView.GridColor = System.Drawing.Color.White;
                 }
-                if (ObmeLio.GetCurrentTheme(activePatientId) == 3)
+                if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_SUBMARINE)
                 {
                     dataGridView.Rows[rowCount].Cells[1].Style.BackColor = System.Drawing.Color.Black;
                     dataGridView.Rows[rowCount].Cells[1].Style.ForeColor = Color.OrangeRed;
@@ -262,14 +262,14 @@ namespace ObmeLio
                     dataGridView.RowHeadersDefaultCellStyle.BackColor = Color.Black;
                     dataGridView.GridColor = System.Drawing.Color.White;
                 }
-                else if (ObmeLio.GetCurrentTheme(activePatientId) == 2)
+                else if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_WHITE)
                 {
                     dataGridView.BackgroundColor = System.Drawing.Color.White;
                     dataGridView.Rows[rowCount].Cells[1].Style.BackColor = System.Drawing.Color.White;
                     dataGridView.Rows[rowCount].Cells[1].Style.ForeColor = System.Drawing.Color.Black;
                     dataGridView.GridColor = System.Drawing.Color.Black;
                 }
-                else if (ObmeLio.GetCurrentTheme(activePatientId) == 0)
+                else if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_CLASSIC)
                 {
                     dataGridView.BackgroundColor = System.Drawing.SystemColors.Control;
                     dataGridView.Rows[rowCount].Cells[1].Style.BackColor = System.Drawing.SystemColors.Control;
