@@ -106,7 +106,7 @@ namespace ObmeLio
         /// </summary>
         public static Activity GetById (SQLiteConnection conn, long id)
         {
-            Activity ptc = new Activity();
+            Activity activity = new Activity();
 
             try
             {
@@ -117,15 +117,15 @@ namespace ObmeLio
                 {
                     // Id comes from the argument instead of the row; the WHERE clause makes the
                     // two equal.
-                    ptc.Id = (long)id;
+                    activity.Id = id;
                     // The casts expect non-NULL columns. A NULL throws into the catch, keeping
                     // only the fields already set.
-                    ptc.PatientId = (long) reader["PATIENT_ID"];
-                    ptc.Title = (string)reader["TITLE"];
-                    ptc.Type = (string)reader["TYPE"];
-                    ptc.Description = (string)reader["DESCRIPTION"];
-                    ptc.Notes = (string)reader["NOTES"];
-                    ptc.Date = (string)reader["DATE"];
+                    activity.PatientId = (long) reader["PATIENT_ID"];
+                    activity.Title = (string)reader["TITLE"];
+                    activity.Type = (string)reader["TYPE"];
+                    activity.Description = (string)reader["DESCRIPTION"];
+                    activity.Notes = (string)reader["NOTES"];
+                    activity.Date = (string)reader["DATE"];
                 }
             }
             catch (Exception ex)
@@ -133,7 +133,7 @@ namespace ObmeLio
                 Util.Error(MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, ex);
             }
 
-            return ptc;
+            return activity;
         }
 
 
@@ -153,15 +153,15 @@ namespace ObmeLio
                 using SQLiteDataReader reader = command.ExecuteReader();
                 while (reader.Read())
                 {
-                    Activity ptc = new Activity();
-                    ptc.Id = (Int64)reader["ID"];
-                    ptc.PatientId = (Int64)reader["PATIENT_ID"];
-                    ptc.Title = (string)reader["TITLE"];
-                    ptc.Type = (string)reader["TYPE"];
-                    ptc.Description = (string)reader["DESCRIPTION"];
-                    ptc.Notes = (string)reader["NOTES"];
-                    ptc.Date = (string)reader["DATE"];
-                    list.Add(ptc);
+                    Activity activity = new Activity();
+                    activity.Id = (Int64)reader["ID"];
+                    activity.PatientId = (Int64)reader["PATIENT_ID"];
+                    activity.Title = (string)reader["TITLE"];
+                    activity.Type = (string)reader["TYPE"];
+                    activity.Description = (string)reader["DESCRIPTION"];
+                    activity.Notes = (string)reader["NOTES"];
+                    activity.Date = (string)reader["DATE"];
+                    list.Add(activity);
                 }
             }
             catch (Exception ex)
@@ -193,7 +193,7 @@ namespace ObmeLio
         /// Returns the new row's id, or 0 when the insert fails.
         /// </summary>
         public static int Insert (SQLiteConnection conn, 
-                                    Activity j)
+                                    Activity activity)
         {
             Int64 lastId = 0;
 
@@ -204,7 +204,7 @@ namespace ObmeLio
                 sql += "VALUES ( ";
                 // A null ID makes SQLite assign the next AUTOINCREMENT value.
                 sql += "null, ";
-                sql += j.PatientId.ToString() + ", ";
+                sql += activity.PatientId.ToString() + ", ";
                 sql += "@title, ";
                 sql += "@type, ";
                 sql += "@description, ";
@@ -214,11 +214,11 @@ namespace ObmeLio
                 SQLiteCommand command = new SQLiteCommand(sql, conn);
                 // Null fields are stored as empty strings, so the string casts in the readers do
                 // not meet NULL for rows written here.
-                command.Parameters.AddWithValue("@title", j.Title ?? "");
-                command.Parameters.AddWithValue("@type", j.Type ?? "");
-                command.Parameters.AddWithValue("@description", j.Description ?? "");
-                command.Parameters.AddWithValue("@notes", j.Notes ?? "");
-                command.Parameters.AddWithValue("@date", j.Date ?? "");
+                command.Parameters.AddWithValue("@title", activity.Title ?? "");
+                command.Parameters.AddWithValue("@type", activity.Type ?? "");
+                command.Parameters.AddWithValue("@description", activity.Description ?? "");
+                command.Parameters.AddWithValue("@notes", activity.Notes ?? "");
+                command.Parameters.AddWithValue("@date", activity.Date ?? "");
                 command.ExecuteNonQuery();
 
                 /* Get last insert id
@@ -242,10 +242,10 @@ namespace ObmeLio
         }
 
         /// <summary>
-        /// Overwrites every field, PatientId included, on the row with ID j.Id. An id with no row
-        /// changes nothing and raises no error.
+        /// Overwrites every field, PatientId included, on the row with ID activity.Id. An id with no
+        /// row changes nothing and raises no error.
         /// </summary>
-        public static void Update (SQLiteConnection conn, Activity j)
+        public static void Update (SQLiteConnection conn, Activity activity)
         {
             try
             {
@@ -253,16 +253,16 @@ namespace ObmeLio
                 sql += "TITLE = @title,";
                 sql += "TYPE = @type, ";
                 sql += "DESCRIPTION = @description, ";
-                sql += "PATIENT_ID = " + j.PatientId.ToString() + ", ";
+                sql += "PATIENT_ID = " + activity.PatientId.ToString() + ", ";
                 sql += "NOTES = @notes, ";
                 sql += "DATE = @date ";
-                sql += " WHERE ID = " + j.Id.ToString();
+                sql += " WHERE ID = " + activity.Id.ToString();
                 SQLiteCommand command = new SQLiteCommand(sql, conn);
-                command.Parameters.AddWithValue("@title", j.Title ?? "");
-                command.Parameters.AddWithValue("@type", j.Type ?? "");
-                command.Parameters.AddWithValue("@description", j.Description ?? "");
-                command.Parameters.AddWithValue("@notes", j.Notes ?? "");
-                command.Parameters.AddWithValue("@date", j.Date ?? "");
+                command.Parameters.AddWithValue("@title", activity.Title ?? "");
+                command.Parameters.AddWithValue("@type", activity.Type ?? "");
+                command.Parameters.AddWithValue("@description", activity.Description ?? "");
+                command.Parameters.AddWithValue("@notes", activity.Notes ?? "");
+                command.Parameters.AddWithValue("@date", activity.Date ?? "");
                 command.ExecuteNonQuery();
             }
             catch (Exception ex)

@@ -150,9 +150,9 @@ namespace ObmeLio
             activityListBox.Items.Clear();
 
             List<Activity> list = Activity.GetAllByPatientId(ObmeLio.conn, activePatientId);
-            foreach (Activity ptc in list)
+            foreach (Activity activity in list)
             {
-                activityListBox.Items.Add(ptc);
+                activityListBox.Items.Add(activity);
             }
 
             /* Re-set the index to what it was when we started */
@@ -172,8 +172,8 @@ namespace ObmeLio
                 return;
             }
 
-            Activity d = (Activity)activityListBox.SelectedItem;
-            LoadData (d);
+            Activity activity = (Activity)activityListBox.SelectedItem;
+            LoadData (activity);
         }
 
         /* Load the current activity into form */
@@ -247,9 +247,8 @@ namespace ObmeLio
                 return;
             }
 
-            Activity d = (Activity)activityListBox.SelectedItem;
-            long dId = (long)d.Id;
-            AddActivityForm f = new AddActivityForm(activePatientId, dId);
+            Activity activity = (Activity)activityListBox.SelectedItem;
+            AddActivityForm f = new AddActivityForm(activePatientId, activity.Id);
             f.ShowDialog(this);
             f.Dispose();
         }
@@ -267,10 +266,10 @@ namespace ObmeLio
                 return;
             }
 
-            Activity d = (Activity)activityListBox.SelectedItem;
+            Activity activity = (Activity)activityListBox.SelectedItem;
             // The row is deleted first, then the item at the same index is removed, which avoids a
             // full reload.
-            Activity.DeleteById(ObmeLio.conn, (long)d.Id);
+            Activity.DeleteById(ObmeLio.conn, activity.Id);
             activityListBox.Items.RemoveAt(idx);
         }
 
