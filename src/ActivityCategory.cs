@@ -71,15 +71,15 @@ namespace ObmeLio
                  };
                 foreach (String item in array)
                 {
-                    String sql2 = "INSERT INTO ACTIVITY_CATEGORY(ID, NAME, PATIENT_ID) ";
-                    sql2 += "VALUES( ";
+                    String sql = "INSERT INTO ACTIVITY_CATEGORY(ID, NAME, PATIENT_ID) ";
+                    sql += "VALUES( ";
                     // Names are placed in the SQL text inside single quotes, so entries in the
                     // array must not contain a quote character.
-                    sql2 += "null, '" + item + "', " + patientId.ToString() + " )";
-                    SQLiteCommand command2 = new SQLiteCommand(sql2, conn);
+                    sql += "null, '" + item + "', " + patientId.ToString() + " )";
+                    SQLiteCommand command = new SQLiteCommand(sql, conn);
                     // Each insert commits on its own. A failure stops the loop and leaves the
                     // names already inserted.
-                    command2.ExecuteNonQuery();
+                    command.ExecuteNonQuery();
                 }
             }
             catch (Exception ex)
@@ -133,7 +133,7 @@ namespace ObmeLio
         /// <summary>
         /// Returns "" when no category has this id or the read fails.
         /// </summary>
-        public static String GetActvityNameById (SQLiteConnection conn, Int64 id)
+        public static String GetCategoryNameById (SQLiteConnection conn, Int64 id)
         {
             String name = "";
 

@@ -9,7 +9,7 @@ namespace ObmeLio
     {
         
         private long activePatientId;
-        private ListBox activityListBox;
+        private ListBox categoryListBox;
         private TextBox categoryTextBox;
         private System.ComponentModel.IContainer components = null;
 
@@ -38,13 +38,13 @@ namespace ObmeLio
 
         private void MakeListBox()
         {
-            activityListBox = new ListBox();
-            activityListBox.Location = new Point(20, 20);
-            activityListBox.Size = new Size(200, 250);
+            categoryListBox = new ListBox();
+            categoryListBox.Location = new Point(20, 20);
+            categoryListBox.Size = new Size(200, 250);
             // Items stay ActivityCategory objects, shown by Name, so SelectedItem can be cast back
             // to get the Id.
-            activityListBox.DisplayMember = "Name";
-            this.Controls.Add(activityListBox);
+            categoryListBox.DisplayMember = "Name";
+            this.Controls.Add(categoryListBox);
 
 
             Label label = new Label();
@@ -86,7 +86,7 @@ namespace ObmeLio
 
         private void RemoveButtonClicked (object sender, EventArgs e)
         {
-            if (activityListBox.SelectedIndex == -1)
+            if (categoryListBox.SelectedIndex == -1)
             {
                 MessageBox.Show("You must first select a category to remove.");
             }
@@ -96,11 +96,11 @@ namespace ObmeLio
             }
             else
             {
-                Int32 itemIdx = activityListBox.SelectedIndex;
+                Int32 itemIdx = categoryListBox.SelectedIndex;
                 if (itemIdx != -1)
                 {
-                    ActivityCategory c = (ActivityCategory)activityListBox.SelectedItem;
-                    activityListBox.Items.RemoveAt(itemIdx);
+                    ActivityCategory c = (ActivityCategory)categoryListBox.SelectedItem;
+                    categoryListBox.Items.RemoveAt(itemIdx);
                     ActivityCategory.DeleteById(ObmeLio.conn, c.Id);
                 }
 
@@ -138,7 +138,7 @@ namespace ObmeLio
 
         private void LoadList()
         {
-            activityListBox.Items.Clear();
+            categoryListBox.Items.Clear();
             List<ActivityCategory> list = ActivityCategory.GetCategoriesByPatientId(ObmeLio.conn, activePatientId);
             foreach (ActivityCategory a in list)
             {
@@ -146,7 +146,7 @@ namespace ObmeLio
                 // removed. The if guards only the Add call below it.
                 if (!a.Name.Equals("NO CATEGORY"))
 
-                activityListBox.Items.Add(a);
+                categoryListBox.Items.Add(a);
             }
 
         }

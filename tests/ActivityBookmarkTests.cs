@@ -126,7 +126,7 @@ namespace ObmeLio.Tests
                 Assert.Equal("Chess", AppFixture.Field<ComboBox>(edit, "typeComboBox").SelectedItem);
                 manager = Manage<ActivityManageCategoriesForm>(edit);
                 app.Answer("Yes");
-                RemoveCategory(manager, "activityListBox", "Chess");
+                RemoveCategory(manager, "categoryListBox", "Chess");
                 Press(manager, "Done");
                 Assert.DoesNotContain("Chess", AppFixture.Field<ComboBox>(edit, "typeComboBox").Items.Cast<string>());
                 Assert.Contains("Work", AppFixture.Field<ComboBox>(edit, "typeComboBox").Items.Cast<string>());
