@@ -213,7 +213,7 @@ namespace ObmeLio
         /// <summary>
         /// Returns the new row's ID, or 0 when the insert or the ID lookup fails.
         /// </summary>
-        public static int Insert(SQLiteConnection conn, Bookmark j)
+        public static int Insert(SQLiteConnection conn, Bookmark bookmark)
         {
             long id = 0;
             try
@@ -223,7 +223,7 @@ namespace ObmeLio
                 sql += "VALUES ( ";
                 // A null ID makes SQLite assign the next AUTOINCREMENT value.
                 sql += "null, ";
-                sql += j.PatientId.ToString() + ", ";
+                sql += bookmark.PatientId.ToString() + ", ";
                 sql += "@title, ";
                 sql += "@category, ";
                 sql += "@webAddress, ";
@@ -234,12 +234,12 @@ namespace ObmeLio
                 SQLiteCommand cmd = new SQLiteCommand(sql, conn);
                 // Null fields are stored as "" so later reads can cast each column straight to
                 // string.
-                cmd.Parameters.AddWithValue("@title", j.Title ?? "");
-                cmd.Parameters.AddWithValue("@category", j.Category ?? "");
-                cmd.Parameters.AddWithValue("@webAddress", j.WebAddress ?? "");
-                cmd.Parameters.AddWithValue("@description", j.Description ?? "");
-                cmd.Parameters.AddWithValue("@notes", j.Notes ?? "");
-                cmd.Parameters.AddWithValue("@date", j.Date ?? "");
+                cmd.Parameters.AddWithValue("@title", bookmark.Title ?? "");
+                cmd.Parameters.AddWithValue("@category", bookmark.Category ?? "");
+                cmd.Parameters.AddWithValue("@webAddress", bookmark.WebAddress ?? "");
+                cmd.Parameters.AddWithValue("@description", bookmark.Description ?? "");
+                cmd.Parameters.AddWithValue("@notes", bookmark.Notes ?? "");
+                cmd.Parameters.AddWithValue("@date", bookmark.Date ?? "");
                 cmd.ExecuteNonQuery();
                 // MAX(ID) is the new row's ID only while nothing else inserts into BOOKMARK
                 // between these two statements; AUTOINCREMENT never hands out a lower ID than one
@@ -263,10 +263,10 @@ namespace ObmeLio
         }
 
         /// <summary>
-        /// Rewrites every column of the row with j.Id, PATIENT_ID included, so j must carry all
-        /// fields, not only the changed ones. An ID with no row updates nothing.
+        /// Rewrites every column of the row with bookmark.Id, PATIENT_ID included, so bookmark must
+        /// carry all fields, not only the changed ones. An ID with no row updates nothing.
         /// </summary>
-        public static void Update(SQLiteConnection conn, Bookmark j)
+        public static void Update(SQLiteConnection conn, Bookmark bookmark)
         {
             try
             {
@@ -275,17 +275,17 @@ namespace ObmeLio
                 sql += "CATEGORY = @category, ";
                 sql += "DESCRIPTION = @description, ";
                 sql += "WEB_ADDRESS = @webAddress, ";
-                sql += "PATIENT_ID = " + j.PatientId.ToString() + ", ";
+                sql += "PATIENT_ID = " + bookmark.PatientId.ToString() + ", ";
                 sql += "NOTES = @notes, ";
                 sql += "DATE = @date ";
-                sql += " WHERE ID = " + j.Id.ToString();
+                sql += " WHERE ID = " + bookmark.Id.ToString();
                 SQLiteCommand cmd = new SQLiteCommand(sql, conn);
-                cmd.Parameters.AddWithValue("@title", j.Title ?? "");
-                cmd.Parameters.AddWithValue("@category", j.Category ?? "");
-                cmd.Parameters.AddWithValue("@description", j.Description ?? "");
-                cmd.Parameters.AddWithValue("@webAddress", j.WebAddress ?? "");
-                cmd.Parameters.AddWithValue("@notes", j.Notes ?? "");
-                cmd.Parameters.AddWithValue("@date", j.Date ?? "");
+                cmd.Parameters.AddWithValue("@title", bookmark.Title ?? "");
+                cmd.Parameters.AddWithValue("@category", bookmark.Category ?? "");
+                cmd.Parameters.AddWithValue("@description", bookmark.Description ?? "");
+                cmd.Parameters.AddWithValue("@webAddress", bookmark.WebAddress ?? "");
+                cmd.Parameters.AddWithValue("@notes", bookmark.Notes ?? "");
+                cmd.Parameters.AddWithValue("@date", bookmark.Date ?? "");
                 cmd.ExecuteNonQuery();
             }
             catch (Exception ex)

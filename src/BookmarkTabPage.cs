@@ -159,10 +159,10 @@ namespace ObmeLio
 
         void MakeButtons()
         {
-            Button s = UserInterface.GetIconizedButton(17, "Search Bookmarks");
-            s.Location = new Point(180, 15);
-            s.Click += new EventHandler(SearchButtonClicked);
-            this.Controls.Add(s);
+            Button searchButton = UserInterface.GetIconizedButton(17, "Search Bookmarks");
+            searchButton.Location = new Point(180, 15);
+            searchButton.Click += new EventHandler(SearchButtonClicked);
+            this.Controls.Add(searchButton);
 
             addNewButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.CREATE_NEW, "Add Bookmark");
             addNewButton.Location = new Point(50, 490);
