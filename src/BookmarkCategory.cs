@@ -115,7 +115,7 @@ namespace ObmeLio
         /// <summary>
         /// Returns "" when no row has this ID or the query fails.
         /// </summary>
-        public static string GetActvityNameById(SQLiteConnection conn, long id)
+        public static string GetCategoryNameById(SQLiteConnection conn, long id)
         {
             string result = "";
             try

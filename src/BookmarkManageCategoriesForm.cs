@@ -12,7 +12,7 @@ namespace ObmeLio
     /// </summary>
     public class BookmarkManageCategoriesForm : Form
     {
-        private ListBox bookmarkListBox;
+        private ListBox categoryListBox;
         private TextBox categoryTextBox;
         private long activePatientId;
         public BookmarkManageCategoriesForm(long patientId)
@@ -38,11 +38,11 @@ namespace ObmeLio
 
         void MakeListBox()
         {
-            bookmarkListBox = new ListBox();
-            bookmarkListBox.Location = new Point(20, 20);
-            bookmarkListBox.Size = new Size(200, 250);
-            bookmarkListBox.DisplayMember = "Name";
-            this.Controls.Add(bookmarkListBox);
+            categoryListBox = new ListBox();
+            categoryListBox.Location = new Point(20, 20);
+            categoryListBox.Size = new Size(200, 250);
+            categoryListBox.DisplayMember = "Name";
+            this.Controls.Add(categoryListBox);
 
             Label categoryLabel = new Label();
             categoryLabel.Text = "Category";
@@ -58,32 +58,32 @@ namespace ObmeLio
 
         void MakeButtons()
         {
-            Button b2 = new Button();
-            b2.Text = "Done";
-            b2.Click += new EventHandler(DoneButtonClicked);
-            b2.Location = new Point(480, 300);
-            this.Controls.Add(b2);
+            Button doneButton = new Button();
+            doneButton.Text = "Done";
+            doneButton.Click += new EventHandler(DoneButtonClicked);
+            doneButton.Location = new Point(480, 300);
+            this.Controls.Add(doneButton);
 
-            Button b1 = new Button();
-            b1.Text = "Add";
-            b1.Location = new Point(500, 20);
-            b1.Click += new EventHandler(AddButtonClicked);
+            Button addButton = new Button();
+            addButton.Text = "Add";
+            addButton.Location = new Point(500, 20);
+            addButton.Click += new EventHandler(AddButtonClicked);
             // Enter pressed in the category box triggers Add.
-            AcceptButton = b1;
-            this.Controls.Add(b1);
+            AcceptButton = addButton;
+            this.Controls.Add(addButton);
 
-            Button b = new Button();
-            b.Text = "Remove";
-            b.Location = new Point(80, 300);
-            b.Click += new EventHandler(RemoveButtonClicked);
-            this.Controls.Add(b);
+            Button removeButton = new Button();
+            removeButton.Text = "Remove";
+            removeButton.Location = new Point(80, 300);
+            removeButton.Click += new EventHandler(RemoveButtonClicked);
+            this.Controls.Add(removeButton);
 
         }
 
         private void RemoveButtonClicked(object sender, System.EventArgs e)
         {
 
-            if (bookmarkListBox.SelectedIndex == -1)
+            if (categoryListBox.SelectedIndex == -1)
             {
                 MessageBox.Show(
                     "You must first select a category to remove.");
@@ -92,14 +92,14 @@ namespace ObmeLio
             }
             if (!Util.AreYouSure())
                 return;
-            int i = bookmarkListBox.SelectedIndex;
+            int i = categoryListBox.SelectedIndex;
             if (i == -1)
                 return;         
             BookmarkCategory cat = (BookmarkCategory)
-                bookmarkListBox.SelectedItem;
+                categoryListBox.SelectedItem;
             // The item leaves the list before the row is deleted; if the delete fails, the
             // category shows up again the next time the list loads.
-            bookmarkListBox.Items.RemoveAt(i);
+            categoryListBox.Items.RemoveAt(i);
             BookmarkCategory.DeleteById(ObmeLio.conn, cat.Id);
         }
 
@@ -132,7 +132,7 @@ namespace ObmeLio
 
         void LoadList()
         {
-            bookmarkListBox.Items.Clear();
+            categoryListBox.Items.Clear();
             List<BookmarkCategory> cats = BookmarkCategory.GetCategoriesByPatientId(
                 ObmeLio.conn, activePatientId);
             foreach (BookmarkCategory cat in cats)
@@ -141,7 +141,7 @@ namespace ObmeLio
                 // match is exact and case-sensitive.
                 if (cat.Name.Equals("NO CATEGORY"))
                     continue;
-                bookmarkListBox.Items.Add(cat);
+                categoryListBox.Items.Add(cat);
             }
         }
 

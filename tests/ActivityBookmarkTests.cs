@@ -221,7 +221,7 @@ namespace ObmeLio.Tests
                 Assert.Equal("Travel", AppFixture.Field<ComboBox>(edit, "categoryComboBox").SelectedItem);
                 manager = Manage<BookmarkManageCategoriesForm>(edit);
                 app.Answer("Yes");
-                RemoveCategory(manager, "bookmarkListBox", "Travel");
+                RemoveCategory(manager, "categoryListBox", "Travel");
                 Press(manager, "Done");
                 Assert.Empty(AppFixture.Field<ComboBox>(edit, "categoryComboBox").Items);
                 edit.Dispose();
