@@ -33,7 +33,7 @@ namespace ObmeLio
         Button removeProgressButton;
 
         Button editGoalButton;
-        Button editGoaProgressButton;
+        Button editGoalProgressButton;
         /// <summary>
         /// One hidden column that holds the GoalProgress object, plus one visible text column.
         /// </summary>
@@ -550,10 +550,10 @@ namespace ObmeLio
             removeProgressButton.Click += new EventHandler(RemoveGoalProgressButtonClicked);
             Controls.Add(removeProgressButton);
 
-            editGoalButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.EDIT, "Edit");
-            editGoalButton.Location = new Point(170, 500);
-            editGoalButton.Click += new EventHandler(EditGoalProgressButtonClicked);
-            Controls.Add(editGoalButton);
+            editGoalProgressButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.EDIT, "Edit");
+            editGoalProgressButton.Location = new Point(170, 500);
+            editGoalProgressButton.Click += new EventHandler(EditGoalProgressButtonClicked);
+            Controls.Add(editGoalProgressButton);
         }
     }
 }
