@@ -94,9 +94,9 @@ namespace ObmeLio
 
             if (g != null)
             {
-                AddGoalForm ag = new AddGoalForm(activePatientId, g.Id);
+                AddGoalForm addGoalForm = new AddGoalForm(activePatientId, g.Id);
 
-                ag.Show();
+                addGoalForm.Show();
             }
         }
         private void GoalListBoxSelectedIndexChanged(Object sender, EventArgs evt)
@@ -392,17 +392,17 @@ namespace ObmeLio
 
                     if (goalProgress != null)
                     {
-                        AddGoalProgressForm agpf = new AddGoalProgressForm(activePatientId, 0, goalProgress.Id);
+                        AddGoalProgressForm addGoalProgressForm = new AddGoalProgressForm(activePatientId, 0, goalProgress.Id);
 
-                        agpf.Show();
+                        addGoalProgressForm.Show();
                     }
                 }
             }
         }
         private void AddGoalButtonClicked(Object sender, EventArgs evt)
         {
-            AddGoalForm ag = new AddGoalForm(activePatientId, 0);
-            ag.Show();
+            AddGoalForm addGoalForm = new AddGoalForm(activePatientId, 0);
+            addGoalForm.Show();
         }
         /// <summary>
         /// Deletes the selected progress entry from the database after confirmation. It then
@@ -470,9 +470,9 @@ namespace ObmeLio
             {
                 Goal goal = (Goal)goalListBox.SelectedItem;
 
-                AddGoalProgressForm agpf = new AddGoalProgressForm(activePatientId, goal.Id, 0);
+                AddGoalProgressForm addGoalProgressForm = new AddGoalProgressForm(activePatientId, goal.Id, 0);
 
-                agpf.Show();
+                addGoalProgressForm.Show();
             } else
             {
                 MessageBox.Show("You must first select a Goal from the list before you can add a Progress item");
@@ -492,9 +492,9 @@ namespace ObmeLio
 
             if (g != null)
             {
-                AddGoalForm ag = new AddGoalForm(activePatientId, g.Id);
+                AddGoalForm addGoalForm = new AddGoalForm(activePatientId, g.Id);
 
-                ag.Show();
+                addGoalForm.Show();
             }
         }
         private void EditGoalProgressButtonClicked(Object sender, EventArgs evt)
@@ -506,13 +506,13 @@ namespace ObmeLio
                 return;
             }
 
-            GoalProgress g = (GoalProgress)dataGridView.SelectedRows[0].Cells[0].Value;
+            GoalProgress goalProgress = (GoalProgress)dataGridView.SelectedRows[0].Cells[0].Value;
 
-            if (g != null)
+            if (goalProgress != null)
             {
-                AddGoalProgressForm ag = new AddGoalProgressForm(activePatientId, 0 ,g.Id);
+                AddGoalProgressForm addGoalProgressForm = new AddGoalProgressForm(activePatientId, 0 ,goalProgress.Id);
 
-                ag.Show();
+                addGoalProgressForm.Show();
             }
         }
         /// <summary>
