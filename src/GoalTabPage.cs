@@ -283,47 +283,46 @@ namespace ObmeLio
             }
         }
         /// <summary>
-        /// The variables are named the other way round: "top" is the x of the labels (250) and
-        /// "left" is the y. Text boxes sit at x=360. The y values run Title 10, Target Date 40,
+        /// Labels sit at x=250 and text boxes at x=360. The y values run Title 10, Target Date 40,
         /// Description 70, Category 140, Achieved 170, Date Achieved 200.
         /// </summary>
         private void MakeFields()
         {
-            int left = 10;
-            int top = 250;
+            int top = 10;
+            int left = 250;
             int offset = 360;
 
 
             // TITLE
             Label titleLabel = new Label();
             titleLabel.Text = "Title";
-            titleLabel.Location = new Point(top, left);
+            titleLabel.Location = new Point(left, top);
             Controls.Add(titleLabel);
 
             titleTextBox = new TextBox();
             titleTextBox.ReadOnly = true;
-            titleTextBox.Location = new Point(offset, left);
+            titleTextBox.Location = new Point(offset, top);
             titleTextBox.Width += 150;
             Controls.Add(titleTextBox);
-            left += 30;
+            top += 30;
 
             // TARGET DATE
             Label targetDateLabel = new Label();
             targetDateLabel.Text = "Target Date";
-            targetDateLabel.Location = new Point(top, left);
+            targetDateLabel.Location = new Point(left, top);
             Controls.Add(targetDateLabel);
 
             targetDateTextBox = new TextBox();
             targetDateTextBox.ReadOnly = true;
-            targetDateTextBox.Location = new Point(offset, left);
+            targetDateTextBox.Location = new Point(offset, top);
             targetDateTextBox.Width += 70;
             Controls.Add(targetDateTextBox);
-            left += 30;
+            top += 30;
 
             // DESCRIPTION
             Label descriptionLabel = new Label();
             descriptionLabel.Text = "Description";
-            descriptionLabel.Location = new Point(top, left);
+            descriptionLabel.Location = new Point(left, top);
             Controls.Add(descriptionLabel);
 
             descriptionTextBox = new TextBox();
@@ -334,45 +333,45 @@ namespace ObmeLio
             descriptionTextBox.Multiline = true;
             descriptionTextBox.WordWrap = true;
             descriptionTextBox.ScrollBars = ScrollBars.Vertical;
-            descriptionTextBox.Location = new Point(offset, left);
+            descriptionTextBox.Location = new Point(offset, top);
             Controls.Add(descriptionTextBox);
-            left += 70;
+            top += 70;
 
             // CATEGORY
             Label categoryLabel = new Label();
             categoryLabel.Text = "Category";
-            categoryLabel.Location = new Point(top, left);
+            categoryLabel.Location = new Point(left, top);
             Controls.Add(categoryLabel);
 
             categoryTextBox = new TextBox();
             categoryTextBox.ReadOnly = true;
             categoryTextBox.Width += 50;
-            categoryTextBox.Location = new Point(offset, left);
+            categoryTextBox.Location = new Point(offset, top);
             Controls.Add(categoryTextBox);
-            left += 30;
+            top += 30;
 
 
 
             // ACHIEVED 
             Label achievedLabel = new Label();
             achievedLabel.Text = "Achieved";
-            achievedLabel.Location = new Point(top, left);
+            achievedLabel.Location = new Point(left, top);
             Controls.Add(achievedLabel);
 
             achievedTextBox = new TextBox();
             achievedTextBox.ReadOnly = true;
-            achievedTextBox.Location = new Point(offset, left);
+            achievedTextBox.Location = new Point(offset, top);
             Controls.Add(achievedTextBox);
-            left += 30;
+            top += 30;
 
             // DATE ACHIEVED 
             Label dateAchievedLabel = new Label();
             dateAchievedLabel.Text = "Date Achieved";
-            dateAchievedLabel.Location = new Point(top, left);
+            dateAchievedLabel.Location = new Point(left, top);
             Controls.Add(dateAchievedLabel);
 
             dateAchievedTextBox = new TextBox();
-            dateAchievedTextBox.Location = new Point(offset, left);
+            dateAchievedTextBox.Location = new Point(offset, top);
             dateAchievedTextBox.ReadOnly = true;
             dateAchievedTextBox.Width += 70;
             Controls.Add(dateAchievedTextBox);
