@@ -200,14 +200,14 @@ namespace ObmeLio
 
 
         ///<summary>
-        ///Deletes a GOAL entry with the specified exerciseId;
+        ///Deletes a GOAL entry with the specified goalId;
         ///</summary>
-        public static void DeleteById(SQLiteConnection conn, long exerciseId)
+        public static void DeleteById(SQLiteConnection conn, long goalId)
         {
             try
             {
                 // The id is a long, so the joined text is always a plain number.
-                string sql = "DELETE FROM GOAL WHERE ID = " + exerciseId;
+                string sql = "DELETE FROM GOAL WHERE ID = " + goalId;
 
                 SQLiteCommand cmd = new SQLiteCommand(sql, conn);
                 cmd.ExecuteNonQuery();
