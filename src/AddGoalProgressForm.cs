@@ -16,7 +16,7 @@ namespace ObmeLio
         private DateTimePicker dateTimePicker;
 
         private long activeGoalId = 0;
-        private long activeGoalProgresId = 0;
+        private long activeGoalProgressId = 0;
 
         private IContainer components = null;
 
@@ -28,16 +28,16 @@ namespace ObmeLio
 
             activePatientId = patientId;
             activeGoalId = goalId;
-            activeGoalProgresId = goalProgressId;
+            activeGoalProgressId = goalProgressId;
 
             // MakeFields must run before LoadData, which writes into dateTimePicker and
             // progressTextBox.
             BuildLayout();
             MakeFields();
 
-            if (activeGoalProgresId != 0)
+            if (activeGoalProgressId != 0)
             {
-                LoadData(activeGoalProgresId);
+                LoadData(activeGoalProgressId);
             }
 
             ObmeLio.SetTheme(this);
@@ -89,9 +89,9 @@ namespace ObmeLio
                 // The goal id comes from the constructor and is written on both insert and update.
                 goalProgress.GoalId = activeGoalId;
 
-                if (activeGoalProgresId != 0)
+                if (activeGoalProgressId != 0)
                 {
-                    goalProgress.Id = activeGoalProgresId;
+                    goalProgress.Id = activeGoalProgressId;
                     GoalProgress.Update(ObmeLio.conn, goalProgress);
                 }
                 else
