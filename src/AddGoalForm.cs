@@ -298,7 +298,7 @@ namespace ObmeLio
                 // Zero means the goal is new. Any other editId overwrites that stored goal.
                 if (editId == 0)
                 {
-                    int primaryKey = Goal.Insert(ObmeLio.conn, goal);
+                    Goal.Insert(ObmeLio.conn, goal);
                 }
                 else
                 {
