@@ -258,7 +258,7 @@ namespace ObmeLio
             sleep.FromTime = (string)fromTimeComboBox.SelectedItem;
             sleep.ToTime = (string)toTimeComboBox.SelectedItem;
             sleep.Awakenings = awakeningsTextBox.Text;
-            sleep.Notes = (string)notesTextBox.Text;
+            sleep.Notes = notesTextBox.Text;
             // Only a positive editId updates an existing row; anything else inserts a new entry
             // for activePatientId.
             if (editId > 0)
