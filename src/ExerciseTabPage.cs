@@ -248,12 +248,12 @@ namespace ObmeLio
             {
                 // The item and index are read before RemoveAt, since removing the row can change
                 // the selection.
-                Exercise es = (Exercise) exerciseListBox.SelectedItem;
+                Exercise exercise = (Exercise) exerciseListBox.SelectedItem;
                 int idx = exerciseListBox.SelectedIndex;
                 // The list row is removed first and the database row second. ClearFields then
                 // empties the fields, which still show the deleted entry.
                 exerciseListBox.Items.RemoveAt(idx);
-                Exercise.DeleteById(ObmeLio.conn, es.Id);
+                Exercise.DeleteById(ObmeLio.conn, exercise.Id);
                 ClearFields();
             }    
         }
