@@ -150,9 +150,9 @@ namespace ObmeLio
             activityListBox.Items.Clear();
 
             List<Activity> list = Activity.GetAllByPatientId(ObmeLio.conn, activePatientId);
-            foreach (Activity ptc in list)
+            foreach (Activity activity in list)
             {
-                activityListBox.Items.Add(ptc);
+                activityListBox.Items.Add(activity);
             }
 
             /* Re-set the index to what it was when we started */
@@ -172,8 +172,8 @@ namespace ObmeLio
                 return;
             }
 
-            Activity d = (Activity)activityListBox.SelectedItem;
-            LoadData (d);
+            Activity activity = (Activity)activityListBox.SelectedItem;
+            LoadData (activity);
         }
 
         /* Load the current activity into form */
@@ -209,17 +209,17 @@ namespace ObmeLio
         private void MakeButtons()
         {
 
-            addNewButton = UserInterface.GetIconizedButton (4, "Add Activity");
+            addNewButton = UserInterface.GetIconizedButton (Constants.IMAGE_TYPE.CREATE_NEW, "Add Activity");
             addNewButton.Location = new Point(50, 490);
             addNewButton.Click += new EventHandler(AddNewButtonClicked);
             this.Controls.Add(addNewButton);
 
-            editButton = UserInterface.GetIconizedButton(1, "Edit");
+            editButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.EDIT, "Edit");
             editButton.Location = new Point(130, 490);
             editButton.Click += new EventHandler(EditButtonClicked);
             this.Controls.Add(editButton);
 
-            removeButton = UserInterface.GetIconizedButton(0, "Delete Activity");
+            removeButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Delete Activity");
             removeButton.Location = new Point(210, 490);
             removeButton.Click += new EventHandler(RemoveButtonClicked);
             this.Controls.Add(removeButton);
@@ -247,9 +247,8 @@ namespace ObmeLio
                 return;
             }
 
-            Activity d = (Activity)activityListBox.SelectedItem;
-            long dId = (long)d.Id;
-            AddActivityForm f = new AddActivityForm(activePatientId, dId);
+            Activity activity = (Activity)activityListBox.SelectedItem;
+            AddActivityForm f = new AddActivityForm(activePatientId, activity.Id);
             f.ShowDialog(this);
             f.Dispose();
         }
@@ -267,10 +266,10 @@ namespace ObmeLio
                 return;
             }
 
-            Activity d = (Activity)activityListBox.SelectedItem;
+            Activity activity = (Activity)activityListBox.SelectedItem;
             // The row is deleted first, then the item at the same index is removed, which avoids a
             // full reload.
-            Activity.DeleteById(ObmeLio.conn, (long)d.Id);
+            Activity.DeleteById(ObmeLio.conn, activity.Id);
             activityListBox.Items.RemoveAt(idx);
         }
 

@@ -159,22 +159,22 @@ namespace ObmeLio
 
         void MakeButtons()
         {
-            Button s = UserInterface.GetIconizedButton(17, "Search Bookmarks");
-            s.Location = new Point(180, 15);
-            s.Click += new EventHandler(SearchButtonClicked);
-            this.Controls.Add(s);
+            Button searchButton = UserInterface.GetIconizedButton(17, "Search Bookmarks");
+            searchButton.Location = new Point(180, 15);
+            searchButton.Click += new EventHandler(SearchButtonClicked);
+            this.Controls.Add(searchButton);
 
-            addNewButton = UserInterface.GetIconizedButton(4, "Add Bookmark");
+            addNewButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.CREATE_NEW, "Add Bookmark");
             addNewButton.Location = new Point(50, 490);
             addNewButton.Click += new EventHandler(AddNewButtonClicked);
             this.Controls.Add(addNewButton);
 
-            editButton = UserInterface.GetIconizedButton(1, "Edit");
+            editButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.EDIT, "Edit");
             editButton.Location = new Point(130, 490);
             editButton.Click += new EventHandler(EditButtonClicked);
             this.Controls.Add(editButton);
 
-            removeButton = UserInterface.GetIconizedButton(0, "Delete");
+            removeButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Delete");
             removeButton.Location = new Point(210, 490);
             removeButton.Click += new EventHandler(RemoveButtonClicked);
             this.Controls.Add(removeButton);

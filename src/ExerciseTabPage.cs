@@ -211,17 +211,17 @@ namespace ObmeLio
         /// </summary>
         private void MakeButtons()
         {
-            addNewButton = UserInterface.GetIconizedButton(4, "Add Exercise item");
+            addNewButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.CREATE_NEW, "Add Exercise item");
             // The list box spans y 40 to 490 (40 + 450), so the button row sits just below it,
             // with buttons 80 px apart at x 50, 130 and 210.
             addNewButton.Location = new Point(50, 490);
             addNewButton.Click += new EventHandler(AddNewButtonClicked);
             this.Controls.Add(addNewButton);
-            editButton = UserInterface.GetIconizedButton(1, "Edit");
+            editButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.EDIT, "Edit");
             editButton.Location = new Point(130, 490);
             editButton.Click += new EventHandler(EditButtonClicked);
             this.Controls.Add(editButton);
-            removeButton = UserInterface.GetIconizedButton(0, "Delete");
+            removeButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Delete");
             removeButton.Location = new Point(210, 490);
             removeButton.Click += new EventHandler(RemoveButtonClicked);
             this.Controls.Add(removeButton);
@@ -248,12 +248,12 @@ namespace ObmeLio
             {
                 // The item and index are read before RemoveAt, since removing the row can change
                 // the selection.
-                Exercise es = (Exercise) exerciseListBox.SelectedItem;
+                Exercise exercise = (Exercise) exerciseListBox.SelectedItem;
                 int idx = exerciseListBox.SelectedIndex;
                 // The list row is removed first and the database row second. ClearFields then
                 // empties the fields, which still show the deleted entry.
                 exerciseListBox.Items.RemoveAt(idx);
-                Exercise.DeleteById(ObmeLio.conn, es.Id);
+                Exercise.DeleteById(ObmeLio.conn, exercise.Id);
                 ClearFields();
             }    
         }

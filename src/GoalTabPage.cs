@@ -33,7 +33,7 @@ namespace ObmeLio
         Button removeProgressButton;
 
         Button editGoalButton;
-        Button editGoaProgressButton;
+        Button editGoalProgressButton;
         /// <summary>
         /// One hidden column that holds the GoalProgress object, plus one visible text column.
         /// </summary>
@@ -94,9 +94,9 @@ namespace ObmeLio
 
             if (g != null)
             {
-                AddGoalForm ag = new AddGoalForm(activePatientId, g.Id);
+                AddGoalForm addGoalForm = new AddGoalForm(activePatientId, g.Id);
 
-                ag.Show();
+                addGoalForm.Show();
             }
         }
         private void GoalListBoxSelectedIndexChanged(Object sender, EventArgs evt)
@@ -239,9 +239,9 @@ namespace ObmeLio
                 // store the goal progress DTO in the table, but hide it
                 dataGridView.Rows[rowCount].Cells[0].Value = block;
 
-                // Theme 1 is tested on its own. The 3/2/0 chain that follows then matches nothing
-                // for theme 1. Any other theme value leaves the default cell styles.
-                if (ObmeLio.GetCurrentTheme(activePatientId) == 1)
+                // THEME_BLACK is tested on its own. The submarine/white/classic chain that follows
+                // then matches nothing for it. Any other theme value leaves the default cell styles.
+                if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_BLACK)
                 {
                     dataGridView.BackgroundColor = System.Drawing.Color.Black;
 
@@ -252,7 +252,7 @@ namespace ObmeLio
 
                     dataGridView.GridColor = System.Drawing.Color.White;
                 }
-                if (ObmeLio.GetCurrentTheme(activePatientId) == 3)
+                if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_SUBMARINE)
                 {
                     dataGridView.Rows[rowCount].Cells[1].Style.BackColor = System.Drawing.Color.Black;
                     dataGridView.Rows[rowCount].Cells[1].Style.ForeColor = Color.OrangeRed;
@@ -262,14 +262,14 @@ namespace ObmeLio
                     dataGridView.RowHeadersDefaultCellStyle.BackColor = Color.Black;
                     dataGridView.GridColor = System.Drawing.Color.White;
                 }
-                else if (ObmeLio.GetCurrentTheme(activePatientId) == 2)
+                else if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_WHITE)
                 {
                     dataGridView.BackgroundColor = System.Drawing.Color.White;
                     dataGridView.Rows[rowCount].Cells[1].Style.BackColor = System.Drawing.Color.White;
                     dataGridView.Rows[rowCount].Cells[1].Style.ForeColor = System.Drawing.Color.Black;
                     dataGridView.GridColor = System.Drawing.Color.Black;
                 }
-                else if (ObmeLio.GetCurrentTheme(activePatientId) == 0)
+                else if (ObmeLio.GetCurrentTheme(activePatientId) == ObmeLio.THEME_CLASSIC)
                 {
                     dataGridView.BackgroundColor = System.Drawing.SystemColors.Control;
                     dataGridView.Rows[rowCount].Cells[1].Style.BackColor = System.Drawing.SystemColors.Control;
@@ -283,47 +283,46 @@ namespace ObmeLio
             }
         }
         /// <summary>
-        /// The variables are named the other way round: "top" is the x of the labels (250) and
-        /// "left" is the y. Text boxes sit at x=360. The y values run Title 10, Target Date 40,
+        /// Labels sit at x=250 and text boxes at x=360. The y values run Title 10, Target Date 40,
         /// Description 70, Category 140, Achieved 170, Date Achieved 200.
         /// </summary>
         private void MakeFields()
         {
-            int left = 10;
-            int top = 250;
+            int top = 10;
+            int left = 250;
             int offset = 360;
 
 
             // TITLE
             Label titleLabel = new Label();
             titleLabel.Text = "Title";
-            titleLabel.Location = new Point(top, left);
+            titleLabel.Location = new Point(left, top);
             Controls.Add(titleLabel);
 
             titleTextBox = new TextBox();
             titleTextBox.ReadOnly = true;
-            titleTextBox.Location = new Point(offset, left);
+            titleTextBox.Location = new Point(offset, top);
             titleTextBox.Width += 150;
             Controls.Add(titleTextBox);
-            left += 30;
+            top += 30;
 
             // TARGET DATE
             Label targetDateLabel = new Label();
             targetDateLabel.Text = "Target Date";
-            targetDateLabel.Location = new Point(top, left);
+            targetDateLabel.Location = new Point(left, top);
             Controls.Add(targetDateLabel);
 
             targetDateTextBox = new TextBox();
             targetDateTextBox.ReadOnly = true;
-            targetDateTextBox.Location = new Point(offset, left);
+            targetDateTextBox.Location = new Point(offset, top);
             targetDateTextBox.Width += 70;
             Controls.Add(targetDateTextBox);
-            left += 30;
+            top += 30;
 
             // DESCRIPTION
             Label descriptionLabel = new Label();
             descriptionLabel.Text = "Description";
-            descriptionLabel.Location = new Point(top, left);
+            descriptionLabel.Location = new Point(left, top);
             Controls.Add(descriptionLabel);
 
             descriptionTextBox = new TextBox();
@@ -334,45 +333,45 @@ namespace ObmeLio
             descriptionTextBox.Multiline = true;
             descriptionTextBox.WordWrap = true;
             descriptionTextBox.ScrollBars = ScrollBars.Vertical;
-            descriptionTextBox.Location = new Point(offset, left);
+            descriptionTextBox.Location = new Point(offset, top);
             Controls.Add(descriptionTextBox);
-            left += 70;
+            top += 70;
 
             // CATEGORY
             Label categoryLabel = new Label();
             categoryLabel.Text = "Category";
-            categoryLabel.Location = new Point(top, left);
+            categoryLabel.Location = new Point(left, top);
             Controls.Add(categoryLabel);
 
             categoryTextBox = new TextBox();
             categoryTextBox.ReadOnly = true;
             categoryTextBox.Width += 50;
-            categoryTextBox.Location = new Point(offset, left);
+            categoryTextBox.Location = new Point(offset, top);
             Controls.Add(categoryTextBox);
-            left += 30;
+            top += 30;
 
 
 
             // ACHIEVED 
             Label achievedLabel = new Label();
             achievedLabel.Text = "Achieved";
-            achievedLabel.Location = new Point(top, left);
+            achievedLabel.Location = new Point(left, top);
             Controls.Add(achievedLabel);
 
             achievedTextBox = new TextBox();
             achievedTextBox.ReadOnly = true;
-            achievedTextBox.Location = new Point(offset, left);
+            achievedTextBox.Location = new Point(offset, top);
             Controls.Add(achievedTextBox);
-            left += 30;
+            top += 30;
 
             // DATE ACHIEVED 
             Label dateAchievedLabel = new Label();
             dateAchievedLabel.Text = "Date Achieved";
-            dateAchievedLabel.Location = new Point(top, left);
+            dateAchievedLabel.Location = new Point(left, top);
             Controls.Add(dateAchievedLabel);
 
             dateAchievedTextBox = new TextBox();
-            dateAchievedTextBox.Location = new Point(offset, left);
+            dateAchievedTextBox.Location = new Point(offset, top);
             dateAchievedTextBox.ReadOnly = true;
             dateAchievedTextBox.Width += 70;
             Controls.Add(dateAchievedTextBox);
@@ -392,17 +391,17 @@ namespace ObmeLio
 
                     if (goalProgress != null)
                     {
-                        AddGoalProgressForm agpf = new AddGoalProgressForm(activePatientId, 0, goalProgress.Id);
+                        AddGoalProgressForm addGoalProgressForm = new AddGoalProgressForm(activePatientId, 0, goalProgress.Id);
 
-                        agpf.Show();
+                        addGoalProgressForm.Show();
                     }
                 }
             }
         }
         private void AddGoalButtonClicked(Object sender, EventArgs evt)
         {
-            AddGoalForm ag = new AddGoalForm(activePatientId, 0);
-            ag.Show();
+            AddGoalForm addGoalForm = new AddGoalForm(activePatientId, 0);
+            addGoalForm.Show();
         }
         /// <summary>
         /// Deletes the selected progress entry from the database after confirmation. It then
@@ -470,9 +469,9 @@ namespace ObmeLio
             {
                 Goal goal = (Goal)goalListBox.SelectedItem;
 
-                AddGoalProgressForm agpf = new AddGoalProgressForm(activePatientId, goal.Id, 0);
+                AddGoalProgressForm addGoalProgressForm = new AddGoalProgressForm(activePatientId, goal.Id, 0);
 
-                agpf.Show();
+                addGoalProgressForm.Show();
             } else
             {
                 MessageBox.Show("You must first select a Goal from the list before you can add a Progress item");
@@ -492,9 +491,9 @@ namespace ObmeLio
 
             if (g != null)
             {
-                AddGoalForm ag = new AddGoalForm(activePatientId, g.Id);
+                AddGoalForm addGoalForm = new AddGoalForm(activePatientId, g.Id);
 
-                ag.Show();
+                addGoalForm.Show();
             }
         }
         private void EditGoalProgressButtonClicked(Object sender, EventArgs evt)
@@ -506,55 +505,54 @@ namespace ObmeLio
                 return;
             }
 
-            GoalProgress g = (GoalProgress)dataGridView.SelectedRows[0].Cells[0].Value;
+            GoalProgress goalProgress = (GoalProgress)dataGridView.SelectedRows[0].Cells[0].Value;
 
-            if (g != null)
+            if (goalProgress != null)
             {
-                AddGoalProgressForm ag = new AddGoalProgressForm(activePatientId, 0 ,g.Id);
+                AddGoalProgressForm addGoalProgressForm = new AddGoalProgressForm(activePatientId, 0 ,goalProgress.Id);
 
-                ag.Show();
+                addGoalProgressForm.Show();
             }
         }
         /// <summary>
-        /// Icon index 4 is used for "new", 0 for "delete" and 1 for "edit". The goal buttons sit at
-        /// y=210, just under the list (10 + 200). The progress buttons sit at y=500, under the
-        /// grid, which ends at 480.
+        /// The goal buttons sit at y=210, just under the list (10 + 200). The progress buttons sit
+        /// at y=500, under the grid, which ends at 480.
         /// </summary>
         private void MakeButtons()
         {
             int top = 210;
 
-            Button addGoalButton = UserInterface.GetIconizedButton(4, "New Goal");
+            Button addGoalButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.CREATE_NEW, "New Goal");
             addGoalButton.Location = new Point(20, top);
             addGoalButton.Click += new EventHandler(AddGoalButtonClicked);
             Controls.Add(addGoalButton);
 
 
-            Button removeGoalButton = UserInterface.GetIconizedButton(0, "Delete");
+            Button removeGoalButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Delete");
             removeGoalButton.Location = new Point(100, top);
             removeGoalButton.Click += new EventHandler(RemoveGoalButtonClicked);
             Controls.Add(removeGoalButton);
 
 
-            editGoalButton= UserInterface.GetIconizedButton(1, "Edit");
+            editGoalButton= UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.EDIT, "Edit");
             editGoalButton.Location = new Point(180, top);
             editGoalButton.Click += new EventHandler(EditGoalButtonClicked);
             Controls.Add(editGoalButton);
 
-            addProgressButton = UserInterface.GetIconizedButton(4, "New Progress");
+            addProgressButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.CREATE_NEW, "New Progress");
             addProgressButton.Location = new Point(30, 500);
             addProgressButton.Click += new EventHandler(AddProgressButtonClicked);
             Controls.Add(addProgressButton);
 
-            removeProgressButton= UserInterface.GetIconizedButton(0, "Delete");
+            removeProgressButton= UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Delete");
             removeProgressButton.Location = new Point(100, 500);
             removeProgressButton.Click += new EventHandler(RemoveGoalProgressButtonClicked);
             Controls.Add(removeProgressButton);
 
-            editGoalButton = UserInterface.GetIconizedButton(1, "Edit");
-            editGoalButton.Location = new Point(170, 500);
-            editGoalButton.Click += new EventHandler(EditGoalProgressButtonClicked);
-            Controls.Add(editGoalButton);
+            editGoalProgressButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.EDIT, "Edit");
+            editGoalProgressButton.Location = new Point(170, 500);
+            editGoalProgressButton.Click += new EventHandler(EditGoalProgressButtonClicked);
+            Controls.Add(editGoalProgressButton);
         }
     }
 }
