@@ -198,7 +198,7 @@ namespace ObmeLio
         }
         private void MakeAddNewMoodButton()
         {
-            addNewMoodButton = UserInterface.GetIconizedButton(4,
+            addNewMoodButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.CREATE_NEW,
                                                          "Add Mood");
             addNewMoodButton.Location = new Point(40, 490);
             addNewMoodButton.Click +=
@@ -207,7 +207,7 @@ namespace ObmeLio
         }
         private void MakeEditButton()
         {
-            editButton = UserInterface.GetIconizedButton(1,
+            editButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.EDIT,
                                                              "Edit");
             editButton.Location = new Point(120, 490);
             editButton.Click +=
@@ -216,7 +216,7 @@ namespace ObmeLio
         }
         private void MakeRemoveButton()
         {
-            removeButton = UserInterface.GetIconizedButton(0,
+            removeButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN,
                                                              "Delete");
             removeButton.Location = new Point(200, 490);
             removeButton.Click +=

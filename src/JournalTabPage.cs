@@ -166,17 +166,17 @@ namespace ObmeLio
             this.Controls.Add(saveButton);
 
             //New entry button, adds a new entry to the database
-            newEntryButton = UserInterface.GetIconizedButton(4, "Add Journal Entry");
+            newEntryButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.CREATE_NEW, "Add Journal Entry");
             newEntryButton.Click += new EventHandler(NewEntryButtonClicked);
             newEntryButton.Location = new Point(435, 480);
             this.Controls.Add(newEntryButton);
 
-            removeButton = UserInterface.GetIconizedButton(0, "Delete Journal");
+            removeButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Delete Journal");
             removeButton.Location = new Point(90, 480);
             removeButton.Click += new EventHandler(RemoveButtonClicked);
             this.Controls.Add(removeButton);
 
-            editButton = UserInterface.GetIconizedButton(1, "Edit");
+            editButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.EDIT, "Edit");
             editButton.Location = new Point(310, 480);
             editButton.Click += new EventHandler(EditButtonClicked);
             this.Controls.Add(editButton);
@@ -267,8 +267,8 @@ namespace ObmeLio
             journalEntryTextBox.Select(journalEntryTextBox.TextLength, journalEntryTextBox.TextLength);
             journalEntryTextBox.ScrollToCaret();
 
-            // Only THEME_CURRENT 0 repaints both boxes white when editing starts.
-            if (ObmeLio.THEME_CURRENT == 0)
+            // Only THEME_CLASSIC repaints both boxes white when editing starts.
+            if (ObmeLio.THEME_CURRENT == ObmeLio.THEME_CLASSIC)
             {
                 journalEntryTextBox.BackColor = Color.White;
                 journalTitleTextBox.BackColor = Color.White;
@@ -330,7 +330,7 @@ namespace ObmeLio
             journalEntryTextBox.ReadOnly = false;
             journalTitleTextBox.ReadOnly = false;
 
-            if (ObmeLio.THEME_CURRENT == 0)
+            if (ObmeLio.THEME_CURRENT == ObmeLio.THEME_CLASSIC)
             {
                 journalEntryTextBox.BackColor = Color.White;
                 journalTitleTextBox.BackColor = Color.White;
@@ -421,8 +421,8 @@ namespace ObmeLio
             journalTitleTextBox.ReadOnly = true;
             journalEntryTextBox.ReadOnly = true;
 
-            // Under THEME_CURRENT 2 both boxes are painted white after saving.
-            if (ObmeLio.THEME_CURRENT == 2)
+            // Under THEME_WHITE both boxes are painted white after saving.
+            if (ObmeLio.THEME_CURRENT == ObmeLio.THEME_WHITE)
             {
                 journalEntryTextBox.BackColor = Color.White;
                 journalTitleTextBox.BackColor = Color.White;

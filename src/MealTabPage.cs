@@ -268,17 +268,17 @@ namespace ObmeLio
             this.Controls.Add(mealListBox);
 
             // Buttons
-            addNewButton = UserInterface.GetIconizedButton(4, "Add Meal");
+            addNewButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.CREATE_NEW, "Add Meal");
             addNewButton.Location = new Point(40, 490);
             addNewButton.Click += new System.EventHandler(AddNewButtonClicked);
             this.Controls.Add(addNewButton);
 
-            editButton = UserInterface.GetIconizedButton(1, "Edit");
+            editButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.EDIT, "Edit");
             editButton.Location = new Point(120, 490);
             editButton.Click += new System.EventHandler(EditButtonClicked);
             this.Controls.Add(editButton);
 
-            removeButton = UserInterface.GetIconizedButton(0, "Delete");
+            removeButton = UserInterface.GetIconizedButton(Constants.IMAGE_TYPE.TRASH_CAN, "Delete");
             removeButton.Location = new Point(200, 490);
             removeButton.Click += new System.EventHandler(RemoveButtonClicked);
             this.Controls.Add(removeButton);
