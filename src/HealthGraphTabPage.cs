@@ -89,8 +89,8 @@ namespace ObmeLio
                 yearComboBox.Items.Add(s);
             }
             yearComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
-            string dom = DateTime.Now.ToString("yyyy", System.Globalization.CultureInfo.InvariantCulture);
-            yearComboBox.SelectedIndex = yearComboBox.FindString(dom);
+            string currentYear = DateTime.Now.ToString("yyyy", System.Globalization.CultureInfo.InvariantCulture);
+            yearComboBox.SelectedIndex = yearComboBox.FindString(currentYear);
             yearComboBox.SelectedIndexChanged +=
                     new EventHandler(DateComboBoxSelectedIndexChanged);
             Controls.Add(yearComboBox);
@@ -132,11 +132,11 @@ namespace ObmeLio
         private void DateComboBoxSelectedIndexChanged(object sender, EventArgs e)
         {
             string selectedMonth = (string)monthComboBox.SelectedItem;
-            int m = monthComboBox.SelectedIndex;
-            string sm = (string)yearComboBox.SelectedItem;
-            int y = m + 1;
-            int yr = int.Parse(sm);
-            DateTime d = new DateTime(yr, y, 1);
+            int monthIndex = monthComboBox.SelectedIndex;
+            string selectedYear = (string)yearComboBox.SelectedItem;
+            int month = monthIndex + 1;
+            int year = int.Parse(selectedYear);
+            DateTime d = new DateTime(year, month, 1);
             searchTicks = d.Ticks;
             alreadyDrawn = false;
             Invalidate();
@@ -269,9 +269,9 @@ namespace ObmeLio
             }
 
             // Both ends are shifted 2 px right and down into the 8x8 node square.
-            Point underNode = new Point(n1.XLocation + 2, n1.YLocation + 2);
-            Point topNode = new Point(n2.XLocation + 2, n2.YLocation + 2);
-            g.DrawLine(pen, underNode, topNode);
+            Point fromPoint = new Point(n1.XLocation + 2, n1.YLocation + 2);
+            Point toPoint = new Point(n2.XLocation + 2, n2.YLocation + 2);
+            g.DrawLine(pen, fromPoint, toPoint);
         }
 
         /// <summary>
@@ -380,37 +380,36 @@ namespace ObmeLio
                     break;
 
             }
-            int verticalPoint = 30;
+            int nodeX = 30;
             if (offset == 0)   //first node  drawn at horizontal offset = 1
             {
                 offset = 1;
             }
-            // horizontalPoint becomes the node's y and verticalPoint its x, as passed to the Node
-            // constructor.
-            int horizontalPoint = level * verticalLineOffset;
+            // nodeY becomes the node's y and nodeX its x, as passed to the Node constructor.
+            int nodeY = level * verticalLineOffset;
             // Column x = offset × 20 + 20. Offset 1 lands at 40 on the y axis; offset 31 lands at
             // 640.
-            verticalPoint = (offset * offsetBase) + 20;
-            Node node = new Node(verticalPoint, horizontalPoint);
+            nodeX = (offset * offsetBase) + 20;
+            Node node = new Node(nodeX, nodeY);
             node.Draw(g, nodeType);
 
             SolidBrush s = new SolidBrush(Color.Red);
             Pen pen = new Pen(s);
             // A tick and label are drawn only for levels that actually have an entry. Positive
             // levels are labelled with a leading "+".
-            g.DrawLine(pen, 30, horizontalPoint, 40, horizontalPoint);
-            Point p = new Point(5, horizontalPoint - 5);
+            g.DrawLine(pen, 30, nodeY, 40, nodeY);
+            Point p = new Point(5, nodeY - 5);
             Font f = new Font("Microsoft Sans Serif", 10, FontStyle.Regular);
-            string s1 = "";
+            string levelLabel = "";
             if (saveLevel > 0)
             {
-                s1 = "+" + saveLevel.ToString();
+                levelLabel = "+" + saveLevel.ToString();
             }
             else
             {
-                s1 = saveLevel.ToString();
+                levelLabel = saveLevel.ToString();
             }
-            g.DrawString(s1, f, s, p);
+            g.DrawString(levelLabel, f, s, p);
             s.Dispose();
             pen.Dispose();
 
