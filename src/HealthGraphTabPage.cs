@@ -85,8 +85,7 @@ namespace ObmeLio
             yearComboBox.Location = p;
             for (int i = 2020; i <= 2050; i++)
             {
-                string s = (i.ToString() as string);
-                yearComboBox.Items.Add(s);
+                yearComboBox.Items.Add(i.ToString());
             }
             yearComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
             string currentYear = DateTime.Now.ToString("yyyy", System.Globalization.CultureInfo.InvariantCulture);
@@ -131,7 +130,6 @@ namespace ObmeLio
         /// </summary>
         private void DateComboBoxSelectedIndexChanged(object sender, EventArgs e)
         {
-            string selectedMonth = (string)monthComboBox.SelectedItem;
             int monthIndex = monthComboBox.SelectedIndex;
             string selectedYear = (string)yearComboBox.SelectedItem;
             int month = monthIndex + 1;
