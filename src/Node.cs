@@ -35,10 +35,10 @@ namespace ObmeLio
             this.YLocation = yLocation;
 
             Point p = new Point(xLocation, yLocation);
-            Size s = new Size(8, 8);
-            nodeRect = new Rectangle(p, s);
-            Size s2 = new Size(12, 12);
-            tipRect = new Rectangle(p, s2);
+            Size nodeSize = new Size(8, 8);
+            nodeRect = new Rectangle(p, nodeSize);
+            Size tipSize = new Size(12, 12);
+            tipRect = new Rectangle(p, tipSize);
         }
         public void Draw(Graphics g, int nodeType)
         {
