@@ -284,8 +284,8 @@ namespace ObmeLio
             long toTicks;
 
             // get day records from db for the 31 days starting at searchTicks
-            DateTime munged = new DateTime(searchTicks);
-            toTicks = munged.AddDays(31).Ticks;
+            DateTime searchDate = new DateTime(searchTicks);
+            toTicks = searchDate.AddDays(31).Ticks;
 
             try {
                 string sqlText = string.Format("SELECT * FROM HEALTH WHERE PATIENT_ID = {0} ", patientId);
