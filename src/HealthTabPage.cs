@@ -87,8 +87,8 @@ namespace ObmeLio
             {
                 // Ordered by the stored HEALTH_DATE text, so the order is that string's sort
                 // order.
-                string s1 = "SELECT * FROM HEALTH WHERE PATIENT_ID = @patientId ORDER BY HEALTH_DATE ";
-                using SQLiteCommand cmd = new SQLiteCommand(s1, ObmeLio.conn);
+                string sql = "SELECT * FROM HEALTH WHERE PATIENT_ID = @patientId ORDER BY HEALTH_DATE ";
+                using SQLiteCommand cmd = new SQLiteCommand(sql, ObmeLio.conn);
                 cmd.Parameters.AddWithValue("@patientId", activePatientId);
                 using SQLiteDataReader r = cmd.ExecuteReader();
                 while (r.Read())
@@ -101,12 +101,12 @@ namespace ObmeLio
                     m.PatientId = (long)r["PATIENT_ID"];
                     m.MedicationId = (long)r["MEDICATION_ID"];
                     m.A1c = (string)r["A1C"];
-                    string lv = (string)r["MOOD_LEVEL"];
+                    string moodLevel = (string)r["MOOD_LEVEL"];
                     // A bare "0" becomes " 0" so it takes two characters in the Courier New list,
                     // like a value such as "-3". The padded value is also what MoodLevel holds.
-                    if (lv.Equals("0"))
-                        lv = " 0";
-                    m.MoodLevel = lv;
+                    if (moodLevel.Equals("0"))
+                        moodLevel = " 0";
+                    m.MoodLevel = moodLevel;
                     m.AnxietyLevel = (string)r["ANXIETY_LEVEL"];
                     m.StressLevel = (string)r["STRESS_LEVEL"];
                     m.HealthDate = (string)r["HEALTH_DATE"];
@@ -115,7 +115,7 @@ namespace ObmeLio
                     m.BloodPressure = (string)r["BLOOD_PRESSURE"];
                     m.Pulse = (string)r["PULSE"];
                     m.Weight = (string)r["WEIGHT"];
-                    m.MoodLevelAndDate = lv + "  " +
+                    m.MoodLevelAndDate = moodLevel + "  " +
                                          Database.FormatDate((string)r["HEALTH_DATE"]);
                     healthListBox.Items.Add(m);
                 }
