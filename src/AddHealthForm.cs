@@ -129,7 +129,7 @@ namespace ObmeLio
             }
             else
             {
-                int primaryKey = Health.Insert(ObmeLio.conn, health);
+                Health.Insert(ObmeLio.conn, health);
             }
 
             // The mood list refresh runs before the form closes.

@@ -143,8 +143,7 @@ namespace ObmeLio
             Health m = (Health)healthListBox.SelectedItem;
             if (m != null)
             {
-                long id = m.Id;
-                AddHealthForm f = new AddHealthForm(activePatientId, id);
+                AddHealthForm f = new AddHealthForm(activePatientId, m.Id);
                 f.Show();
             }
         }
@@ -246,8 +245,7 @@ namespace ObmeLio
             Health m = (Health)healthListBox.SelectedItem;
             if (m != null)
             {
-                long id = m.Id;
-                AddHealthForm f = new AddHealthForm(activePatientId, id);
+                AddHealthForm f = new AddHealthForm(activePatientId, m.Id);
                 f.Show();
             }
         }
