@@ -398,7 +398,7 @@ namespace ObmeLio
             // Save then inserts a row.
             if (bEditingExistingEntry == false)
             {
-                int id = Journal.Insert(ObmeLio.conn, journal);
+                Journal.Insert(ObmeLio.conn, journal);
                 editButton.Enabled = true;
             }
             else
