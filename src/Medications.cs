@@ -103,16 +103,16 @@ namespace ObmeLio
         /// The newest list is the row with the highest ID for this patient. Saving always inserts a
         /// new row, so older lists stay in the table as history.
         /// </summary>
-        public static Medications GetLatestByPatientId(SQLiteConnection conn, long pId)
+        public static Medications GetLatestByPatientId(SQLiteConnection conn, long patientId)
         {
             Medications item = new Medications();
 
             try {
-                System.Diagnostics.Debug.WriteLine("Active patient id: " + pId);
+                System.Diagnostics.Debug.WriteLine("Active patient id: " + patientId);
                 long lastId = 0;
 
                 // get latest medications from db
-                string sqlText = "SELECT MAX(ID) AS MAX_ID FROM MEDICATIONS WHERE PATIENT_ID = " + pId.ToString();
+                string sqlText = "SELECT MAX(ID) AS MAX_ID FROM MEDICATIONS WHERE PATIENT_ID = " + patientId.ToString();
                 SQLiteCommand command = new SQLiteCommand(sqlText, conn);
                 SQLiteDataReader reader = command.ExecuteReader();
 
