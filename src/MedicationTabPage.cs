@@ -67,10 +67,10 @@ namespace ObmeLio
             this.Controls.Add(medicationsTextBox);
 
             // notes
-            Label notesLable = new Label();
-            notesLable.Text = "Notes";
-            notesLable.Location = new Point(410, 20);
-            this.Controls.Add(notesLable);
+            Label notesLabel = new Label();
+            notesLabel.Text = "Notes";
+            notesLabel.Location = new Point(410, 20);
+            this.Controls.Add(notesLabel);
 
             notesTextBox = new TextBox();
             notesTextBox.Name = "MedicationNotesTextBox";
