@@ -184,7 +184,7 @@ namespace ObmeLio
         /// </summary>
         public static Meal GetById(SQLiteConnection conn, long id)
         {
-            Meal k = new Meal();
+            Meal meal = new Meal();
             try
             {
                 string query = "SELECT * FROM MEAL WHERE ID = " + id;
@@ -195,23 +195,23 @@ namespace ObmeLio
                 {
 
 
-                    k.Id = id;
-                    k.PatientId = (long)reader["PATIENT_ID"];
-                    k.mealDate = (string)reader["MEAL_DATE"];
-                    k.MealType = (string)reader["MEAL_TYPE"];
-                    k.description = (string)reader["DESCRIPTION"];
-                    k.amount = (string)reader["AMOUNT"];
-                    k.timeOfDay = (string)reader["TIME_OF_DAY"];
+                    meal.Id = id;
+                    meal.PatientId = (long)reader["PATIENT_ID"];
+                    meal.mealDate = (string)reader["MEAL_DATE"];
+                    meal.MealType = (string)reader["MEAL_TYPE"];
+                    meal.description = (string)reader["DESCRIPTION"];
+                    meal.amount = (string)reader["AMOUNT"];
+                    meal.timeOfDay = (string)reader["TIME_OF_DAY"];
 
-                    k.calories = (string)reader["CALORIES"];
-                    k.carbs = (string)reader["CARBS"];
-                    k.sugar = (string)reader["SUGAR"];
-                    k.sodium = (string)reader["SODIUM"];
-                    k.protein = (string)reader["PROTEIN"];
-                    k.cholesterol = (string)reader["CHOLESTEROL"];
-                    k.Notes = (string)reader["NOTES"];
+                    meal.calories = (string)reader["CALORIES"];
+                    meal.carbs = (string)reader["CARBS"];
+                    meal.sugar = (string)reader["SUGAR"];
+                    meal.sodium = (string)reader["SODIUM"];
+                    meal.protein = (string)reader["PROTEIN"];
+                    meal.cholesterol = (string)reader["CHOLESTEROL"];
+                    meal.Notes = (string)reader["NOTES"];
 
-                    k.ListDisplayMember = Database.FormatDate(k.mealDate);
+                    meal.ListDisplayMember = Database.FormatDate(meal.mealDate);
                 }
             }catch(Exception ex)
             {
@@ -219,7 +219,7 @@ namespace ObmeLio
                   + "." + MethodBase.GetCurrentMethod().Name, ex);
             }
 
-            return k;
+            return meal;
         }
 
         /// <summary>
