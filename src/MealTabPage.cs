@@ -442,23 +442,23 @@ namespace ObmeLio
         /// <summary>
         /// Runs one Meal.GetTotal query per nutrient. The names passed must match MEAL columns,
         /// since GetTotal puts them into the SQL unquoted. Values that are not whole numbers count
-        /// as zero. query holds the message text, not SQL.
+        /// as zero.
         /// </summary>
         void ShowTodaysTotals(Object sender, EventArgs evt)
         {
-            string query = "Today's Totals: " + Environment.NewLine + Environment.NewLine;
+            string message = "Today's Totals: " + Environment.NewLine + Environment.NewLine;
 
             long calorieTotal = Meal.GetTotal(ObmeLio.conn, activePatientId, "CALORIES");
 
-            query += "CALORIES: " + calorieTotal.ToString() + Environment.NewLine;
-            query += "CARBS: " + Meal.GetTotal(ObmeLio.conn, activePatientId, "CARBS").ToString() + Environment.NewLine;
+            message += "CALORIES: " + calorieTotal.ToString() + Environment.NewLine;
+            message += "CARBS: " + Meal.GetTotal(ObmeLio.conn, activePatientId, "CARBS").ToString() + Environment.NewLine;
            
-            query += "SUGAR: " + Meal.GetTotal(ObmeLio.conn, activePatientId, "SUGAR").ToString() + Environment.NewLine;
-            query += "SODIUM: " + Meal.GetTotal(ObmeLio.conn, activePatientId, "SODIUM").ToString() + Environment.NewLine;
-            query += "PROTEIN: " + Meal.GetTotal(ObmeLio.conn, activePatientId, "PROTEIN").ToString() + Environment.NewLine;
-            query += "CHOLESTEROL: " + Meal.GetTotal(ObmeLio.conn, activePatientId, "CHOLESTEROL").ToString() + Environment.NewLine;
+            message += "SUGAR: " + Meal.GetTotal(ObmeLio.conn, activePatientId, "SUGAR").ToString() + Environment.NewLine;
+            message += "SODIUM: " + Meal.GetTotal(ObmeLio.conn, activePatientId, "SODIUM").ToString() + Environment.NewLine;
+            message += "PROTEIN: " + Meal.GetTotal(ObmeLio.conn, activePatientId, "PROTEIN").ToString() + Environment.NewLine;
+            message += "CHOLESTEROL: " + Meal.GetTotal(ObmeLio.conn, activePatientId, "CHOLESTEROL").ToString() + Environment.NewLine;
         
-            MessageBox.Show(query);
+            MessageBox.Show(message);
         }
 
     }
