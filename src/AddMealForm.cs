@@ -22,7 +22,7 @@ namespace ObmeLio {
 		private System.Windows.Forms.TextBox sodiumTextBox;
 		private System.Windows.Forms.TextBox proteinTextBox;
 		private System.Windows.Forms.TextBox notesTextBox;
-		private System.Windows.Forms.TextBox cholesterolTexBox;
+		private System.Windows.Forms.TextBox cholesterolTextBox;
 		long		activePatientId;
 		long		editMealId = 0;
 
@@ -62,7 +62,7 @@ namespace ObmeLio {
 				sugarTextBox.Text = meal.Sugar;
 				sodiumTextBox.Text = meal.Sodium;
 				proteinTextBox.Text = meal.Protein;
-				cholesterolTexBox.Text = meal.Cholesterol;
+				cholesterolTextBox.Text = meal.Cholesterol;
 				notesTextBox.Text = meal.Notes;
 			}
 		}
@@ -257,11 +257,11 @@ namespace ObmeLio {
 			cholesterolLabel.Location = new Point(100,yPos);
 			this.Controls.Add(cholesterolLabel);
 
-			cholesterolTexBox = new TextBox();
-			cholesterolTexBox.Location = new Point(200,yPos);
-			cholesterolTexBox.Enabled = true;
+			cholesterolTextBox = new TextBox();
+			cholesterolTextBox.Location = new Point(200,yPos);
+			cholesterolTextBox.Enabled = true;
 
-			this.Controls.Add(cholesterolTexBox);
+			this.Controls.Add(cholesterolTextBox);
 
 			yPos += 30;
 
@@ -362,9 +362,9 @@ namespace ObmeLio {
 					return;
 				}
 			}
-			if(!string.IsNullOrEmpty(cholesterolTexBox.Text)) {
+			if(!string.IsNullOrEmpty(cholesterolTextBox.Text)) {
 				try {
-					meal.Cholesterol = int.Parse(cholesterolTexBox.Text).ToString();
+					meal.Cholesterol = int.Parse(cholesterolTextBox.Text).ToString();
 				}
 				catch(Exception) {
 					MessageBox.Show("Cholesterol must be Numeric");
